@@ -132,7 +132,7 @@ namespace Salary.Login
 				foreach (string f in fileNames)
 				{
 					string name=f.Replace(".uid","");
-					name=name.Substring(name.LastIndexOf('\\')+1);
+					name=Path.GetFileName(name);
 					Logon logon=LoadLogonFromFile(name,null);
 					if (logon!=null)
 					{

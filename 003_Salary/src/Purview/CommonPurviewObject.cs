@@ -3,7 +3,6 @@ using Salary.Common.Context ;
 
 namespace Salary.Purview
 {
-	using Fetch.Common.ParameterUtil;
 
 	/// <summary>
 	/// Acts as both the purview object and its own ObjectPurview, so the base constructor gets null

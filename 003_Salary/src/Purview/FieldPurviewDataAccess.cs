@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Runtime.Serialization.Formatters.Soap;
 using System.Data;
-using Salary.Common.Text ;
 using Salary.Common.Time ;
 using System.Text;
 
@@ -34,9 +33,7 @@ namespace Salary.Purview
 		}
 		public static FieldPurview[] SearchByPurview(Purview purview , Context context)
 		{
-			// The "or" follows the ID with no space, so the text relies on the database accepting
-			// a digit directly before a keyword.
-			context.ExecuteReader("select field_name,etype_id,scope_id,read_purview,write_purview from FieldPurview where read_purview=" + purview.ID.ToString() + "or write_purview="+ purview.ID.ToString() + " order by 1,2");
+			context.ExecuteReader("select field_name,etype_id,scope_id,read_purview,write_purview from FieldPurview where read_purview=" + purview.ID.ToString() + " or write_purview="+ purview.ID.ToString() + " order by 1,2");
 			IDataReader idr = context.Reader ;
 			ArrayList ali = new ArrayList();
 			while(idr.Read())

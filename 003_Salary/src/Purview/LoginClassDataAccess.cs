@@ -1,5 +1,4 @@
 using Salary.Common.Context ;
-using Salary.Common.Sql ;
 using Salary.Login; 
 
 namespace Salary.Purview

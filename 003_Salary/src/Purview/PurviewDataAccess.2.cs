@@ -34,7 +34,7 @@ namespace Salary.Purview
 		public static void LoadDetail(Role role,Context context)
 		{
 			// Logon names missing in either column come back as empty strings rather than null.
-			context.ExecuteReader("select Login.login_name,logon_real_name from Login,LoginRole where Login.login_name=LoginRole.Login.login_name and role_id="+role.ID);
+			context.ExecuteReader("select Login.login_name,login_real_name from Login,LoginRole where Login.login_name=LoginRole.login_name and role_id="+role.ID);
 			role.Logons=new ArrayList();
 			while(context.Reader.Read())
 			{
@@ -53,11 +53,11 @@ namespace Salary.Purview
 				string className=context.Reader.GetString(0);
 				// Class names are matched case-insensitively against registered login providers;
 				// names with no registered provider are silently dropped.
-				for(int i=0;i<Login.LoginManager.logins.Count;i++)
+				for(int i=0;i<Salary.Login.LoginManager.logins.Count;i++)
 				{
-					if(((Login.ILogin)Login.LoginManager.logins[i]).LoginClassName.ToLower()==className.ToLower())
+					if(((Salary.Login.ILogin)Salary.Login.LoginManager.logins[i]).LoginClassName.ToLower()==className.ToLower())
 					{
-						role.LoginClasses.Add(Login.LoginManager.logins[i]);
+						role.LoginClasses.Add(Salary.Login.LoginManager.logins[i]);
 						break;
 					}
 				}
@@ -118,7 +118,7 @@ namespace Salary.Purview
 			return (Role[])roleArray.ToArray(Type.GetType("Salary.Purview.Role"));
 		}
 
-        public static Role[] SearchByLoginClass(Login.ILogin login, bool onlyBasic, Context context)
+        public static Role[] SearchByLoginClass(Salary.Login.ILogin login, bool onlyBasic, Context context)
         {
             ArrayList roleArray = new ArrayList();
             if (!onlyBasic)
@@ -214,7 +214,7 @@ namespace Salary.Purview
 			return true;
 		}
 
-		public static bool SetLoginClass(Role role,Login.ILogin[] loginClasses,Context context)
+		public static bool SetLoginClass(Role role,Salary.Login.ILogin[] loginClasses,Context context)
 		{
 			// Replaces all login-class links for the role.
 			context.ExecuteNonQuery("delete from loginClassRole where role_id="+role.ID);

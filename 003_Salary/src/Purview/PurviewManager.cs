@@ -200,13 +200,27 @@ namespace Salary.Purview
 			return fps3;
 		}
 		/// <summary>
+		/// 缺少的权限, 每项一行: 字段描述(字段名) 人员类型 缺少读取/修改权限 [所需权限名]
+		/// </summary>
+		public static string[] FieldPurviewString(FieldPurview[] fps,char readwrite)
+		{
+			string[] lines = new string[fps.Length];
+			for(int i=0;i<fps.Length;i++)
+			{
+				string name = readwrite=='r' ? fps[i].ReadPurviewName : fps[i].WritePurviewName;
+				lines[i] = fps[i].FieldDesc+"("+fps[i].FieldName+") 人员类型"+fps[i].Etype.ID+" 缺少"+(readwrite=='r' ? "读取" : "修改")+"权限"+(name!=null && name!="" ? " "+name : "");
+			}
+			return lines;
+		}
+
+		/// <summary>
 		/// 比较风险值
 		/// </summary>
 		/// <param name="b1">风险值1</param>
 		/// <param name="b2">风险值2</param>
 		public static System.Collections.BitArray Compare(System.Collections.BitArray b1,System.Collections.BitArray b2)
 		{
-			return b1.And(b1.Xor(b1.And(b2)));
+			return ((System.Collections.BitArray)b1.Clone()).Xor(((System.Collections.BitArray)b1.Clone()).And(b2));
 		}
 
 		public static System.Collections.BitArray ToBitArray(object o)

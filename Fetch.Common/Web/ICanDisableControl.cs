@@ -1,0 +1,14 @@
+namespace Fetch.Common
+{
+	/// <summary>
+	/// 可以整体禁用的控件
+	/// </summary>
+	public interface ICanDisableControl
+	{
+		bool Disabled
+		{
+			get;
+			set;
+		}
+	}
+}

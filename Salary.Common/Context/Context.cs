@@ -1,0 +1,261 @@
+using System;
+using System.Configuration;
+using System.Data;
+using System.Globalization;
+using System.Web.UI;
+using MySqlConnector;
+
+namespace Salary.Common.Context
+{
+	/// <summary>
+	/// 一次访问的上下文: 登录账户与数据库连接.
+	/// </summary>
+	public class Context
+	{
+		private LogonBase _Logon;
+		private ContextDb _db = new ContextDb();
+
+		protected Context(LogonBase logon)
+		{
+			_Logon = logon;
+		}
+
+		public LogonBase Logon
+		{
+			get { return _Logon; }
+		}
+
+		public ContextDb db
+		{
+			get { return _db; }
+		}
+
+		/// <summary>
+		/// 最后一次 ExecuteReader 打开的读取器.
+		/// </summary>
+		public IDataReader Reader
+		{
+			get { return _db.Reader; }
+		}
+
+		public IDbTransaction Transaction
+		{
+			get { return _db.Transaction; }
+		}
+
+		public object ExecuteScalar(string sql)
+		{
+			return _db.ExecuteScalar(sql);
+		}
+
+		public void ExecuteReader(string sql)
+		{
+			_db.ExecuteReader(sql);
+		}
+
+		public void ExecuteNonQuery(string sql)
+		{
+			_db.ExecuteNonQuery(sql);
+		}
+
+		public IDbCommand GetCommand()
+		{
+			return _db.GetCommand();
+		}
+
+		/// <summary>
+		/// 同一登录账户的独立上下文, 有自己的连接.
+		/// </summary>
+		public Context Clone()
+		{
+			return new Context(_Logon);
+		}
+
+		public void Close()
+		{
+			_db.Close();
+		}
+
+		public void BeginTrans()
+		{
+			_db.BeginTrans();
+		}
+
+		public void Commit()
+		{
+			_db.Commit();
+		}
+
+		public void Rollback()
+		{
+			_db.Rollback();
+		}
+	}
+
+	/// <summary>
+	/// 系统自己的上下文, 没有登录账户.
+	/// </summary>
+	public class SystemContext : Context
+	{
+		public SystemContext(object owner) : base(null)
+		{
+		}
+
+		public SystemContext(object owner, bool readOnly) : base(null)
+		{
+		}
+	}
+
+	/// <summary>
+	/// 页面的上下文: 登录账户取自会话的 "Logon".
+	/// </summary>
+	public class WebContext : Context
+	{
+		public const string LogonKey = "Logon";
+
+		public WebContext(Page page) : base((LogonBase)page.Session[LogonKey])
+		{
+		}
+
+		public WebContext(Page page, bool readOnly) : this(page)
+		{
+		}
+	}
+
+	/// <summary>
+	/// 给定登录账户的上下文.
+	/// </summary>
+	public class LogonContext : Context
+	{
+		public LogonContext(LogonBase logon, bool readOnly) : base(logon)
+		{
+		}
+	}
+
+	/// <summary>
+	/// 数据库连接: connectionStrings 的 "Salary" (MariaDB).
+	/// </summary>
+	public class ContextDb
+	{
+		private MySqlConnection _Connection;
+		private MySqlTransaction _Transaction;
+		private IDataReader _Reader;
+
+		public string DbConnectString
+		{
+			get { return ConfigurationManager.ConnectionStrings["Salary"].ConnectionString; }
+		}
+
+		public IDataReader Reader
+		{
+			get { return _Reader; }
+		}
+
+		public IDbTransaction Transaction
+		{
+			get { return _Transaction; }
+		}
+
+		private MySqlConnection Connection
+		{
+			get
+			{
+				if (_Connection == null)
+				{
+					_Connection = new MySqlConnection(DbConnectString);
+					_Connection.Open();
+				}
+				return _Connection;
+			}
+		}
+
+		/// <summary>
+		/// 本连接上的命令; 读取器未关闭时先关闭它, 因为一个连接上同时只能有一个读取器.
+		/// </summary>
+		public IDbCommand GetCommand()
+		{
+			if (_Reader != null && !_Reader.IsClosed)
+				_Reader.Close();
+			MySqlCommand command = Connection.CreateCommand();
+			command.Transaction = _Transaction;
+			return command;
+		}
+
+		private IDbCommand Command(string sql)
+		{
+			IDbCommand command = GetCommand();
+			command.CommandText = sql;
+			return command;
+		}
+
+		public object ExecuteScalar(string sql)
+		{
+			return Command(sql).ExecuteScalar();
+		}
+
+		public void ExecuteReader(string sql)
+		{
+			IDbCommand command = Command(sql);
+			_Reader = command.ExecuteReader();
+		}
+
+		public void ExecuteNonQuery(string sql)
+		{
+			Command(sql).ExecuteNonQuery();
+		}
+
+		public int Fill(IDbCommand command, DataSet dataSet)
+		{
+			return new MySqlDataAdapter((MySqlCommand)command).Fill(dataSet);
+		}
+
+		public int Fill(IDbCommand command, DataSet dataSet, int startRecord, int maxRecords, string srcTable)
+		{
+			return new MySqlDataAdapter((MySqlCommand)command).Fill(dataSet, startRecord, maxRecords, srcTable);
+		}
+
+		public void BeginTrans()
+		{
+			_Transaction = Connection.BeginTransaction();
+		}
+
+		public void Commit()
+		{
+			_Transaction.Commit();
+			_Transaction = null;
+		}
+
+		public void Rollback()
+		{
+			_Transaction.Rollback();
+			_Transaction = null;
+		}
+
+		public void Close()
+		{
+			if (_Reader != null && !_Reader.IsClosed)
+				_Reader.Close();
+			if (_Connection != null)
+				_Connection.Close();
+			_Connection = null;
+		}
+
+		/// <summary>
+		/// 值的 SQL 常量: 文本加引号并把 ' 双写, 数值原样, 布尔 1/0, 日期 'yyyy-MM-dd HH:mm:ss', null 为 null.
+		/// </summary>
+		public string DBString(object value)
+		{
+			if (value == null || value is DBNull)
+				return "null";
+			if (value is bool)
+				return (bool)value ? "1" : "0";
+			if (value is DateTime)
+				return "'" + ((DateTime)value).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture) + "'";
+			if (value is System.Enum)
+				return Convert.ToInt64(value).ToString(CultureInfo.InvariantCulture);
+			if (value is IConvertible && !(value is string) && !(value is char))
+				return Convert.ToString(value, CultureInfo.InvariantCulture);
+			return "'" + value.ToString().Replace("'", "''") + "'";
+		}
+	}
+}
