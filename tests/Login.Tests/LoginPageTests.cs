@@ -41,7 +41,7 @@ namespace Salary.Tests
 		public static HttpClient Client()
 		{
 			return new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer() })
-			{ BaseAddress = new System.Uri("http://127.0.0.1:8080/") };
+			{ BaseAddress = new System.Uri("http://127.0.0.1:8080/Salary/") };
 		}
 
 		[Fact]
