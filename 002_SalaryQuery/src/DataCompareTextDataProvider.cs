@@ -1,9 +1,8 @@
 using System;
-using System.Collections.Specialized;
+using System.Collections.Specialized; using NameValueCollection = System.Collections.Specialized.NameValueCollection;
 using System.Data;
 using System.Text;
 using Fetch.Common;
-using Fetch.DatabaseAccess;
 using Salary.Common.Context;
 using Salary.Common.Time;
 using Salary.DataAccess;
@@ -25,7 +24,7 @@ namespace Salary.Query
 		{
 		}
 
-		public void Init(Salary.DataAccess.TextOutput text, Salary.Common.Context.Context context)
+		public void Init(TextOutput text, Salary.Common.Context.Context context)
 		{
 			_Context=context;
 			// The null test comes after the empty-string test, so a null Parameters value throws a
@@ -74,7 +73,7 @@ namespace Salary.Query
             TimeScope[] splittime = runtimevalue.Time.Split(TimeScope.TimeUnit.Month);
             System.Text.StringBuilder str = new StringBuilder();
             // The logon's real name is added only for scopes above 单位.
-            if (runtimevalue.Scope != null && runtimevalue.Scope.ID > Scope.Scopes.单位)
+            if (runtimevalue.Scope != null && runtimevalue.Scope.ID > 1)
                 str.Append(' ').Append(_Context.Logon.RealName);
             str.Append(' ');
             int yearfrom = runtimevalue.Time.FromDate.Year;

@@ -251,11 +251,11 @@ namespace Salary.Query
         }
         public void DelExtTable(int index)
         {
-            ds.ExtTable.Rows.RemoveAt(index);
+            ds.ExtTable.Rows.Remove(body.GetExtTableRows()[index]);
         }
         public void DelCounter(int index)
         {
-            ds.Counter.Rows.RemoveAt(index);
+            ds.Counter.Rows.Remove(body.GetCounterRows()[index]);
         }
         public void DelExtTable(string extName)
         {

@@ -138,7 +138,7 @@ namespace Salary.Query{
 			StringBuilder sbTimeDesc = new StringBuilder();
 
 			switch(this.reportDefine.TimeStyle){
-				case Salary.Common.Time.TimeScope.TimeUnit.SeveralYears:{
+				case Salary.Common.Time.TimeScope.TimeUnit.Year:{
                     int fromYear = times[0].FromDate.Year;
                     int toYear = times[times.Length - 1].ToDate.Year;
                     sbTimeDesc.Append(fromYear);
@@ -149,7 +149,7 @@ namespace Salary.Query{
                     sbTimeDesc.Append("年度");
 					break;
                 }
-                case Salary.Common.Time.TimeScope.TimeUnit.SeveralQuarter:{
+                case Salary.Common.Time.TimeScope.TimeUnit.Season:{
                     int fromYear = times[0].FromDate.Year;
                     int toYear = times[times.Length - 1].ToDate.Year;
                     int fromQuarter = (times[0].FromDate.Month - 1) / 3 + 1;
@@ -169,7 +169,7 @@ namespace Salary.Query{
                     }
 					break;
 				}
-                case Salary.Common.Time.TimeScope.TimeUnit.SeverlHalfYear:{
+                case Salary.Common.Time.TimeScope.TimeUnit.HalfYear:{
                     int fromYear = times[0].FromDate.Year;
                     int toYear = times[times.Length - 1].ToDate.Year;
                     // Only a scope starting in January counts as the first half, so any other

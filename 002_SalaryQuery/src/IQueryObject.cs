@@ -1,13 +1,10 @@
 using Salary.Common.Enum;
-using Salary.Common.Database;
-using Salary.Common.Operator;
 using Salary.Common.Time;
 using Salary.Common.Context;
 using Salary.Common.Field;
 using Salary.DataConfig;
 using Salary.DataAccess;
 using Salary.Purview;
-using Salary.Common.Exception;
 using Salary.Query.DataAccess;
 namespace Salary.Query
 {

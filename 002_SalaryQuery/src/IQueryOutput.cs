@@ -2,7 +2,6 @@ using System.IO;
 using System.Web;
 using System.Windows.Forms;
 
-using Excel;
 
 using Salary.Common.Context;
 using Salary.Query;

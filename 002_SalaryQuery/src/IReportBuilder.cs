@@ -1,7 +1,6 @@
 using System.Web;
 using System.Windows.Forms;
 
-using Excel;
 
 using Salary.Common.Context;
 using Salary.Query;

@@ -5,7 +5,6 @@ using Salary.Common;
 using Salary.Common.Context;
 using Salary.Common.Etype;
 using Salary.Common.Time;
-using Salary.Common.Security;
 using Salary.Query.DataAccess;
 
 namespace Salary.Query{

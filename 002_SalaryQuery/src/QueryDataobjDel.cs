@@ -12,7 +12,6 @@ using Salary.Purview;
 using Salary.DataAccess;
 
 using Salary.DataConfig.Field;
-using Salary.DataConfig.Rls;
 
 using Salary.Common.DataSqlHelper;
 using Salary.Query.DataAccess;

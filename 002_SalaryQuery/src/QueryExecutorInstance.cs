@@ -17,7 +17,6 @@ using Salary.Purview;
 
 using Salary.DataAccess;
 using Salary.DataConfig.Field;
-using Salary.DataConfig.Rls;
 
 using Salary.Query.DataAccess;
 

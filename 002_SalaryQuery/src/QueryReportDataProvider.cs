@@ -101,7 +101,7 @@ namespace Salary.Query
 					}
 					dataTime.Append("年度");
 					break;
-				case TimeScope.TimeUnit.Quarter:
+				case TimeScope.TimeUnit.Season:
 					fromYearTB=times[0].FromDate.Year;
 					toYearTB=times[times.Length -1].ToDate.Year;
 					// The quarter comes from the start month, for example month 7 gives (7-1)/3+1

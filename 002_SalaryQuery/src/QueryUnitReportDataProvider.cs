@@ -1,5 +1,5 @@
 using System;
-using System.Collections.Specialized;
+using System.Collections.Specialized; using NameValueCollection = System.Collections.Specialized.NameValueCollection;
 using System.Data;
 using System.Collections;
 using System.Text;
@@ -7,13 +7,9 @@ using Salary.DataAccess;
 using Salary.Common;
 using Salary.Common.Context;
 using Salary.Common.Time;
-using Salary.WorkFlow.DataAccess;
 using Salary.Query.DataAccess;
 using Salary.DataConfig;
-using Salary.Definition;
 using Fetch.Common;
-using Fetch.DatabaseAccess;
-using SystemFramework;
 
 namespace Salary.Query
 {

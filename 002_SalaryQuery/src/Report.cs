@@ -4,7 +4,6 @@ using Salary.Common.Context;
 using Salary.DataAccess;
 using Salary.Common.Time;
 using Salary.Query.DataAccess;
-using SystemFramework;
 
 namespace Salary.Query
 {
@@ -28,10 +27,9 @@ namespace Salary.Query
 		private string dataProviderClass;//数据提供者类		
 		private TimeScope.TimeUnit timeStyle; //时间类型
 		/// <summary>
-		/// Starts protected with no manager, so Save and Delete go ahead only while the login name
-		/// equals the empty Manager.
+		/// Starts unprotected with no manager, so a new definition can be saved.
 		/// </summary>
-		private bool  modiProtected=true;//修改保护
+		private bool  modiProtected=false;//修改保护
 		private bool stoped;	//	停止计算
 		private string  manager="";
 		private string scheduler;
@@ -253,15 +251,15 @@ namespace Salary.Query
 			{
 				return this.manager;
 			}
-			// Setting a non-empty Manager turns protection off, and an empty or null one turns it
-			// on, so the two values always stay linked.
+			// Setting a non-empty Manager turns protection on, and an empty or null one turns it
+			// off, so the two values always stay linked.
 			set
 			{
 				this.manager=value;
 				if(manager!="" && manager != null)
-					modiProtected=false;
-				else
 					modiProtected=true;
+				else
+					modiProtected=false;
 			}
 		}
 

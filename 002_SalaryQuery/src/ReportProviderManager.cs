@@ -6,7 +6,6 @@ using Salary.Common.Context;
 using Salary.Query.DataAccess;
 using Salary.DataAccess;
 using Salary.Common.Time;
-using SystemFramework;
 
 namespace Salary.Query
 {

@@ -5,7 +5,6 @@ using Salary.Common;
 using Salary.Common.Context;
 using Salary.Query.DataAccess;
 using Salary.Common.Time;
-using SystemFramework;
 
 namespace Salary.Query
 {

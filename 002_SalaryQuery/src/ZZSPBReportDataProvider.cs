@@ -6,12 +6,9 @@ namespace Salary.Query
 	using System.Collections;
 	using System.Collections.Specialized;
 	using System.Security.Cryptography;
-	using Salary.Query.Exports.Schema;
-	using CSExcelClass;
 	using Salary.DataConfig;
 	using Salary.DataAccess;
 	using Salary.Purview;
-	using Salary.WorkFlow;
 	using Salary.Common.Time;
 	using Salary.Common.Enum;
 	using Salary.Common.Field;
@@ -99,7 +96,7 @@ namespace Salary.Query
             StringBuilder sbuilder = new System.Text.StringBuilder();
             switch (this.reportDefine.TimeStyle)
             {
-                case TimeScope.TimeUnit.year:
+                case TimeScope.TimeUnit.Year:
                     startyear = timeScopes[0].FromDate.Year;
                     endyear = timeScopes[timeScopes.Length - 1].ToDate.Year;
                     sbuilder.Append(startyear);
@@ -110,7 +107,7 @@ namespace Salary.Query
                     }
                     sbuilder.Append("年度");
                     break;
-                case TimeScope.TimeUnit.season:
+                case TimeScope.TimeUnit.Season:
                     string startSemester;
                     string endSemester;
                     startyear = timeScopes[0].FromDate.Year;
@@ -136,7 +133,7 @@ namespace Salary.Query
                         sbuilder.Append("季度");
                     }
                     break;
-                case TimeScope.TimeUnit.halfyear:
+                case TimeScope.TimeUnit.HalfYear:
                     startyear = timeScopes[0].FromDate.Year;
                     endyear = timeScopes[timeScopes.Length - 1].ToDate.Year;
 

@@ -1,24 +1,20 @@
 using System;
 using System.Collections;
-using System.Collections.Specialized;
+using System.Collections.Specialized; using NameValueCollection = System.Collections.Specialized.NameValueCollection;
 using System.Data;
 using System.Text;
 
-using CSExcel;
 
 using Fetch.Common;
 
 using Salary.Common;
 using Salary.Common.Context;
-using Salary.Common.Exception;
 using Salary.Common.Field;
 using Salary.Common.Time;
 
 using Salary.DataAccess;
 using Salary.Common.Enum;
-using Salary.Common.EnumType;
 using Salary.Purview;
-using Salary.Purview.DataAccess;
 
 using Salary.Query.DataAccess;
 

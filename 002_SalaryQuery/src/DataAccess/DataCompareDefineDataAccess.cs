@@ -4,18 +4,11 @@ using System.Data.Sql;
 using System.Data.SqlClient;
 using System.Collections;
 
-using Fetch.Data.DBAccess;
-using Salary.Common.Tree;
-using Salary.Common.Trans;
 using Salary.Common.Time;
 using Salary.Common.Etype;
 using Salary.Common.Field;
 using Salary.Common.Context;
 using Salary.Common.Expression;
-using Salary.Purview.DataAccess;
-using Salary.Purview.Unit;
-using Salary.Salary;
-using Fetch.DataBase;
 
 namespace Salary.Query.DataAccess
 {

@@ -6,7 +6,6 @@ using Salary.Common.Context;
 using Salary.Common.Expression;
 using Salary.Common.Time;
 using Salary.Common.Field;
-using Salary.Common.Enum.SchemedEnum;
 using Salary.Common.Etype;
 using Salary.DataConfig.Field;
 
