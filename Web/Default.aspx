@@ -23,6 +23,7 @@
 <form id="Form1" runat="server">
 	<p>当前用户: <span id="user"><%= Server.HtmlEncode(logon.RealName) %> (<%= Server.HtmlEncode(logon.LoginName) %>)</span>
 	<asp:Button ID="LogoffButton" runat="server" Text="退出登录" OnClick="LogoffButton_Click" /></p>
+	<p><a href="Controls.aspx">控件示例</a></p>
 </form>
 </body>
 </html>

@@ -80,7 +80,7 @@ namespace Fetch.WebControls
             ToolBarSeparation tb = (ToolBarSeparation)Component; 
             // Design time has no request, so a fixed application path is used in place of
             // ApplicationPath.
-            return "<img class='"+tb.CssClass+"' style='"+tb.Style.ToString()+"' src='/Salary.Net"+tb.Src+"'>";
+            return "<img class='"+tb.CssClass+"' style='"+tb.Style.Value+"' src='/Salary.Net"+tb.Src+"'>";
         } 
     }	
 }

@@ -806,6 +806,9 @@ namespace Fetch.WebControls
                 return;
             
             table = new Table();
+            // The rows are rebuilt by every binding, so their state is not kept: Mono would load an
+            // old row's state into the new row at the same position.
+            table.EnableViewState = false;
             this.Controls.Add(table);
             // Descriptors are taken from the first top-level node before any rows are built.
             this.Properties = TypeDescriptor.GetProperties(this.DataSource[0]);

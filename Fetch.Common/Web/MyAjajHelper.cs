@@ -19,7 +19,7 @@ namespace Fetch.Common
 	/// </summary>
 	public class MyAjajHelper
 	{
-		public const string ScriptFile = "/aspnet_client/fetch/myajax.js";
+		private const string ScriptFile = "/aspnet_client/fetch/myajax.js";
 
 		private IMyAjaxCaller caller;
 		private string tempPath;

@@ -64,8 +64,6 @@ namespace Fetch.Common
 		public TreeNode BlankTreeNode(int sort)
 		{
 			TreeNode n = new TreeNode(_KeyField);
-			if (sort < 0 || sort > Count)
-				sort = Count;
 			Insert(sort, n);
 			n.SetContainer(this);
 			return n;
