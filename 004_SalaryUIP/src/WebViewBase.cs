@@ -1,7 +1,7 @@
 namespace Salary.UIP
 {
 	using System;
-	using System.Collections.Specialized;
+	using System.Collections.Specialized; using NameValueCollection = System.Collections.Specialized.NameValueCollection;
 	using System.Web;
 	using System.Web.UI;
 	using System.Web.UI.WebControls;
@@ -13,7 +13,6 @@ namespace Salary.UIP
 	using Salary.Common.Context;
 	using Salary.Common;
 	using Salary.Common.ExecuteInfo;
-	using Salary.Common.GenerateSQL;
 	using Salary.Common.Time;
 	using Salary.DataAccess;
 	/// <summary>
