@@ -170,12 +170,12 @@ namespace Salary.Common.Context
 		}
 
 		/// <summary>
-		/// 本连接上的命令; 读取器未关闭时先关闭它, 因为一个连接上同时只能有一个读取器.
+		/// 本上下文连接上的命令 (事务中的读取器先关闭, 一个连接上同时只能有一个读取器).
 		/// </summary>
 		public IDbCommand GetCommand()
 		{
-			if (_Reader != null && !_Reader.IsClosed)
-				_Reader.Close();
+			if (_Transaction != null)
+				CloseReader();
 			MySqlCommand command = Connection.CreateCommand();
 			command.Transaction = _Transaction;
 			return command;
@@ -188,20 +188,48 @@ namespace Salary.Common.Context
 			return command;
 		}
 
+		/// <summary>
+		/// 事务之外的语句各用连接池里的一个连接, 语句完成 (读取器关闭) 时交还, 不占住连接.
+		/// </summary>
+		private MySqlConnection Open()
+		{
+			MySqlConnection connection = new MySqlConnection(DbConnectString);
+			connection.Open();
+			return connection;
+		}
+
+		private void CloseReader()
+		{
+			if (_Reader != null && !_Reader.IsClosed)
+				_Reader.Close();
+		}
+
 		public object ExecuteScalar(string sql)
 		{
-			return Command(sql).ExecuteScalar();
+			if (_Transaction != null)
+				return Command(sql).ExecuteScalar();
+			using (MySqlConnection connection = Open())
+				return new MySqlCommand(sql, connection).ExecuteScalar();
 		}
 
 		public void ExecuteReader(string sql)
 		{
-			IDbCommand command = Command(sql);
-			_Reader = command.ExecuteReader();
+			CloseReader();
+			if (_Transaction != null)
+				_Reader = Command(sql).ExecuteReader();
+			else
+				_Reader = new MySqlCommand(sql, Open()).ExecuteReader(CommandBehavior.CloseConnection);
 		}
 
 		public void ExecuteNonQuery(string sql)
 		{
-			Command(sql).ExecuteNonQuery();
+			if (_Transaction != null)
+			{
+				Command(sql).ExecuteNonQuery();
+				return;
+			}
+			using (MySqlConnection connection = Open())
+				new MySqlCommand(sql, connection).ExecuteNonQuery();
 		}
 
 		public int Fill(IDbCommand command, DataSet dataSet)
@@ -233,8 +261,7 @@ namespace Salary.Common.Context
 
 		public void Close()
 		{
-			if (_Reader != null && !_Reader.IsClosed)
-				_Reader.Close();
+			CloseReader();
 			if (_Connection != null)
 				_Connection.Close();
 			_Connection = null;
