@@ -8,7 +8,7 @@ namespace Salary.Query.DataAccess
 	/// CompareXmlDefine/Compare(Name, TargetID, Expression, CompareDel, CompareDiff, CompareNew)
 	/// 之下有 CompareEtype(EtypeID, Style) 和 CompareInstance, CompareInstance 之下有 Project(Expression, Title).
 	/// </summary>
-	public class CompareXmlDefine : DataSet
+	public class CompareXmlDefine : XmlDefineDataSet
 	{
 		private CompareDataTable tableCompare;
 		private DataRelation relationInstance;
@@ -36,46 +36,9 @@ namespace Salary.Query.DataAccess
 			relationProject = Nest(instance, project, "CompareInstance_Id");
 		}
 
-		private DataRelation Nest(DataTable parent, DataTable child, string key)
-		{
-			DataColumn pk = parent.Columns[key];
-			if (pk == null)
-			{
-				pk = parent.Columns.Add(key, typeof(int));
-				pk.AutoIncrement = true;
-				pk.ColumnMapping = MappingType.Hidden;
-			}
-			DataColumn fk = child.Columns.Add(key, typeof(int));
-			fk.ColumnMapping = MappingType.Hidden;
-			DataRelation relation = new DataRelation(parent.TableName + "_" + child.TableName, pk, fk);
-			relation.Nested = true;
-			this.Relations.Add(relation);
-			return relation;
-		}
-
 		public CompareDataTable Compare
 		{
 			get { return tableCompare; }
-		}
-
-		private class TypedTable : DataTable
-		{
-			private Type rowType;
-
-			internal TypedTable(string name, Type _rowType) : base(name)
-			{
-				rowType = _rowType;
-			}
-
-			protected override Type GetRowType()
-			{
-				return rowType;
-			}
-
-			protected override DataRow NewRowFromBuilder(DataRowBuilder builder)
-			{
-				return (DataRow)Activator.CreateInstance(rowType, new object[] { builder });
-			}
 		}
 
 		public class CompareDataTable : DataTable

@@ -10,7 +10,7 @@ namespace Salary.Query.DataAccess
 	/// BgnDate, EndDate, ImplementDate, DisableDate), QueryInstance 之下有 QueryItem(Expression, Title, Length, Format).
 	/// 未写出的 Where, Having, Order, ExtTable 为 "", ExtTableDirector 为 last, ExtTableRowCount 为 1.
 	/// </summary>
-	public class QueryXmlDefine : DataSet
+	public class QueryXmlDefine : XmlDefineDataSet
 	{
 		private QueryDataTable tableQuery;
 		private DataRelation relationInstance;
@@ -52,46 +52,9 @@ namespace Salary.Query.DataAccess
 			relationItem = Nest(instance, item, "QueryInstance_Id");
 		}
 
-		private DataRelation Nest(DataTable parent, DataTable child, string key)
-		{
-			DataColumn pk = parent.Columns[key];
-			if (pk == null)
-			{
-				pk = parent.Columns.Add(key, typeof(int));
-				pk.AutoIncrement = true;
-				pk.ColumnMapping = MappingType.Hidden;
-			}
-			DataColumn fk = child.Columns.Add(key, typeof(int));
-			fk.ColumnMapping = MappingType.Hidden;
-			DataRelation relation = new DataRelation(parent.TableName + "_" + child.TableName, pk, fk);
-			relation.Nested = true;
-			this.Relations.Add(relation);
-			return relation;
-		}
-
 		public QueryDataTable Query
 		{
 			get { return tableQuery; }
-		}
-
-		private class TypedTable : DataTable
-		{
-			private Type rowType;
-
-			internal TypedTable(string name, Type _rowType) : base(name)
-			{
-				rowType = _rowType;
-			}
-
-			protected override Type GetRowType()
-			{
-				return rowType;
-			}
-
-			protected override DataRow NewRowFromBuilder(DataRowBuilder builder)
-			{
-				return (DataRow)Activator.CreateInstance(rowType, new object[] { builder });
-			}
 		}
 
 		public class QueryDataTable : DataTable
