@@ -33,9 +33,7 @@ namespace Salary.DataAccess
 
 		protected override Hashtable LoadProxy(string proxyKey, Context context)
 		{
-			if (!Fetch.Common.PowerTools.IsInteger(proxyKey))
-				return new Hashtable();
-			return Load("select sec_id,sec_name from section where dept_id=" + int.Parse(proxyKey) + " and " + _Time.TableVersionString("section", context), context);
+			return Load("select sec_id,sec_name from section where dept_id=" + context.db.DBString(proxyKey) + " and " + _Time.TableVersionString("section", context), context);
 		}
 	}
 

@@ -146,18 +146,18 @@ namespace Salary.DataAccess
 			if (_Scope != null)
 				wb.AddAnd(_Scope.Clause(context));
 			if (_DeptID != 0)
-				wb.AddAnd(DataField.DeptID.FieldName + "=" + _DeptID);
+				wb.AddAnd(DataField.DeptID.FieldName + "=" + context.db.DBString(_DeptID));
 			else if (_DeptIDs.Length > 0)
 			{
 				string[] ids = new string[_DeptIDs.Length];
 				for (int i = 0; i < ids.Length; i++)
-					ids[i] = _DeptIDs[i].ToString();
+					ids[i] = context.db.DBString(_DeptIDs[i]);
 				wb.AddAnd(DataField.DeptID.FieldName + " in (" + string.Join(",", ids) + ")");
 			}
 			if (_SecID != 0)
-				wb.AddAnd("sec_id=" + _SecID);
+				wb.AddAnd("sec_id=" + context.db.DBString(_SecID));
 			if (_EmpID != 0)
-				wb.AddAnd("emp_id=" + _EmpID);
+				wb.AddAnd("emp_id=" + context.db.DBString(_EmpID));
 			return wb.ToString();
 		}
 

@@ -24,8 +24,6 @@ namespace Salary.Query
 		private DataCompareDefine define;
 		private DateTime compareTime1;
 		private DateTime compareTime2;
-		// 工作日期: 两个月的数据都取工作日期在案的版本 (TimeScope 的版本条件), 这里只作记录.
-		private DateTime currentDate;
 		private RuntimeInfo info;
 		private QueryResultCollection results;
 
@@ -34,7 +32,6 @@ namespace Salary.Query
 			this.define = define;
 			this.compareTime1 = new DateTime(compareTime1.Year, compareTime1.Month, 1);
 			this.compareTime2 = new DateTime(compareTime2.Year, compareTime2.Month, 1);
-			this.currentDate = currentDate;
 			this.info = info;
 		}
 

@@ -146,12 +146,12 @@ namespace Salary.Common.Context
 			get { return ConfigurationManager.ConnectionStrings["Salary"].ConnectionString; }
 		}
 
-		public IDataReader Reader
+		internal IDataReader Reader
 		{
 			get { return _Reader; }
 		}
 
-		public IDbTransaction Transaction
+		internal IDbTransaction Transaction
 		{
 			get { return _Transaction; }
 		}
@@ -172,7 +172,7 @@ namespace Salary.Common.Context
 		/// <summary>
 		/// 本上下文连接上的命令 (事务中的读取器先关闭, 一个连接上同时只能有一个读取器).
 		/// </summary>
-		public IDbCommand GetCommand()
+		internal IDbCommand GetCommand()
 		{
 			if (_Transaction != null)
 				CloseReader();
@@ -204,7 +204,7 @@ namespace Salary.Common.Context
 				_Reader.Close();
 		}
 
-		public object ExecuteScalar(string sql)
+		internal object ExecuteScalar(string sql)
 		{
 			if (_Transaction != null)
 				return Command(sql).ExecuteScalar();
@@ -212,16 +212,27 @@ namespace Salary.Common.Context
 				return new MySqlCommand(sql, connection).ExecuteScalar();
 		}
 
-		public void ExecuteReader(string sql)
+		internal void ExecuteReader(string sql)
 		{
 			CloseReader();
 			if (_Transaction != null)
 				_Reader = Command(sql).ExecuteReader();
 			else
-				_Reader = new MySqlCommand(sql, Open()).ExecuteReader(CommandBehavior.CloseConnection);
+			{
+				MySqlConnection connection = Open();
+				try
+				{
+					_Reader = new MySqlCommand(sql, connection).ExecuteReader(CommandBehavior.CloseConnection);
+				}
+				catch
+				{
+					connection.Close();
+					throw;
+				}
+			}
 		}
 
-		public void ExecuteNonQuery(string sql)
+		internal void ExecuteNonQuery(string sql)
 		{
 			if (_Transaction != null)
 			{
@@ -242,24 +253,24 @@ namespace Salary.Common.Context
 			return new MySqlDataAdapter((MySqlCommand)command).Fill(dataSet, startRecord, maxRecords, srcTable);
 		}
 
-		public void BeginTrans()
+		internal void BeginTrans()
 		{
 			_Transaction = Connection.BeginTransaction();
 		}
 
-		public void Commit()
+		internal void Commit()
 		{
 			_Transaction.Commit();
 			_Transaction = null;
 		}
 
-		public void Rollback()
+		internal void Rollback()
 		{
 			_Transaction.Rollback();
 			_Transaction = null;
 		}
 
-		public void Close()
+		internal void Close()
 		{
 			CloseReader();
 			if (_Connection != null)

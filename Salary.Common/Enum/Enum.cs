@@ -83,7 +83,7 @@ namespace Salary.Common.Enum
 		/// </summary>
 		protected virtual Hashtable LoadProxy(string proxyKey, Salary.Common.Context.Context context)
 		{
-			return Load("select item_key,item_name from enumitem where enum_id=" + _EnumID + " and proxy_key=" + context.db.DBString(proxyKey), context);
+			return Load("select item_key,item_name from enumitem where enum_id=" + context.db.DBString(_EnumID) + " and proxy_key=" + context.db.DBString(proxyKey), context);
 		}
 	}
 
@@ -97,11 +97,11 @@ namespace Salary.Common.Enum
 		/// </summary>
 		public static Enum GetEnumByID(int enumId, Salary.Common.Context.Context context)
 		{
-			object proxies = context.ExecuteScalar("select count(*) from enumitem where enum_id=" + enumId + " and proxy_key<>''");
+			object proxies = context.ExecuteScalar("select count(*) from enumitem where enum_id=" + context.db.DBString(enumId) + " and proxy_key<>''");
 			if (Convert.ToInt32(proxies) > 0)
 				return new ProxyEnum(enumId);
 			Enum e = new Enum();
-			e.m_Items = Enum.Load("select item_key,item_name from enumitem where enum_id=" + enumId + " and proxy_key=''", context);
+			e.m_Items = Enum.Load("select item_key,item_name from enumitem where enum_id=" + context.db.DBString(enumId) + " and proxy_key=''", context);
 			if (e.m_Items.Count == 0)
 				return null;
 			return e;

@@ -146,7 +146,7 @@ namespace Salary.Common.Etype
 			context.ExecuteNonQuery("delete from " + owner.TableName + " where " + owner.KeyFieldName + "=" + key);
 			foreach (EtypeSelectItem item in _Items)
 			{
-				context.ExecuteNonQuery("insert into " + owner.TableName + " (" + owner.KeyFieldName + ",etype_id,style) values (" + key + "," + item.Etype.ID + "," + context.db.DBString(item.Style) + ")");
+				context.ExecuteNonQuery("insert into " + owner.TableName + " (" + owner.KeyFieldName + ",etype_id,style) values (" + key + "," + context.db.DBString(item.Etype.ID) + "," + context.db.DBString(item.Style) + ")");
 			}
 		}
 

@@ -16,7 +16,6 @@ namespace Salary.DataConfig.Field
 	{
 		private int _EnumID;
 		private string _EnumField = "";
-		private Salary.Common.Enum.Enum _Enum;
 
 		internal Field(string name, string desc, int enumId, string enumField)
 			: base(name, desc)
@@ -46,7 +45,7 @@ namespace Salary.DataConfig.Field
 		/// </summary>
 		public Salary.Common.Enum.Enum Enum
 		{
-			get { return _Enum; }
+			get { return null; }
 		}
 	}
 
@@ -63,7 +62,7 @@ namespace Salary.DataConfig.Field
 		{
 			int etypeId = etype == null ? 0 : etype.ID;
 			context.ExecuteReader("select fld_desc,enum_id,enum_field from fldConfig where fld_name=" + context.db.DBString(field.FieldName)
-				+ " and etype in (0," + etypeId + ") and fld_inuse='y' and " + time.TableVersionString("fldConfig", context) + " order by etype desc");
+				+ " and etype in (0," + context.db.DBString(etypeId) + ") and fld_inuse='y' and " + time.TableVersionString("fldConfig", context) + " order by etype desc");
 			IDataReader idr = context.Reader;
 			if (!idr.Read())
 			{

@@ -135,7 +135,7 @@ namespace Salary.Query.DataAccess
 			}
 			public string Style
 			{
-				get { return (string)this["Style"]; }
+				get { return this["Style"] as string; }
 			}
 		}
 
@@ -151,7 +151,7 @@ namespace Salary.Query.DataAccess
 			}
 			public string Title
 			{
-				get { return (string)this["Title"]; }
+				get { return this["Title"] as string; }
 			}
 		}
 	}

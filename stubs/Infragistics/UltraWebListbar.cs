@@ -10,23 +10,16 @@ namespace Infragistics.WebUI.UltraWebListbar
 	public class Group
 	{
 		private string _Text;
-		private string _Key;
 		private Items _Items = new Items();
 
 		public Group(string text, string key)
 		{
 			_Text = text;
-			_Key = key;
 		}
 
 		public string Text
 		{
 			get { return _Text; }
-		}
-
-		public string Key
-		{
-			get { return _Key; }
 		}
 
 		public Items Items

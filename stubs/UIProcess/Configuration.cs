@@ -58,12 +58,7 @@ namespace Microsoft.ApplicationBlocks.UIProcess
 
 		public UIPConfigSettings this[string navGraphName]
 		{
-			get
-			{
-				if (_Settings.GetNavigationGraphSettings(navGraphName) == null)
-					throw new ConfigurationErrorsException("导航图" + navGraphName + "不存在。");
-				return _Settings;
-			}
+			get { return _Settings.GetNavigationGraphSettings(navGraphName) == null ? null : _Settings; }
 		}
 	}
 

@@ -16,6 +16,7 @@ namespace jxl.write
 		private HSSFWorkbook book = new HSSFWorkbook();
 		private Stream stream;
 		private FileInfo file;
+		private System.Collections.Generic.List<string> names = new System.Collections.Generic.List<string>();
 
 		internal WritableWorkbook(Stream stream, FileInfo file)
 		{
@@ -24,17 +25,11 @@ namespace jxl.write
 		}
 
 		/// <summary>
-		/// 各工作表的名称，按顺序。
+		/// 各工作表新建时给的名称，按顺序（文件里的名称是Excel允许的写法）。
 		/// </summary>
 		public string[] SheetNames
 		{
-			get
-			{
-				string[] names = new string[book.NumberOfSheets];
-				for (int i = 0; i < names.Length; i++)
-					names[i] = book.GetSheetName(i);
-				return names;
-			}
+			get { return names.ToArray(); }
 		}
 
 		/// <summary>
@@ -44,6 +39,7 @@ namespace jxl.write
 		{
 			ISheet sheet = book.CreateSheet(WorkbookUtil.CreateSafeSheetName(name));
 			book.SetSheetOrder(sheet.SheetName, index);
+			names.Insert(index, name);
 			return new WritableSheet(sheet);
 		}
 
