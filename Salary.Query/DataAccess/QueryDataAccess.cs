@@ -71,20 +71,20 @@ namespace Salary.Query.DataAccess
 
 		public static void Insert(Query query, Context context)
 		{
-			context.ExecuteNonQuery(string.Format("insert into querydefine(query_id,query_name,time_mode,local_define,query_manager,bgn_date,end_date) values({0},{1},{2},{3},{4},{5},{6})",
-				context.db.DBString(query.ID.ToString()),
-				context.db.DBString(query.Name),
-				context.db.DBString((int)query.TimeMode),
-				context.db.DBString(query.LocalDefine),
-				context.db.DBString(query.Manager),
-				context.db.DBString(query.bgn_date),
-				context.db.DBString(query.end_date)));
-			query.ES.SaveToDB(query, context);
+			Write("insert into querydefine(query_id,query_name,time_mode,local_define,query_manager,bgn_date,end_date) values({0},{1},{2},{3},{4},{5},{6})", query, context);
 		}
 
 		public static void Update(Query query, Context context)
 		{
-			context.ExecuteNonQuery(string.Format("update querydefine set query_name={1},time_mode={2},local_define={3},query_manager={4},bgn_date={5},end_date={6} where query_id={0}",
+			Write("update querydefine set query_name={1},time_mode={2},local_define={3},query_manager={4},bgn_date={5},end_date={6} where query_id={0}", query, context);
+		}
+
+		/// <summary>
+		/// 以查询的各列值填入 sql 并执行, 再保存其人员类型选择.
+		/// </summary>
+		private static void Write(string sql, Query query, Context context)
+		{
+			context.ExecuteNonQuery(string.Format(sql,
 				context.db.DBString(query.ID.ToString()),
 				context.db.DBString(query.Name),
 				context.db.DBString((int)query.TimeMode),

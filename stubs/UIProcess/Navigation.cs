@@ -43,14 +43,10 @@ namespace Microsoft.ApplicationBlocks.UIProcess
 
 	public class TaskArgumentsHolder
 	{
-		private Guid _TaskId;
-		private string _NavigationGraph;
 		private object _TaskArguments;
 
 		public TaskArgumentsHolder(Guid taskId, string navigationGraph, object taskArguments)
 		{
-			_TaskId = taskId;
-			_NavigationGraph = navigationGraph;
 			_TaskArguments = taskArguments;
 		}
 
