@@ -57,7 +57,7 @@ namespace Salary.Query{
             }
         }
 		//是否修改保护
-		private bool modiProtected = true;
+		private bool modiProtected = false;
 
         public bool LocalDefine
         {

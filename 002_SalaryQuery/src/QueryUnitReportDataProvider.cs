@@ -110,6 +110,7 @@ namespace Salary.Query
 		/// </summary>
 		public void GetRuntimeParameters(RuntimeInfo info)
 		{
+			runtimeParameters = new NameValueCollection();
 			TimeScope[] scopes = info.Time.Split(reportDefine.TimeStyle);
 
 			StringBuilder time =new StringBuilder();
@@ -134,9 +135,8 @@ namespace Salary.Query
 				int year1 = scopes[0].FromDate.Year;
 				int year2 = scopes[scopes.Length-1].ToDate.Year;
 
-				// Quarter index counts from zero: a scope starting in April gives (4-1)/3 = 1.
-				int season1 = (scopes[0].FromDate.Month-1)/3;
-				int season2 = (scopes[scopes.Length-1].FromDate.Month-1)/3;
+				int season1 = (scopes[0].FromDate.Month-1)/3+1;
+				int season2 = (scopes[scopes.Length-1].FromDate.Month-1)/3+1;
                 
 				time.Append(year1);
 				time.Append("年");
@@ -259,9 +259,7 @@ namespace Salary.Query
 			{
 				object[] row = new object[2];
 				row[0] = runtimeParameters.GetKey(i);
-				// GetValues returns a string array, so the value cell holds every value added
-				// under that key.
-				row[1] = runtimeParameters.GetValues(i);
+				row[1] = runtimeParameters.Get(i);
 				tableEnv.Rows.Add(row);
 			}
 

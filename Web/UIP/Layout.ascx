@@ -9,6 +9,13 @@
 		return page == null || page.IsMastered();
 	}
 
+	// 视图经 Server.Transfer 显示时, 表单仍回发到视图自己的路径和查询串.
+	protected override void OnPreRender(EventArgs e)
+	{
+		base.OnPreRender(e);
+		Page.Form.Action = Request.CurrentExecutionFilePath + "?" + Request.QueryString;
+	}
+
 	protected override void Render(HtmlTextWriter writer)
 	{
 		if (!Mastered())

@@ -35,6 +35,7 @@ namespace Salary.Tests
 			Assert.True(LoginManager.ChangePassword(loggedOn, "newpass"));
 			Assert.False(local.logOn("localuser", "888888").Vertifyed);
 			Assert.True(local.logOn("localuser", "newpass").Vertifyed);
+			Assert.False(LoginManager.login("localuser", "").Vertifyed);
 
 			Assert.Equal("本地用户", local.GetLogon("localuser").RealName);
 			Assert.Contains(local.FindLogon("calus", true), l => l.LoginName == "localuser");
@@ -78,7 +79,7 @@ namespace Salary.Tests
 			Assert.Contains(def.FindLogon("ler", true), l => l.LoginName == "clerk");
 			Assert.False(LoginManager.login("clerk", "").Vertifyed);
 
-			def.RemoveLogon(logon);
+			Assert.True(def.RemoveLogon(logon));
 			Assert.Null(def.GetLogon("clerk"));
 		}
 

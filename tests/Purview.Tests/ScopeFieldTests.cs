@@ -243,6 +243,10 @@ namespace Salary.Tests
 				Assert.Equal("对象权限", found.GetPurviewByName("p1").Name);
 				ObjectPurview[] settings = ObjectPurviewDataAccess.ObjectPurviewSettingsOfScope(o, s, ctx);
 				Assert.Equal(p.ID, settings.Single().GetPurviewByName("p1").ID);
+				// a row keeps its own object, whichever object searches
+				CommonPurviewObject other = new CommonPurviewObject("9299", "测试对象");
+				Assert.Equal("9201", ObjectPurviewDataAccess.SearchByScope(other, s, ctx).Single().IPO.PurviewObjectID);
+				Assert.Null(ObjectPurviewDataAccess.ObjectPurviewSettingsOfScope(other, s, ctx).Single().GetPurviewByName("p1"));
 
 				// the attribute is named by its text; a logon lacking the bit gets the missing purview
 				Assert.Equal(new[] { p.ID }, PurviewManager.HasPurview(o, s, "测试对象", Fx.Ctx("", q.ID)).Select(x => x.ID));

@@ -1,4 +1,5 @@
 using System;
+using System.Data;
 using Salary.Common.Context;
 using Salary.Common.Etype;
 using Salary.Common.Expression;
@@ -57,10 +58,8 @@ namespace Salary.Tests
 			foreign.Save(context);
 			Assert.Equal(Guid.Empty, foreign.ID);
 
-			// A fresh Query starts protected with no manager, so only a read-back one (Manager "" = unprotected) is deleted.
+			// A fresh Query starts unprotected (no manager), so it is deleted at once.
 			query.Delete(context);
-			Assert.NotNull(QueryDataAccess.SearchById(query.ID, context));
-			Remove(query, context);
 			Assert.Null(QueryDataAccess.SearchById(query.ID, context));
 		}
 
@@ -102,7 +101,11 @@ namespace Salary.Tests
 				QueryInstance qi = QueryRunTests.Instance(query, "dept_id", "euc01", "sum(eua01) as 合计");
 				Assert.True(qi.SaveAsNew(context));
 				Assert.Equal("dept_id , euc01", qi.Group.Exp);
-				// Reading items back needs dictionary fields: an expression like sum(...) has no Field.
+				// an aggregate is no dictionary field: it is read back without an enum and the version runs
+				QueryInstance sums = (QueryInstance)qi.Raw(context);
+				Assert.Null(sums.Items[2].Enum);
+				DataTable rows = new QueryExecutorInstance(sums, QueryRunTests.Info(context, "202401", null, null), "t", query.ES).ExecuteSingle(context).DataMatrix;
+				Assert.Equal(600m, rows.Select("dept_id=1 and euc01='02'")[0][2]);
 				qi.Items.RemoveAt(2);
 				Assert.True(qi.SaveAsOld(context));
 				Assert.Equal("", qi.Group.Exp);
@@ -124,6 +127,11 @@ namespace Salary.Tests
 				Assert.Equal("kh_code='1'", again.ExtTableCondition.Exp);
 				Assert.Equal(2, again.Items.Count);
 				Assert.Single(qi.GetSerial(context));
+				Assert.True(again.SaveAsNew(context));
+				QueryInstance copy = (QueryInstance)again.Raw(context);
+				Assert.Equal("top", copy.ExtTableDirector);
+				Assert.Equal(2, copy.ExtTableRowCount);
+				Assert.Equal("kh_code='1'", copy.ExtTableCondition.Exp);
 
 				again.Owner = "other";
 				Assert.False(again.Delete(context));

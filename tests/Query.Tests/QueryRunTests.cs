@@ -207,6 +207,7 @@ namespace Salary.Tests
 <BgnDate>2000-01-01</BgnDate><EndDate>9999-12-31</EndDate><ImplementDate>2000-01-01</ImplementDate><DisableDate>9999-12-31</DisableDate>
 <QueryItem><Expression>emp_id</Expression><Title>人员ID</Title><Length>8</Length></QueryItem>
 <QueryItem><Expression>euc01</Expression><Title>职务</Title><Length>x</Length></QueryItem>
+<QueryItem><Expression>sum(eua01) as total</Expression><Title>合计</Title><Length>8</Length></QueryItem>
 </QueryInstance></Query></QueryXmlDefine>");
 			Query.Query query = new Query.Query();
 			XmlQueryDataAccess.GetQuery(query, doc.DocumentElement, context);
@@ -224,6 +225,7 @@ namespace Salary.Tests
 			Assert.Single(results);
 			DataTable rows = results[0].DataMatrix;
 			Assert.Equal(new object[] { 101, 102 }, new object[] { rows.Rows[0][0], rows.Rows[1][0] });
+			Assert.Equal(600m, rows.Rows[1][2]);
 		}
 
 		[Fact]

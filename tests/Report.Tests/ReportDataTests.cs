@@ -98,17 +98,21 @@ namespace Salary.Tests
 			Assert.Equal("1,3", p.RuntimeParameters[" 单位"]);
 			Assert.Null(p.RuntimeParameters["单位"]);
 
-			// 审批表和采集表各有自己的标签代码
+			// 审批表、采集表和多查询报表各有自己的标签代码
 			IReportDataProvider z = Provider(ZzspbReport);
 			IReportDataProvider g = Provider(GrxxcjbReport);
+			IReportDataProvider u = Provider(UnitReport);
 			for (int i = 0; i < units.Length; i++)
 			{
 				z.ReportDefine.TimeStyle = units[i];
 				g.ReportDefine.TimeStyle = units[i];
+				u.ReportDefine.TimeStyle = units[i];
 				z.GetRuntimeParameters(Info("201001", "201105", null));
 				g.GetRuntimeParameters(Info("201001", "201105", null));
+				u.GetRuntimeParameters(Info("201001", "201105", null));
 				Assert.Equal(expected[i], z.RuntimeParameters["数据时间"]);
 				Assert.Equal(expected[i], g.RuntimeParameters["数据时间"]);
+				Assert.Equal(expected[i], u.RuntimeParameters["报表时间"]);
 			}
 		}
 
@@ -138,7 +142,7 @@ namespace Salary.Tests
 			Assert.Equal(new object[] { 201, 1300m, 1350m }, rows[0].ItemArray);
 			// 203 六月才来, 五月为 0
 			Assert.Equal(new object[] { 203, 0m, 1050m }, rows[1].ItemArray);
-			Assert.NotNull(ds.Tables["系统参数"]);
+			Assert.Equal("2010年5月-6月", Value(ds.Tables["系统参数"], "报表时间"));
 
 			// 一个月时结果原样返回
 			Assert.Equal(2, Provider(UnitReport).GetData(Info("201006", "201006", null)).Tables["Result"].Columns.Count - 1);

@@ -59,6 +59,13 @@ namespace Salary.Tests
 				return Html;
 			}
 
+			/// <summary>Posts the current page's form to its action, resolved as a browser resolves it.</summary>
+			public string PostBack(params string[] pairs)
+			{
+				string action = WebUtility.HtmlDecode(Regex.Match(Html, "<form[^>]* action=\"([^\"]*)\"").Groups[1].Value);
+				return Post(new Uri(new Uri(Client.BaseAddress, Url.Substring(1)), action).AbsoluteUri, pairs);
+			}
+
 			public string Field(string name)
 			{
 				Match m = Regex.Match(Regex.Match(Html, "<input[^>]* name=\"" + name + "\"[^>]*>").Value, "value=\"([^\"]*)\"");
@@ -211,10 +218,9 @@ namespace Salary.Tests
 		[Fact]
 		public void TaskSuspendedAtSilentViewResumesByTransferAndOtherSessionResumesActiveTask()
 		{
-			string id;
 			using (Web web = new Web())
 			{
-				id = web.Start("");
+				string id = web.Start("");
 				web.RunToResult(id, "202401");
 				web.Listbar(id, "TaskController.suspend");
 				Assert.Equal(3, Convert.ToInt32(Row(id, "task_state")));
@@ -222,12 +228,16 @@ namespace Salary.Tests
 				Assert.Equal("/UIP/Task.aspx?taskid=" + id, web.Url);
 				Assert.Contains("查询结果", web.Html);
 				Assert.Contains("FileDownload.aspx?key=", web.Html);
-			}
-			using (Web other = new Web())
-			{
-				other.Get("UIP/ExampleRun.aspx?uip_taskid=" + id);
-				Assert.Contains("查询结果", other.Html);
-				Assert.Equal(1, Convert.ToInt32(Row(id, "task_state")));
+				using (Web other = new Web())
+				{
+					other.Get("UIP/ExampleRun.aspx?uip_taskid=" + id);
+					Assert.Contains("查询结果", other.Html);
+					Assert.Equal(1, Convert.ToInt32(Row(id, "task_state")));
+				}
+				// the resumed view's own buttons post back to it
+				web.PostBack("Keep", "结束并留在本页");
+				Assert.Equal("/UIP/ExampleResult.aspx?uip_taskid=" + id, web.Url);
+				Assert.Contains("任务已结束。", web.Html);
 			}
 		}
 

@@ -150,6 +150,11 @@ namespace Salary.Query.DataAccess
 					for(int i=0;i<es.AllEtypes.Count;i++)//遍历查询所关联的所有的人员类型
 					{
 						Salary.DataConfig.Field.Field temp_uf = FieldDictionary.GetField(df,es.AllEtypes[i],new TimeScope(subContext),subContext);
+						if(temp_uf==null)// not a field of fldConfig (an aggregate, say): nothing to decode
+						{
+							LDenum = null;
+							break;
+						}
 						if(LDenum!=null)
 							LDenum.Add(es.AllEtypes[i].ID,new ItemEnumBag(temp_uf));
 
@@ -168,8 +173,11 @@ namespace Salary.Query.DataAccess
 					}
 
 
-					item.EnumID = uf.EnumID;
-					item.EnumField = uf.EnumField;
+					if(uf!=null)
+					{
+						item.EnumID = uf.EnumID;
+						item.EnumField = uf.EnumField;
+					}
 					item.EtypeReplatedFields = LDenum;
 					if(item.EnumID>0 && item.Enum==null)
 						item.Enum = Salary.Common.Enum.EnumDataAccess.GetEnumByID(item.EnumID,subContext);
@@ -383,7 +391,7 @@ namespace Salary.Query.DataAccess
 				context.db.DBString(qi.Having.ToSql(context)),
 				context.db.DBString(order),
 				context.db.DBString(qi.Owner),
-				context.db.DBString(qi.ExtTable),
+				context.db.DBString(ExtTableString(qi)),
 				context.db.DBString(qi.Bgn_Date),
 				context.db.DBString(qi.End_Date),
 				context.db.DBString(qi.Implement_Date),
@@ -392,6 +400,21 @@ namespace Salary.Query.DataAccess
 
 			InsertItems(qi,context);
 			return true;
+		}
+
+		private static string ExtTableString(QueryInstance qi)
+		{
+			String extTableString = "";
+			// This builds the "$ext$"-joined layout that LoadMainFromReader splits. When there is
+			// no external table, an empty string is stored.
+			if(qi.ExtTable!=null&&qi.ExtTable!="")
+			{
+				extTableString+=qi.ExtTable;
+				extTableString+="$ext$"+qi.ExtTableDirector;
+				extTableString+="$ext$"+qi.ExtTableRowCount.ToString();
+				extTableString+="$ext$"+qi.ExtTableCondition.Exp;
+			}
+			return extTableString;
 		}
 
 		/// <summary>
@@ -411,17 +434,6 @@ namespace Salary.Query.DataAccess
 				qi.Order = "";
 			String order = qi.Order;
 
-			String extTableString = "";
-			// This builds the "$ext$"-joined layout that LoadMainFromReader splits. When there is
-			// no external table, an empty string is stored.
-			if(qi.ExtTable!=null&&qi.ExtTable!="")
-			{
-				extTableString+=qi.ExtTable;
-				extTableString+="$ext$"+qi.ExtTableDirector;
-				extTableString+="$ext$"+qi.ExtTableRowCount.ToString();
-				extTableString+="$ext$"+qi.ExtTableCondition.Exp;
-			}
-
 			context.ExecuteNonQuery(string.Format("update queryinstance set query_id={0},query_where={1},query_where_name={2},query_group={3},query_having={4},query_order={5},ext_table={6},bgn_date={7},end_date={8},implement_date={9},disable_date={10} where queryinstance_id={11}",
 				context.db.DBString(qi.QueryID.ToString()),
 				context.db.DBString(qi.Where.ToSql(context)),
@@ -429,7 +441,7 @@ namespace Salary.Query.DataAccess
 				"null",
 				context.db.DBString(qi.Having.ToSql(context)),
 				context.db.DBString(order),
-				context.db.DBString(extTableString),
+				context.db.DBString(ExtTableString(qi)),
 				context.db.DBString(qi.Bgn_Date),
 				context.db.DBString(qi.End_Date),
 				context.db.DBString(qi.Implement_Date),

@@ -112,8 +112,11 @@ namespace Salary.Query.DataAccess
                         // The field lookup uses the first selected etype, so the query needs at
                         // least one etype row.
                         Salary.DataConfig.Field.Field field=FieldDictionary.GetField( df, query.ES.AllEtypes[0], new Salary.Common.Time.TimeScope( newContext ), newContext );
-                        myitem.EnumID=field.EnumID;
-                        myitem.EnumField=field.EnumField;
+                        if (field!=null)
+                        {
+                            myitem.EnumID=field.EnumID;
+                            myitem.EnumField=field.EnumField;
+                        }
                         if (myitem.EnumID > 0 && myitem.Enum == null ) 
                             myitem.Enum = EnumDataAccess.GetEnumByID(myitem.EnumID,newContext);
                         // An EnumID of -1 means a department enum built for the current time

@@ -155,8 +155,7 @@ namespace Salary.Login
 		public bool RemoveLogon(Logon logon)
 		{
 			Salary.Common.Context.SystemContext context=new Salary.Common.Context.SystemContext(null,false);
-			LogonDataAccess.Delete(logon,context);
-			return false;
+			return LogonDataAccess.Delete(logon,context);
 		}
 
 		/// <summary>

@@ -218,6 +218,8 @@ namespace Salary.Login
 					byte[] pwdEnc=info[0] as byte[];
 					byte[] bytVect=info[1] as byte[];
 					logon=info[2] as Logon;
+					if (logon!=null)
+						logon.Vertifyed=false;
 
 					if (pwd!="" && pwd !=null)
 					{

@@ -108,7 +108,7 @@ namespace Salary.Purview
 
 		public IPurviewObject CreatePurviewObject(object id)
 		{
-			return new CommonPurviewObject(key,name);
+			return new CommonPurviewObject(System.Convert.ToString(id),name);
 		}
 
 		#endregion
