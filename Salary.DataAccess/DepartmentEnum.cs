@@ -33,7 +33,7 @@ namespace Salary.DataAccess
 
 		protected override Hashtable LoadProxy(string proxyKey, Context context)
 		{
-			return Load("select sec_id,sec_name from section where dept_id=" + context.db.DBString(proxyKey) + " and " + _Time.TableVersionString("section", context), context);
+			return Load("select sec_id,sec_name from section where dept_id=@0 and " + _Time.TableVersionString("section", context), context, proxyKey);
 		}
 	}
 

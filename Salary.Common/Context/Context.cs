@@ -43,19 +43,22 @@ namespace Salary.Common.Context
 			get { return _db.Transaction; }
 		}
 
-		public object ExecuteScalar(string sql)
+		/// <summary>
+		/// 执行 sql; values 依次为其参数 @0, @1, ...
+		/// </summary>
+		public object ExecuteScalar(string sql, params object[] values)
 		{
-			return _db.ExecuteScalar(sql);
+			return _db.ExecuteScalar(sql, values);
 		}
 
-		public void ExecuteReader(string sql)
+		public void ExecuteReader(string sql, params object[] values)
 		{
-			_db.ExecuteReader(sql);
+			_db.ExecuteReader(sql, values);
 		}
 
-		public void ExecuteNonQuery(string sql)
+		public void ExecuteNonQuery(string sql, params object[] values)
 		{
-			_db.ExecuteNonQuery(sql);
+			_db.ExecuteNonQuery(sql, values);
 		}
 
 		public IDbCommand GetCommand()
@@ -181,10 +184,15 @@ namespace Salary.Common.Context
 			return command;
 		}
 
-		private IDbCommand Command(string sql)
+		/// <summary>
+		/// sql 的命令, values 依次为参数 @0, @1, ...: 在 connection 上, 没有时在本上下文 (事务) 的连接上.
+		/// </summary>
+		private MySqlCommand Command(string sql, object[] values, MySqlConnection connection = null)
 		{
-			IDbCommand command = GetCommand();
+			MySqlCommand command = connection == null ? (MySqlCommand)GetCommand() : connection.CreateCommand();
 			command.CommandText = sql;
+			for (int i = 0; i < values.Length; i++)
+				command.Parameters.AddWithValue("@" + i, values[i]);
 			return command;
 		}
 
@@ -204,25 +212,25 @@ namespace Salary.Common.Context
 				_Reader.Close();
 		}
 
-		internal object ExecuteScalar(string sql)
+		internal object ExecuteScalar(string sql, object[] values)
 		{
 			if (_Transaction != null)
-				return Command(sql).ExecuteScalar();
+				return Command(sql, values).ExecuteScalar();
 			using (MySqlConnection connection = Open())
-				return new MySqlCommand(sql, connection).ExecuteScalar();
+				return Command(sql, values, connection).ExecuteScalar();
 		}
 
-		internal void ExecuteReader(string sql)
+		internal void ExecuteReader(string sql, object[] values)
 		{
 			CloseReader();
 			if (_Transaction != null)
-				_Reader = Command(sql).ExecuteReader();
+				_Reader = Command(sql, values).ExecuteReader();
 			else
 			{
 				MySqlConnection connection = Open();
 				try
 				{
-					_Reader = new MySqlCommand(sql, connection).ExecuteReader(CommandBehavior.CloseConnection);
+					_Reader = Command(sql, values, connection).ExecuteReader(CommandBehavior.CloseConnection);
 				}
 				catch
 				{
@@ -232,15 +240,15 @@ namespace Salary.Common.Context
 			}
 		}
 
-		internal void ExecuteNonQuery(string sql)
+		internal void ExecuteNonQuery(string sql, object[] values)
 		{
 			if (_Transaction != null)
 			{
-				Command(sql).ExecuteNonQuery();
+				Command(sql, values).ExecuteNonQuery();
 				return;
 			}
 			using (MySqlConnection connection = Open())
-				new MySqlCommand(sql, connection).ExecuteNonQuery();
+				Command(sql, values, connection).ExecuteNonQuery();
 		}
 
 		public int Fill(IDbCommand command, DataSet dataSet)

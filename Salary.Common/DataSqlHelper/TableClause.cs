@@ -51,7 +51,7 @@ namespace Salary.Common.DataSqlHelper
 				string table = FixTable(name);
 				if (table == null)
 				{
-					object obj = context.ExecuteScalar("select fld_table from fldConfig where fld_name=" + context.db.DBString(name) + " and fld_table is not null and fld_table<>''");
+					object obj = context.ExecuteScalar("select fld_table from fldConfig where fld_name=@0 and fld_table is not null and fld_table<>''", name);
 					if (obj == null || obj is DBNull)
 						continue;
 					table = ((string)obj).Trim();

@@ -27,12 +27,12 @@ namespace Salary.Common.Enum
 		}
 
 		/// <summary>
-		/// 读入 sql 的结果: 第 0 列为代码, 第 1 列为名称.
+		/// 读入 sql (参数 @0, @1, ... 依次为 values) 的结果: 第 0 列为代码, 第 1 列为名称.
 		/// </summary>
-		protected internal static Hashtable Load(string sql, Salary.Common.Context.Context context)
+		protected internal static Hashtable Load(string sql, Salary.Common.Context.Context context, params object[] values)
 		{
 			Hashtable items = new Hashtable();
-			context.ExecuteReader(sql);
+			context.ExecuteReader(sql, values);
 			IDataReader idr = context.Reader;
 			while (idr.Read())
 				items[Convert.ToString(idr.GetValue(0)).Trim()] = idr.IsDBNull(1) ? "" : idr.GetString(1);
@@ -83,7 +83,7 @@ namespace Salary.Common.Enum
 		/// </summary>
 		protected virtual Hashtable LoadProxy(string proxyKey, Salary.Common.Context.Context context)
 		{
-			return Load("select item_key,item_name from enumitem where enum_id=" + context.db.DBString(_EnumID) + " and proxy_key=" + context.db.DBString(proxyKey), context);
+			return Load("select item_key,item_name from enumitem where enum_id=@0 and proxy_key=@1", context, _EnumID, proxyKey);
 		}
 	}
 
@@ -97,11 +97,11 @@ namespace Salary.Common.Enum
 		/// </summary>
 		public static Enum GetEnumByID(int enumId, Salary.Common.Context.Context context)
 		{
-			object proxies = context.ExecuteScalar("select count(*) from enumitem where enum_id=" + context.db.DBString(enumId) + " and proxy_key<>''");
+			object proxies = context.ExecuteScalar("select count(*) from enumitem where enum_id=@0 and proxy_key<>''", enumId);
 			if (Convert.ToInt32(proxies) > 0)
 				return new ProxyEnum(enumId);
 			Enum e = new Enum();
-			e.m_Items = Enum.Load("select item_key,item_name from enumitem where enum_id=" + context.db.DBString(enumId) + " and proxy_key=''", context);
+			e.m_Items = Enum.Load("select item_key,item_name from enumitem where enum_id=@0 and proxy_key=''", context, enumId);
 			if (e.m_Items.Count == 0)
 				return null;
 			return e;

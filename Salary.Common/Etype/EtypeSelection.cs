@@ -64,7 +64,7 @@ namespace Salary.Common.Etype
 		/// </summary>
 		public EtypeSelection(IEtypeObject owner, Salary.Common.Context.Context context)
 		{
-			context.ExecuteReader("select etype_id,style from " + owner.TableName + " where " + owner.KeyFieldName + "=" + context.db.DBString(owner.KeyValue) + " order by 1");
+			context.ExecuteReader("select etype_id,style from " + owner.TableName + " where " + owner.KeyFieldName + "=@0 order by 1", owner.KeyValue);
 			while (context.Reader.Read())
 			{
 				EtypeSelectItem item = new EtypeSelectItem();
@@ -142,11 +142,10 @@ namespace Salary.Common.Etype
 		/// </summary>
 		public void SaveToDB(IEtypeObject owner, Salary.Common.Context.Context context)
 		{
-			string key = context.db.DBString(owner.KeyValue);
-			context.ExecuteNonQuery("delete from " + owner.TableName + " where " + owner.KeyFieldName + "=" + key);
+			context.ExecuteNonQuery("delete from " + owner.TableName + " where " + owner.KeyFieldName + "=@0", owner.KeyValue);
 			foreach (EtypeSelectItem item in _Items)
 			{
-				context.ExecuteNonQuery("insert into " + owner.TableName + " (" + owner.KeyFieldName + ",etype_id,style) values (" + key + "," + context.db.DBString(item.Etype.ID) + "," + context.db.DBString(item.Style) + ")");
+				context.ExecuteNonQuery("insert into " + owner.TableName + " (" + owner.KeyFieldName + ",etype_id,style) values (@0,@1,@2)", owner.KeyValue, item.Etype.ID, item.Style);
 			}
 		}
 

@@ -61,8 +61,8 @@ namespace Salary.DataConfig.Field
 		public static Field GetField(DataField field, EtypeData etype, TimeScope time, Context context)
 		{
 			int etypeId = etype == null ? 0 : etype.ID;
-			context.ExecuteReader("select fld_desc,enum_id,enum_field from fldConfig where fld_name=" + context.db.DBString(field.FieldName)
-				+ " and etype in (0," + context.db.DBString(etypeId) + ") and fld_inuse='y' and " + time.TableVersionString("fldConfig", context) + " order by etype desc");
+			context.ExecuteReader("select fld_desc,enum_id,enum_field from fldConfig where fld_name=@0 and etype in (0,@1) and fld_inuse='y' and "
+				+ time.TableVersionString("fldConfig", context) + " order by etype desc", field.FieldName, etypeId);
 			IDataReader idr = context.Reader;
 			if (!idr.Read())
 			{
@@ -88,8 +88,8 @@ namespace Salary.DataConfig.Field
 		public ExtTable(string name, Context context)
 		{
 			_TableName = "Ext_" + name;
-			context.ExecuteReader("select distinct fld_name,fld_desc,enum_id,enum_field from fldConfig where fld_table=" + context.db.DBString(_TableName)
-				+ " and fld_inuse='y' and " + new TimeScope(context).TableVersionString("fldConfig", context) + " order by fld_name");
+			context.ExecuteReader("select distinct fld_name,fld_desc,enum_id,enum_field from fldConfig where fld_table=@0 and fld_inuse='y' and "
+				+ new TimeScope(context).TableVersionString("fldConfig", context) + " order by fld_name", _TableName);
 			IDataReader idr = context.Reader;
 			while (idr.Read())
 				_Fields.Add(new ExtField(idr.GetString(0), idr.IsDBNull(1) ? "" : idr.GetString(1),

@@ -17,7 +17,7 @@ namespace Salary.Query.DataAccess
 		/// </summary>
 		public static Query SearchById(Guid id, Context context)
 		{
-			context.ExecuteReader("select query_id,query_name,time_mode,local_define,query_manager,bgn_date,end_date from querydefine where query_id=" + context.db.DBString(id.ToString()));
+			context.ExecuteReader("select query_id,query_name,time_mode,local_define,query_manager,bgn_date,end_date from querydefine where query_id=@0", id.ToString());
 			IDataReader idr = context.Reader;
 			if (!idr.Read())
 			{
@@ -38,7 +38,7 @@ namespace Salary.Query.DataAccess
 			idr.Close();
 
 			ArrayList alias = new ArrayList();
-			context.ExecuteReader("select query_alias from queryalias where query_id=" + context.db.DBString(id.ToString()) + " order by query_alias");
+			context.ExecuteReader("select query_alias from queryalias where query_id=@0 order by query_alias", id.ToString());
 			while (context.Reader.Read())
 				alias.Add(context.Reader.GetString(0));
 			context.Reader.Close();
@@ -54,7 +54,7 @@ namespace Salary.Query.DataAccess
 		public static QueryList SearchQueryByAlias(string alias, Context context)
 		{
 			ArrayList ids = new ArrayList();
-			context.ExecuteReader("select query_id from queryalias where query_alias=" + context.db.DBString(alias));
+			context.ExecuteReader("select query_id from queryalias where query_alias=@0", alias);
 			while (context.Reader.Read())
 				ids.Add(new Guid(context.Reader.GetString(0)));
 			context.Reader.Close();
@@ -71,27 +71,20 @@ namespace Salary.Query.DataAccess
 
 		public static void Insert(Query query, Context context)
 		{
-			Write("insert into querydefine(query_id,query_name,time_mode,local_define,query_manager,bgn_date,end_date) values({0},{1},{2},{3},{4},{5},{6})", query, context);
+			Write("insert into querydefine(query_id,query_name,time_mode,local_define,query_manager,bgn_date,end_date) values(@0,@1,@2,@3,@4,@5,@6)", query, context);
 		}
 
 		public static void Update(Query query, Context context)
 		{
-			Write("update querydefine set query_name={1},time_mode={2},local_define={3},query_manager={4},bgn_date={5},end_date={6} where query_id={0}", query, context);
+			Write("update querydefine set query_name=@1,time_mode=@2,local_define=@3,query_manager=@4,bgn_date=@5,end_date=@6 where query_id=@0", query, context);
 		}
 
 		/// <summary>
-		/// 以查询的各列值填入 sql 并执行, 再保存其人员类型选择.
+		/// 以查询的各列值为 sql 的参数 @0 到 @6 执行, 再保存其人员类型选择.
 		/// </summary>
 		private static void Write(string sql, Query query, Context context)
 		{
-			context.ExecuteNonQuery(string.Format(sql,
-				context.db.DBString(query.ID.ToString()),
-				context.db.DBString(query.Name),
-				context.db.DBString((int)query.TimeMode),
-				context.db.DBString(query.LocalDefine),
-				context.db.DBString(query.Manager),
-				context.db.DBString(query.bgn_date),
-				context.db.DBString(query.end_date)));
+			context.ExecuteNonQuery(sql, query.ID.ToString(), query.Name, (int)query.TimeMode, query.LocalDefine, query.Manager, query.bgn_date, query.end_date);
 			query.ES.SaveToDB(query, context);
 		}
 
@@ -100,23 +93,23 @@ namespace Salary.Query.DataAccess
 		/// </summary>
 		public static void Delete(Query query, Context context)
 		{
-			string id = context.db.DBString(query.ID.ToString());
-			context.ExecuteNonQuery("delete from queryitem where queryinstance_id in (select queryinstance_id from queryinstance where query_id=" + id + ")");
-			context.ExecuteNonQuery("delete from queryinstance where query_id=" + id);
-			context.ExecuteNonQuery("delete from " + query.TableName + " where " + query.KeyFieldName + "=" + id);
-			context.ExecuteNonQuery("delete from queryalias where query_id=" + id);
-			context.ExecuteNonQuery("delete from querydefine where query_id=" + id);
+			string id = query.ID.ToString();
+			context.ExecuteNonQuery("delete from queryitem where queryinstance_id in (select queryinstance_id from queryinstance where query_id=@0)", id);
+			context.ExecuteNonQuery("delete from queryinstance where query_id=@0", id);
+			context.ExecuteNonQuery("delete from " + query.TableName + " where " + query.KeyFieldName + "=@0", id);
+			context.ExecuteNonQuery("delete from queryalias where query_id=@0", id);
+			context.ExecuteNonQuery("delete from querydefine where query_id=@0", id);
 		}
 
 		public static void ClearQueryAliasByQuery(Query query, Context context)
 		{
-			context.ExecuteNonQuery("delete from queryalias where query_id=" + context.db.DBString(query.ID.ToString()));
+			context.ExecuteNonQuery("delete from queryalias where query_id=@0", query.ID.ToString());
 		}
 
 		public static void SaveQueryAliasToDB(Query query, Context context)
 		{
 			foreach (string alias in query.QueryAlias)
-				context.ExecuteNonQuery("insert into queryalias(query_id,query_alias) values(" + context.db.DBString(query.ID.ToString()) + "," + context.db.DBString(alias) + ")");
+				context.ExecuteNonQuery("insert into queryalias(query_id,query_alias) values(@0,@1)", query.ID.ToString(), alias);
 		}
 	}
 }
