@@ -5,10 +5,5 @@ namespace Fetch.Common
 	/// </summary>
 	public interface ICanDisableControl
 	{
-		bool Disabled
-		{
-			get;
-			set;
-		}
 	}
 }

@@ -9,19 +9,6 @@ namespace Fetch.Common
 	public interface IMyAjaxCaller
 	{
 		/// <summary>
-		/// Ajax调用者的名称
-		/// </summary>
-		string CallerName
-		{
-			get;
-		}
-
-		/// <summary>
-		/// 下载文件的URL
-		/// </summary>
-		string FileDownloadUrl(string srcfile, string fname);
-
-		/// <summary>
 		/// 输出返回给客户端的XML
 		/// </summary>
 		void Write(string xml);

@@ -33,12 +33,7 @@ namespace Microsoft.ApplicationBlocks.UIProcess
 			get
 			{
 				if (_Config == null)
-				{
-					UIPConfigSettings settings = (UIPConfigSettings)ConfigurationManager.GetSection("uipConfiguration");
-					if (settings == null)
-						throw new ConfigurationErrorsException("缺少配置节 uipConfiguration。");
-					_Config = new UIPConfigSettingsCollection(settings);
-				}
+					_Config = new UIPConfigSettingsCollection((UIPConfigSettings)ConfigurationManager.GetSection("uipConfiguration"));
 				return _Config;
 			}
 		}
@@ -88,12 +83,12 @@ namespace Microsoft.ApplicationBlocks.UIProcess
 
 		public NavigationGraphSettings GetNavigationGraphSettings(string navGraphName)
 		{
-			return navGraphName == null ? null : (NavigationGraphSettings)_Graphs[navGraphName];
+			return (NavigationGraphSettings)_Graphs[navGraphName];
 		}
 
 		public ViewSettings GetViewSettingsFromName(string viewName)
 		{
-			return viewName == null ? null : (ViewSettings)_Views[viewName];
+			return (ViewSettings)_Views[viewName];
 		}
 
 		/// <summary>
@@ -115,10 +110,7 @@ namespace Microsoft.ApplicationBlocks.UIProcess
 		/// </summary>
 		internal XmlNode GetObjectType(string kind, string name)
 		{
-			XmlNode node = (XmlNode)_Types[kind + ":" + name];
-			if (node == null)
-				throw new ConfigurationErrorsException("uipConfiguration/objectTypes 中没有 " + kind + " " + name + "。");
-			return node;
+			return (XmlNode)_Types[kind + ":" + name];
 		}
 
 		internal static string Attr(XmlNode node, string name)
@@ -175,7 +167,7 @@ namespace Microsoft.ApplicationBlocks.UIProcess
 
 		public NodeSettings this[string nodeName]
 		{
-			get { return nodeName == null ? null : (NodeSettings)_Nodes[nodeName]; }
+			get { return (NodeSettings)_Nodes[nodeName]; }
 		}
 
 		private Type GetType(string kind)
@@ -254,7 +246,7 @@ namespace Microsoft.ApplicationBlocks.UIProcess
 
 		public NavigateToSettings this[string navigateValue]
 		{
-			get { return navigateValue == null ? null : (NavigateToSettings)_NavigateTo[navigateValue]; }
+			get { return (NavigateToSettings)_NavigateTo[navigateValue]; }
 		}
 	}
 

@@ -19,26 +19,14 @@ namespace Microsoft.ApplicationBlocks.UIProcess
 
 	public interface IView
 	{
-		ControllerBase Controller { get; }
-		Guid TaskId { get; }
-		string ViewName { get; }
 		Navigator Navigator { get; }
-		void Enable(bool enabled);
-		void Initialize(TaskArgumentsHolder args, ViewSettings settings);
 	}
 
 	public interface IViewManager
 	{
 		void ActivateNode(string previousNode, string node, Navigator navigator);
 		void ActivateNode(string previousNode, string node, Navigator navigator, TaskArgumentsHolder args);
-		void StoreProperty(Guid taskId, string name, object value);
-		bool IsRequestCurrentView(IView view, string stateViewName);
-		string GetViewNameForCurrentRequest(IView currentNode);
-		Guid[] GetCurrentTasks();
-		IView GetActiveView();
-		int GetActiveNodeCount();
 		string GetCommandUri(string previousNode, string node, Navigator navigator);
-		string GetCommandUri(string previousNode, string node, Navigator navigator, TaskArgumentsHolder args);
 	}
 
 	public class TaskArgumentsHolder
@@ -167,12 +155,8 @@ namespace Microsoft.ApplicationBlocks.UIProcess
 		/// </summary>
 		internal string MoveTo(string navigateValue)
 		{
-			NodeSettings node = Settings[_State.CurrentNode];
-			NavigateToSettings to = node == null ? null : node[navigateValue];
-			if (to == null)
-				throw new InvalidOperationException("节点" + _State.CurrentNode + "没有导航值" + navigateValue + "。");
 			string previous = _State.CurrentNode;
-			_State.MoveTo(to.Node, navigateValue);
+			_State.MoveTo(Settings[previous][navigateValue].Node, navigateValue);
 			_State.Save();
 			return previous;
 		}
