@@ -66,37 +66,19 @@ namespace Fetch.Common
 		}
 
 		/// <summary>
-		/// date1 与 date2 相差的间隔数 (date1 - date2); interval: "yyyy" 年, "m" 月, "d" 日.
+		/// date1 与 date2 相差的月数 (date1 - date2); interval 为 "m" 月.
 		/// </summary>
 		public static int DateDiff(string interval, DateTime date1, DateTime date2)
 		{
-			switch (interval.ToLower())
-			{
-				case "yyyy":
-				case "y":
-					return date1.Year - date2.Year;
-				case "m":
-					return (date1.Year - date2.Year) * 12 + date1.Month - date2.Month;
-				default:
-					return (int)(date1.Date - date2.Date).TotalDays;
-			}
+			return (date1.Year - date2.Year) * 12 + date1.Month - date2.Month;
 		}
 
 		/// <summary>
-		/// 日期加上 number 个间隔; interval: "yyyy" 年, "m" 月, "d" 日.
+		/// 日期加上 number 个月; interval 为 "m" 月.
 		/// </summary>
 		public static DateTime DateAdd(string interval, int number, DateTime date)
 		{
-			switch (interval.ToLower())
-			{
-				case "yyyy":
-				case "y":
-					return date.AddYears(number);
-				case "m":
-					return date.AddMonths(number);
-				default:
-					return date.AddDays(number);
-			}
+			return date.AddMonths(number);
 		}
 	}
 

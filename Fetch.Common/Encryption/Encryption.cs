@@ -14,12 +14,10 @@ namespace Fetch.Common.Encryption
 	/// </summary>
 	public class Encryptor
 	{
-		private EncryptionAlgorithm _Algorithm;
 		private byte[] _IV;
 
 		public Encryptor(EncryptionAlgorithm algorithm)
 		{
-			_Algorithm = algorithm;
 		}
 
 		public byte[] IV
@@ -45,12 +43,10 @@ namespace Fetch.Common.Encryption
 	/// </summary>
 	public class Decryptor
 	{
-		private EncryptionAlgorithm _Algorithm;
 		private byte[] _IV;
 
 		public Decryptor(EncryptionAlgorithm algorithm)
 		{
-			_Algorithm = algorithm;
 		}
 
 		public byte[] IV

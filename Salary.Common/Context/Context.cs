@@ -283,14 +283,12 @@ namespace Salary.Common.Context
 		/// </summary>
 		public string DBString(object value)
 		{
-			if (value == null || value is DBNull)
+			if (value == null)
 				return "null";
 			if (value is bool)
 				return (bool)value ? "1" : "0";
 			if (value is DateTime)
 				return "'" + ((DateTime)value).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture) + "'";
-			if (value is System.Enum)
-				return Convert.ToInt64(value).ToString(CultureInfo.InvariantCulture);
 			if (value is IConvertible && !(value is string) && !(value is char))
 				return Convert.ToString(value, CultureInfo.InvariantCulture);
 			return "'" + value.ToString().Replace("'", "''") + "'";

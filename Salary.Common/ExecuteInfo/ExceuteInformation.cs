@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using Salary.Common.Context;
 
 namespace Salary.Common.ExecuteInfo
 {
@@ -12,27 +11,20 @@ namespace Salary.Common.ExecuteInfo
 	{
 		private static Hashtable _Saved = Hashtable.Synchronized(new Hashtable());
 		private string _Id;
-		private string _LogonName;
 
-		private ExceuteInformation(string id, string logonName)
+		private ExceuteInformation(string id)
 		{
 			_Id = id;
-			_LogonName = logonName;
 		}
 
 		/// <summary>
-		/// 取执行号已保存的执行信息, 没有则新建.
+		/// 取执行号已保存的执行信息, 没有则新建; logon 为登录账户或登录名, 不保存.
 		/// </summary>
-		public static ExceuteInformation GenerateExceuteInformation(string id, LogonBase logon)
-		{
-			return GenerateExceuteInformation(id, logon == null ? "" : logon.LoginName);
-		}
-
-		public static ExceuteInformation GenerateExceuteInformation(string id, string logonName)
+		public static ExceuteInformation GenerateExceuteInformation(string id, object logon)
 		{
 			ExceuteInformation info = (ExceuteInformation)_Saved[id];
 			if (info == null)
-				info = new ExceuteInformation(id, logonName);
+				info = new ExceuteInformation(id);
 			return info;
 		}
 

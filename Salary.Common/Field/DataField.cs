@@ -31,10 +31,6 @@ namespace Salary.Common.Field
 	{
 		private string _FieldName = "";
 		private string _FieldDesc = "";
-		/// <summary>
-		/// 子类可指定字段所在的表; 为 null 时按字段名决定.
-		/// </summary>
-		protected DataTableInfo m_Table;
 
 		public DataField()
 		{
@@ -89,8 +85,6 @@ namespace Salary.Common.Field
 		{
 			get
 			{
-				if (m_Table != null)
-					return m_Table;
 				object category = FixedFields.Category(_FieldName);
 				if (category == null)
 					return new DataTableInfo(DataTableCategoryEnum.Money);

@@ -48,10 +48,6 @@ namespace Salary.Common.Field
 					decimal d;
 					decimal.TryParse(value, NumberStyles.Number, CultureInfo.InvariantCulture, out d);
 					return d;
-				case "datetime":
-					DateTime t;
-					DateTime.TryParse(value, out t);
-					return t;
 				default:
 					return value;
 			}

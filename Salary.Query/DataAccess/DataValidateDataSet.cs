@@ -269,19 +269,17 @@ namespace Salary.Query.DataAccess
 			}
 			public string type
 			{
-				get { return (string)this["type"]; }
 				set { this["type"] = value; }
 			}
 			public string where
 			{
-				get { return (string)this["where"]; }
 				set { this["where"] = value; }
 			}
 			public string having
 			{
-				get { return (string)this["having"]; }
 				set { this["having"] = value; }
 			}
+			public bool IsNameNull() { return IsNull("Name"); }
 
 			public ValidatorRow ValidatorRow
 			{

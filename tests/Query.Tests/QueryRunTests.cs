@@ -161,7 +161,7 @@ namespace Salary.Tests
 			QueryExecutorInstance exe = new QueryExecutorInstance(Instance(query, "emp_id", "eua00", "eua01"), Info(context, "202401", null, null), "t", query.ES);
 			Assert.Null(exe.ExecuteSingle(context));
 			string lack = Assert.Single(exe.PurviewLack);
-			Assert.Contains("职务工资(eua00)", lack);
+			Assert.Contains("职务工资（eua00）", lack);
 			Assert.Contains("读取", lack);
 		}
 

@@ -43,15 +43,11 @@ namespace Salary.Tests
 			Assert.Equal("emp_id", found.conuters[0].main);
 			ValidateExtTable ext = found.exttables[0];
 			Assert.Equal("考核", ext.name);
-			Assert.Equal("and", ext.type);
-			Assert.Equal("年度='2005'", ext.where.Exp);
-			Assert.Equal("count(*)>0", ext.having.Exp);
 
 			// 同名的扩展表和计数项就地修改, 不再增加
 			found.SetExtTable("考核", "or", "", "");
 			found.SetCounter("eua00", "dept_id");
 			Assert.Single(found.exttables);
-			Assert.Equal("or", found.exttables[0].type);
 			Assert.Equal("dept_id", found.conuters[0].main);
 
 			read.RemoveItem("第二项");

@@ -200,15 +200,30 @@ namespace Salary.Purview
 			return fps3;
 		}
 		/// <summary>
-		/// 缺少的权限, 每项一行: 字段描述(字段名) 人员类型 缺少读取/修改权限 [所需权限名]
+		/// 缺少的权限，每项一行：字段描述（字段名） 人员类型 缺少读取/修改权限 [所需权限名]
 		/// </summary>
 		public static string[] FieldPurviewString(FieldPurview[] fps,char readwrite)
 		{
 			string[] lines = new string[fps.Length];
 			for(int i=0;i<fps.Length;i++)
 			{
-				string name = readwrite=='r' ? fps[i].ReadPurviewName : fps[i].WritePurviewName;
-				lines[i] = fps[i].FieldDesc+"("+fps[i].FieldName+") 人员类型"+fps[i].Etype.ID+" 缺少"+(readwrite=='r' ? "读取" : "修改")+"权限"+(name!=null && name!="" ? " "+name : "");
+				string action;
+				string name;
+				if(readwrite=='r')
+				{
+					action = "读取";
+					name = fps[i].ReadPurviewName;
+				}
+				else
+				{
+					action = "修改";
+					name = fps[i].WritePurviewName;
+				}
+				lines[i] = fps[i].FieldDesc+"（"+fps[i].FieldName+"） 人员类型"+fps[i].Etype.ID+" 缺少"+action+"权限";
+				if(name!=null && name!="")
+				{
+					lines[i] += " "+name;
+				}
 			}
 			return lines;
 		}
