@@ -24,12 +24,7 @@
 	<p>当前用户: <span id="user"><%= Server.HtmlEncode(logon.RealName) %> (<%= Server.HtmlEncode(logon.LoginName) %>)</span>
 	<asp:Button ID="LogoffButton" runat="server" Text="退出登录" OnClick="LogoffButton_Click" /></p>
 	<p><a href="Controls.aspx">控件示例</a>
-	<a id="start" href="UIP/Task.aspx?task=SalaryExample&amp;queryid=6a0c2f4e-1b7d-4c55-9e21-3f5b8d0a7c11&amp;scope=31">开始示例任务</a></p>
-	<table id="tasks">
-		<% foreach (Salary.UIP.SalaryTask task in Salary.UIP.SalaryTask.ListNotFinishedByLogon(logon)) { %>
-		<tr><td><%= Server.HtmlEncode(task.Description) %></td><td><a href="UIP/Task.aspx?taskid=<%= task.TaskIdString %>">继续</a></td></tr>
-		<% } %>
-	</table>
+	<a id="tasks" href="UIP/Task.aspx">任务</a></p>
 </form>
 </body>
 </html>

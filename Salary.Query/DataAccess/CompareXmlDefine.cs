@@ -41,9 +41,9 @@ namespace Salary.Query.DataAccess
 			get { return tableCompare; }
 		}
 
-		public class CompareDataTable : DataTable
+		public class CompareDataTable : TypedTable
 		{
-			internal CompareDataTable() : base("Compare")
+			internal CompareDataTable() : base("Compare", typeof(CompareRow))
 			{
 				Columns.Add("Name", typeof(string));
 				Columns.Add("TargetID", typeof(int));
@@ -56,16 +56,6 @@ namespace Salary.Query.DataAccess
 			public CompareRow this[int index]
 			{
 				get { return (CompareRow)Rows[index]; }
-			}
-
-			protected override Type GetRowType()
-			{
-				return typeof(CompareRow);
-			}
-
-			protected override DataRow NewRowFromBuilder(DataRowBuilder builder)
-			{
-				return new CompareRow(builder);
 			}
 		}
 

@@ -7,7 +7,7 @@ namespace Salary.Query.DataAccess
 	/// 数据验证方案的数据集 (数据验证\方案名.xml).
 	/// Validator 是验证项, Counter 和 ExtTable 是验证项的子行.
 	/// </summary>
-	public class DataValidateDataSet : DataSet
+	public class DataValidateDataSet : XmlDefineDataSet
 	{
 		private ValidatorDataTable tableValidator;
 		private CounterDataTable tableCounter;
@@ -49,9 +49,9 @@ namespace Salary.Query.DataAccess
 		}
 
 		#region 表
-		public class ValidatorDataTable : DataTable
+		public class ValidatorDataTable : TypedTable
 		{
-			internal ValidatorDataTable() : base("Validator")
+			internal ValidatorDataTable() : base("Validator", typeof(ValidatorRow))
 			{
 				Columns.Add("ID", typeof(string));
 				Columns.Add("Message", typeof(string));
@@ -74,21 +74,11 @@ namespace Salary.Query.DataAccess
 			{
 				Rows.Add(row);
 			}
-
-			protected override Type GetRowType()
-			{
-				return typeof(ValidatorRow);
-			}
-
-			protected override DataRow NewRowFromBuilder(DataRowBuilder builder)
-			{
-				return new ValidatorRow(builder);
-			}
 		}
 
-		public class CounterDataTable : DataTable
+		public class CounterDataTable : TypedTable
 		{
-			internal CounterDataTable() : base("Counter")
+			internal CounterDataTable() : base("Counter", typeof(CounterRow))
 			{
 				Columns.Add("Expression", typeof(string));
 				Columns.Add("Main", typeof(string));
@@ -104,21 +94,11 @@ namespace Salary.Query.DataAccess
 			{
 				Rows.Add(row);
 			}
-
-			protected override Type GetRowType()
-			{
-				return typeof(CounterRow);
-			}
-
-			protected override DataRow NewRowFromBuilder(DataRowBuilder builder)
-			{
-				return new CounterRow(builder);
-			}
 		}
 
-		public class ExtTableDataTable : DataTable
+		public class ExtTableDataTable : TypedTable
 		{
-			internal ExtTableDataTable() : base("ExtTable")
+			internal ExtTableDataTable() : base("ExtTable", typeof(ExtTableRow))
 			{
 				Columns.Add("Name", typeof(string));
 				Columns.Add("type", typeof(string));
@@ -135,16 +115,6 @@ namespace Salary.Query.DataAccess
 			public void AddExtTableRow(ExtTableRow row)
 			{
 				Rows.Add(row);
-			}
-
-			protected override Type GetRowType()
-			{
-				return typeof(ExtTableRow);
-			}
-
-			protected override DataRow NewRowFromBuilder(DataRowBuilder builder)
-			{
-				return new ExtTableRow(builder);
 			}
 		}
 		#endregion

@@ -57,9 +57,9 @@ namespace Salary.Query.DataAccess
 			get { return tableQuery; }
 		}
 
-		public class QueryDataTable : DataTable
+		public class QueryDataTable : TypedTable
 		{
-			internal QueryDataTable() : base("Query")
+			internal QueryDataTable() : base("Query", typeof(QueryRow))
 			{
 				Columns.Add("QueryID", typeof(string));
 				Columns.Add("QueryName", typeof(string));
@@ -70,16 +70,6 @@ namespace Salary.Query.DataAccess
 			public QueryRow this[int index]
 			{
 				get { return (QueryRow)Rows[index]; }
-			}
-
-			protected override Type GetRowType()
-			{
-				return typeof(QueryRow);
-			}
-
-			protected override DataRow NewRowFromBuilder(DataRowBuilder builder)
-			{
-				return new QueryRow(builder);
 			}
 		}
 

@@ -25,7 +25,7 @@ namespace Salary.Query.DataAccess
 			return relation;
 		}
 
-		protected class TypedTable : DataTable
+		public class TypedTable : DataTable
 		{
 			private Type rowType;
 

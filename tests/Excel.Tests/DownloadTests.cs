@@ -14,8 +14,6 @@ namespace Salary.Tests
 	/// </summary>
 	public class DownloadTests
 	{
-		private static readonly Uri Base = new Uri("http://127.0.0.1:8080/Salary/");
-
 		private const string PutPage = "<%@ Page Language=\"C#\" Inherits=\"Salary.UIP.WebViewBaseBehinder\" %>\n"
 			+ "<script runat=\"server\">\n"
 			+ "public override string CallerName { get { return \"ExcelTests\"; } }\n"
@@ -27,19 +25,11 @@ namespace Salary.Tests
 			TestEnv.Init();
 		}
 
-		private static string WebDir()
-		{
-			DirectoryInfo dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-			while (!File.Exists(Path.Combine(dir.FullName, "Web", "web.config")))
-				dir = dir.Parent;
-			return Path.Combine(dir.FullName, "Web");
-		}
-
 		[Fact]
 		public void SessionFileComesBackUnderItsNameAndUnknownKeyIsRefused()
 		{
 			string id = Guid.NewGuid().ToString("N");
-			string page = Path.Combine(WebDir(), "Common", "ExcelTestPut" + id + ".aspx");
+			string page = Path.Combine(TestWeb.Dir(), "Common", "ExcelTestPut" + id + ".aspx");
 			string src = Path.Combine(Path.GetTempPath(), "工资" + id + ".xls");
 			byte[] content = { 0xD0, 0xCF, 0x11, 0xE0, 1, 2, 3 };
 			File.WriteAllText(page, PutPage);
@@ -47,18 +37,18 @@ namespace Salary.Tests
 			try
 			{
 				string own;
-				using (HttpClient client = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer() }) { BaseAddress = Base })
+				using (HttpClient client = TestWeb.Client())
 				{
 					string put = "Common/ExcelTestPut" + id + ".aspx?f=" + Uri.EscapeDataString(src);
 					string named = client.GetStringAsync(put + "&n=" + Uri.EscapeDataString("报表.xls")).Result;
 					own = client.GetStringAsync(put).Result;
 
-					HttpResponseMessage r = client.GetAsync(new Uri(Base, named)).Result;
+					HttpResponseMessage r = client.GetAsync(new Uri(TestWeb.Base, named)).Result;
 					Assert.Equal(HttpStatusCode.OK, r.StatusCode);
 					Assert.Equal(content, r.Content.ReadAsByteArrayAsync().Result);
 					Assert.Equal("attachment; filename=" + Uri.EscapeDataString("报表.xls"), r.Content.Headers.GetValues("Content-Disposition").Single(), true);
 
-					r = client.GetAsync(new Uri(Base, own)).Result;
+					r = client.GetAsync(new Uri(TestWeb.Base, own)).Result;
 					Assert.Equal("attachment; filename=" + Uri.EscapeDataString(Path.GetFileName(src)), r.Content.Headers.GetValues("Content-Disposition").Single(), true);
 
 					// the path ReportFileHandlerFactory is registered for (web.config) gives the same page
@@ -71,7 +61,7 @@ namespace Salary.Tests
 				// another session does not get the file
 				using (HttpClient other = new HttpClient())
 				{
-					Assert.Equal(HttpStatusCode.NotFound, other.GetAsync(new Uri(Base, own)).Result.StatusCode);
+					Assert.Equal(HttpStatusCode.NotFound, other.GetAsync(new Uri(TestWeb.Base, own)).Result.StatusCode);
 				}
 			}
 			finally

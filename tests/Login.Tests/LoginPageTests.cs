@@ -1,7 +1,5 @@
 using System.Collections.Generic;
-using System.Net;
 using System.Net.Http;
-using System.Text.RegularExpressions;
 using Salary.Login;
 using Xunit;
 
@@ -18,19 +16,13 @@ namespace Salary.Tests
 			TestEnv.Init();
 		}
 
-		public static string Field(string html, string name)
-		{
-			Match m = Regex.Match(html, "name=\"" + name + "\"[^>]*value=\"([^\"]*)\"");
-			return m.Success ? WebUtility.HtmlDecode(m.Groups[1].Value) : "";
-		}
-
 		private static string PostLogin(HttpClient client, string user, string password)
 		{
 			string page = client.GetStringAsync("Login.aspx").Result;
 			var form = new FormUrlEncodedContent(new Dictionary<string, string>
 			{
-				{ "__VIEWSTATE", Field(page, "__VIEWSTATE") },
-				{ "__VIEWSTATEGENERATOR", Field(page, "__VIEWSTATEGENERATOR") },
+				{ "__VIEWSTATE", TestWeb.Field(page, "__VIEWSTATE") },
+				{ "__VIEWSTATEGENERATOR", TestWeb.Field(page, "__VIEWSTATEGENERATOR") },
 				{ "UserName", user },
 				{ "Password", password },
 				{ "LoginButton", "登录" },
@@ -38,22 +30,16 @@ namespace Salary.Tests
 			return client.PostAsync("Login.aspx", form).Result.Content.ReadAsStringAsync().Result;
 		}
 
-		public static HttpClient Client()
-		{
-			return new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer() })
-			{ BaseAddress = new System.Uri("http://127.0.0.1:8080/Salary/") };
-		}
-
 		[Fact]
 		public void LoginPageShowsUserOnStartPageAndLogsOff()
 		{
-			using (HttpClient client = Client())
+			using (HttpClient client = TestWeb.Client())
 			{
 				string start = PostLogin(client, "admin", "admin");
 				Assert.Contains("系统管理员 (admin)", start);
 				var form = new FormUrlEncodedContent(new Dictionary<string, string>
 				{
-					{ "__VIEWSTATE", Field(start, "__VIEWSTATE") },
+					{ "__VIEWSTATE", TestWeb.Field(start, "__VIEWSTATE") },
 					{ "LogoffButton", "退出登录" },
 				});
 				string after = client.PostAsync("Default.aspx", form).Result.Content.ReadAsStringAsync().Result;
@@ -65,7 +51,7 @@ namespace Salary.Tests
 		[Fact]
 		public void WrongPasswordAndQuotedNameAreRefused()
 		{
-			using (HttpClient client = Client())
+			using (HttpClient client = TestWeb.Client())
 			{
 				Assert.Contains("用户名或密码错误", PostLogin(client, "admin", "wrong"));
 				Assert.Contains("用户名或密码错误", PostLogin(client, "admin' or '1'='1", "admin"));

@@ -25,8 +25,7 @@ namespace Salary.Tests
 
 		private class Web : IDisposable
 		{
-			public HttpClient Client = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer() })
-			{ BaseAddress = new Uri("http://127.0.0.1:8080/Salary/") };
+			public HttpClient Client = TestWeb.Client();
 			public string Html = "";
 			public string Url = "";
 
@@ -61,8 +60,7 @@ namespace Salary.Tests
 
 			public string Field(string name)
 			{
-				Match m = Regex.Match(Regex.Match(Html, "<input[^>]* name=\"" + name + "\"[^>]*>").Value, "value=\"([^\"]*)\"");
-				return m.Success ? WebUtility.HtmlDecode(m.Groups[1].Value) : "";
+				return TestWeb.Field(Html, name);
 			}
 
 			/// <summary>Starts the example task; returns its id from the first view's uip_taskid.</summary>
@@ -111,10 +109,7 @@ namespace Salary.Tests
 
 		private static string StateFile(string id)
 		{
-			DirectoryInfo dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-			while (!File.Exists(Path.Combine(dir.FullName, "Web", "web.config")))
-				dir = dir.Parent;
-			return Path.Combine(dir.FullName, "Web", "App_Data", "UIP StatePersistence", id);
+			return Path.Combine(TestWeb.Dir(), "App_Data", "UIP StatePersistence", id);
 		}
 
 		private static bool Eventually(Func<bool> condition)
