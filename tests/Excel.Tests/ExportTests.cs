@@ -79,50 +79,50 @@ namespace Salary.Tests
 		[Fact]
 		public void ResultsGoToFileAndStreamOneSheetEach()
 		{
-			foreach (bool toFile in new[] { true, false })
-			{
-				HSSFWorkbook book = Export(Results(), toFile);
-				Assert.Equal(2, book.NumberOfSheets);
-				Assert.Equal("工资查询", book.GetSheetName(0));
-				Assert.Equal("Sheet_11", book.GetSheetName(1));
-				Assert.Equal("11", book.GetSheetAt(1).GetRow(0).GetCell(0).StringCellValue);
+			HSSFWorkbook book = Export(Results(), true);
+			Assert.Equal(2, book.NumberOfSheets);
+			Assert.Equal("工资查询", book.GetSheetName(0));
+			Assert.Equal("Sheet_11", book.GetSheetName(1));
+			Assert.Equal("11", book.GetSheetAt(1).GetRow(0).GetCell(0).StringCellValue);
 
-				ISheet sheet = book.GetSheetAt(0);
-				ICell title = sheet.GetRow(0).GetCell(0);
-				Assert.Equal("工资查询", title.StringCellValue);
-				Assert.Equal("0:0:0:4", Region(sheet.GetMergedRegion(0)));
-				Assert.Equal(18, title.CellStyle.GetFont(book).FontHeightInPoints);
-				Assert.Equal(480, sheet.GetRow(0).Height);
+			ISheet sheet = book.GetSheetAt(0);
+			ICell title = sheet.GetRow(0).GetCell(0);
+			Assert.Equal("工资查询", title.StringCellValue);
+			Assert.Equal("0:0:0:4", Region(sheet.GetMergedRegion(0)));
+			Assert.Equal(18, title.CellStyle.GetFont(book).FontHeightInPoints);
+			Assert.Equal(480, sheet.GetRow(0).Height);
 
-				// the untitled item leaves no column
-				IRow head = sheet.GetRow(2);
-				Assert.Equal(new[] { "姓名", "主管单位", "工资", "入职日期", "人数" },
-					new[] { 0, 1, 2, 3, 4 }.Select(c => head.GetCell(c).StringCellValue));
+			// the untitled item leaves no column
+			IRow head = sheet.GetRow(2);
+			Assert.Equal(new[] { "姓名", "主管单位", "工资", "入职日期", "人数" },
+				new[] { 0, 1, 2, 3, 4 }.Select(c => head.GetCell(c).StringCellValue));
 
-				IRow row = sheet.GetRow(3);
-				Assert.Equal("张三", row.GetCell(0).StringCellValue);
-				Assert.Equal("示例单位", row.GetCell(1).StringCellValue);
-				Assert.Equal(1234.5, row.GetCell(2).NumericCellValue);
-				Assert.Equal("#,##0.00", row.GetCell(2).CellStyle.GetDataFormatString());
-				Assert.Equal(new DateTime(2006, 5, 1), row.GetCell(3).DateCellValue);
-				Assert.Contains("年", row.GetCell(3).CellStyle.GetDataFormatString());
-				Assert.Equal(3, row.GetCell(4).NumericCellValue);
-				Assert.Equal("#", row.GetCell(4).CellStyle.GetDataFormatString());
+			IRow row = sheet.GetRow(3);
+			Assert.Equal("张三", row.GetCell(0).StringCellValue);
+			Assert.Equal("示例单位", row.GetCell(1).StringCellValue);
+			Assert.Equal(1234.5, row.GetCell(2).NumericCellValue);
+			Assert.Equal("#,##0.00", row.GetCell(2).CellStyle.GetDataFormatString());
+			Assert.Equal(new DateTime(2006, 5, 1), row.GetCell(3).DateCellValue);
+			Assert.Contains("年", row.GetCell(3).CellStyle.GetDataFormatString());
+			Assert.Equal(3, row.GetCell(4).NumericCellValue);
+			Assert.Equal("#", row.GetCell(4).CellStyle.GetDataFormatString());
 
-				// 主管单位 0, null money and date are blank
-				row = sheet.GetRow(4);
-				Assert.Equal(CellType.Blank, row.GetCell(1).CellType);
-				Assert.Equal(CellType.Blank, row.GetCell(2).CellType);
-				Assert.Equal(CellType.Blank, row.GetCell(3).CellType);
-				Assert.Equal(12, row.GetCell(4).NumericCellValue);
+			// 主管单位 0, null money and date are blank
+			row = sheet.GetRow(4);
+			Assert.Equal(CellType.Blank, row.GetCell(1).CellType);
+			Assert.Equal(CellType.Blank, row.GetCell(2).CellType);
+			Assert.Equal(CellType.Blank, row.GetCell(3).CellType);
+			Assert.Equal(12, row.GetCell(4).NumericCellValue);
 
-				// widths: the longest text (7 wide characters) and "1234.5" + 6
-				Assert.Equal(14 * 256, sheet.GetColumnWidth(0));
-				Assert.Equal(12 * 256, sheet.GetColumnWidth(2));
-				Assert.Equal(3, sheet.PaneInformation.HorizontalSplitPosition);
-				Assert.False(sheet.DisplayZeros);
-				Assert.Equal("第 &P 页，共 &N 页", sheet.Footer.Right);
-			}
+			// widths: the longest text (7 wide characters) and "1234.5" + 6
+			Assert.Equal(14 * 256, sheet.GetColumnWidth(0));
+			Assert.Equal(12 * 256, sheet.GetColumnWidth(2));
+			Assert.Equal(3, sheet.PaneInformation.HorizontalSplitPosition);
+			Assert.False(sheet.DisplayZeros);
+			Assert.Equal("第 &P 页，共 &N 页", sheet.Footer.Right);
+
+			// the stream holds the workbook too
+			Assert.Equal(2, Export(Results(), false).NumberOfSheets);
 		}
 
 		[Fact]

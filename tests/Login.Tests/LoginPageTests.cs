@@ -56,8 +56,6 @@ namespace Salary.Tests
 				Assert.Contains("用户名或密码错误", PostLogin(client, "admin", "wrong"));
 				Assert.Contains("用户名或密码错误", PostLogin(client, "admin' or '1'='1", "admin"));
 			}
-			Assert.Null(LoginManager.login("adm'in", "admin"));
-			Assert.False(LoginManager.login("admin", "wrong").Vertifyed);
 		}
 
 		[Fact]

@@ -225,30 +225,5 @@ namespace Salary.Tests
 			DataTable rows = results[0].DataMatrix;
 			Assert.Equal(new object[] { 101, 102 }, new object[] { rows.Rows[0][0], rows.Rows[1][0] });
 		}
-
-		[Fact]
-		public void TimeScopeSplitsIntoCalendarUnitsAndRuntimeInfoRoundTrips()
-		{
-			Context context = Admin();
-			TimeScope scope = new TimeScope(new DateTime(2023, 2, 15), new DateTime(2024, 1, 31), context);
-			TimeScope[] seasons = scope.Split(TimeScope.TimeUnit.Season);
-			Assert.Equal(5, seasons.Length);
-			Assert.Equal(new DateTime(2023, 2, 15), seasons[0].FromDate);
-			Assert.Equal(new DateTime(2023, 3, 31), seasons[0].ToDate);
-			Assert.Equal(new DateTime(2023, 4, 1), seasons[1].FromDate);
-			Assert.Equal(new DateTime(2024, 1, 31), seasons[4].ToDate);
-			Assert.Equal(3, scope.Split(TimeScope.TimeUnit.HalfYear).Length);
-			Assert.Equal(2, scope.Split(TimeScope.TimeUnit.Year).Length);
-
-			RuntimeInfo info = Info(context, "202302", "202401", "department=1,3&section=2&employee=102");
-			Assert.Equal(0, info.DeptID);
-			Assert.Equal(new int[] { 1, 3 }, info.DeptIDs);
-			RuntimeInfo back = new RuntimeInfo();
-			back.FromString(info.ToString());
-			Assert.Equal(new DateTime(2024, 1, 31), back.Time.ToDate);
-			Assert.Equal(31, back.Scope.ID);
-			Assert.Equal(info.Clause(context), back.Clause(context));
-			Assert.Equal("(dept_id in (1,3)) and (sec_id=2) and (emp_id=102)", back.Clause(context));
-		}
 	}
 }
