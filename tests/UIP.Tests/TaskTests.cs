@@ -94,8 +94,8 @@ namespace Salary.Tests
 			FilePersistence persistence = new FilePersistence();
 			persistence.Init(new NameValueCollection { { "path", "UIP Test" } });
 			Guid old = Guid.NewGuid();
-			context.ExecuteNonQuery("insert into Task (task_id,logon,task_argument,task_name,task_bgn) values ("
-				+ context.db.DBString(old.ToString()) + "," + context.db.DBString(logon.LoginName) + ",'','SalaryExample','2001-01-01 00:00:00')");
+			context.ExecuteNonQuery("insert into Task (task_id,logon,task_argument,task_name,task_bgn) values (@0,@1,'','SalaryExample','2001-01-01 00:00:00')",
+				old.ToString(), logon.LoginName);
 			Guid recent = Start(context, "SalaryExample");
 			Directory.CreateDirectory(FilePersistence.PersistencePath);
 			File.WriteAllText(FilePersistence.PersistencePath + old, "state");

@@ -109,7 +109,7 @@ namespace Salary.Tests
 		private static object Row(string id, string column)
 		{
 			Context context = new LogonContext(null, false);
-			object value = context.ExecuteScalar("select " + column + " from Task where task_id=" + context.db.DBString(id));
+			object value = context.ExecuteScalar("select " + column + " from Task where task_id=@0", id);
 			context.Close();
 			return value;
 		}
