@@ -27,7 +27,7 @@ namespace Salary.UIP
         }
 
         /// <summary>
-        /// Shared across all instances; holds task ids whose save thread is still running.
+        /// Shared across all instances; holds each task id's latest save thread while it runs.
         /// </summary>
         private static Hashtable ListKey = new Hashtable();
         private State state;
@@ -49,18 +49,31 @@ namespace Salary.UIP
         }
 
         /// <summary>
-        /// If a save for the same task id is still running, this call starts no thread and its
-        /// state is not written.
+        /// If a save for the same task id is still running, this call's thread waits for it and
+        /// then writes, so the newer state is the one kept.
         /// </summary>
         public void Save(State state)
         {
             // The thread reads this field, so a second Save on the same instance before the thread
             // runs changes which state it writes.
             this.state = state;
-            Thread t = new Thread(new ThreadStart(_Save));
-            if (!ListKey.Contains(state.TaskId))
+            lock (ListKey)
             {
-                ListKey.Add(state.TaskId, t); 
+                Thread running = (Thread)ListKey[state.TaskId];
+                Thread t = new Thread(delegate()
+                {
+                    if (running != null)
+                        running.Join();
+                    // A failed write is logged; it must not end the process from this thread.
+                    try { _Save(); }
+                    catch (Exception ex) { ApplicationLog.WriteError(ApplicationLog.FormatException(ex, "FilePersistence.Save")); }
+                    lock (ListKey)
+                    {
+                        if (ListKey[state.TaskId] == Thread.CurrentThread)
+                            ListKey.Remove(state.TaskId);
+                    }
+                });
+                ListKey[state.TaskId] = t;
                 t.Start();
             }
         }
@@ -84,9 +97,6 @@ namespace Salary.UIP
                 byte[] serializedState = ToByteArray(state);
                 fs.Write(serializedState, 0, serializedState.Length);
                 fs.Close();
-                // The id is removed only after a successful write; if Write throws, the id stays
-                // in ListKey and later saves for that task are skipped.
-                ListKey.Remove(state.TaskId);
             }
             finally
             {

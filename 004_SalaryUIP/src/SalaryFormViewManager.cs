@@ -57,7 +57,7 @@ namespace Salary.UIP
                 // change.
                 if (viewSettings.Silence)
                 {
-                    HttpContext.Current.Server.Transfer(HttpContext.Current.Request.ApplicationPath + "/" + view);
+                    HttpContext.Current.Server.Transfer(HttpContext.Current.Request.ApplicationPath.TrimEnd('/') + "/" + view);
                 }
                 else
                 {
@@ -65,13 +65,13 @@ namespace Salary.UIP
                     if (previousNode == null)
                     {
                         // do a redirect and end the response
-                        HttpContext.Current.Response.Redirect(HttpContext.Current.Request.ApplicationPath + "/" + view, true);
+                        HttpContext.Current.Response.Redirect(HttpContext.Current.Request.ApplicationPath.TrimEnd('/') + "/" + view, true);
                     }
                     else
                     {
                         // do a redirect, end response on target page using 
                         // Server.Transfer(url) or Response.Redirect(url, false)
-                        HttpContext.Current.Response.Redirect(HttpContext.Current.Request.ApplicationPath + "/" + view, false);
+                        HttpContext.Current.Response.Redirect(HttpContext.Current.Request.ApplicationPath.TrimEnd('/') + "/" + view, false);
                     }
                 }
             }
@@ -109,7 +109,7 @@ namespace Salary.UIP
             string currentView = viewSettings.Type;
             Page page = (Page)view;
             // Example: with ApplicationPath "/app", "/app/pay/a.aspx" gives "pay/a.aspx".
-            string requestView = page.Request.CurrentExecutionFilePath.Replace(page.Request.ApplicationPath + "/", "");
+            string requestView = page.Request.AppRelativeCurrentExecutionFilePath.Substring(2);
 
             result = (string.Compare(requestView, currentView, true, System.Globalization.CultureInfo.InvariantCulture) == 0);
 
@@ -118,7 +118,7 @@ namespace Salary.UIP
         public string GetViewNameForCurrentRequest(IView currentNode)
         {
             Page current = (Page)currentNode;
-            string requestView = current.Request.CurrentExecutionFilePath.Replace(current.Request.ApplicationPath + "/", "");
+            string requestView = current.Request.AppRelativeCurrentExecutionFilePath.Substring(2);
             ViewSettings vs = Microsoft.ApplicationBlocks.UIProcess.UIPConfiguration.Config[currentNode.Navigator.Name].GetViewSettingsFromType(requestView);
             // Throws if the requested page matches no configured view.
             string result = vs.Name;
@@ -186,7 +186,7 @@ namespace Salary.UIP
                 //append query string
                 if (nodeSettings.QueryString != string.Empty)
                     view += "&" + nodeSettings.QueryString;
-                return HttpContext.Current.Request.ApplicationPath + "/" + view;
+                return HttpContext.Current.Request.ApplicationPath.TrimEnd('/') + "/" + view;
         }
     }
 }

@@ -128,7 +128,7 @@ namespace Salary.UIP
 				if(!IsPostBack)
 				{
 					string taskid = Request.QueryString["uip_taskid"];
-					if(taskid != "" && taskid != null)
+					if(PowerTools.IsGuidString(taskid))
 					{
 						SalaryTask task = new SalaryTask("",new WebContext(this),null);
 						if(!task.Get(new System.Guid(taskid)))
@@ -137,7 +137,7 @@ namespace Salary.UIP
 						}
 						if(task._State==1 || task._State == 3)
 						{
-							Response.Redirect(Request.ApplicationPath + "/UIP/Task.aspx?taskid="+ taskid ,true);
+							Response.Redirect(Request.ApplicationPath.TrimEnd('/') + "/UIP/Task.aspx?taskid="+ taskid ,true);
 						}
 					}
 				}
@@ -167,7 +167,7 @@ namespace Salary.UIP
 			_controller.Context = new WebContext(this,false);
 
 			//不允许后退
-			if (( Controller != null ) || (Controller.State != null  )  )
+			if (( Controller != null ) && (Controller.State != null  )  )
 			{
 			    this.RegisterStartupScript( "DisableHistory", "<script>window.history.forward(1);</script>" );
 			}

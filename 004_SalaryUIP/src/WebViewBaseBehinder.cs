@@ -137,7 +137,7 @@ namespace Salary.UIP
                 {
                     if ( url.StartsWith("~") )
                     {
-                        url = Request.ApplicationPath + url.Substring(1);
+                        url = Request.ApplicationPath.TrimEnd('/') + url.Substring(1);
                     }
                     helper.PutScript("try{MasterDispWait('正在处理数据，请等待...');}catch(e){};window.navigate('" + url + "')");
                 }
@@ -155,7 +155,7 @@ namespace Salary.UIP
                 {
                     if ( url.StartsWith("~") )
                     {
-                        url = Request.ApplicationPath + url.Substring(1);
+                        url = Request.ApplicationPath.TrimEnd('/') + url.Substring(1);
                     }
                     helper.PutScript("try{MasterDispWait('正在处理数据，请等待...');}catch(e){};window.navigate('" + url + "')");
 
@@ -166,7 +166,7 @@ namespace Salary.UIP
             string http_url = navigation.NavigateFromClientUrl(eventName);
             if ( http_url.StartsWith("~") )
             {
-                http_url = Request.ApplicationPath + http_url.Substring(1);
+                http_url = Request.ApplicationPath.TrimEnd('/') + http_url.Substring(1);
             }
             helper.PutScript("try{MasterDispWait('正在处理数据，请等待...');}catch(e){};window.navigate('"+ http_url +"')");
         }
@@ -182,10 +182,10 @@ namespace Salary.UIP
 
             Guid key = Guid.NewGuid();
             Session["FileInfo"+key] = fileinfo;
-            string path = Request.ApplicationPath + "/Common/FileDownload.aspx?key=" + key;
-            if(fname != "")
+            string path = Request.ApplicationPath.TrimEnd('/') + "/Common/FileDownload.aspx?key=" + key;
+            if(fname != null && fname != "")
             {
-                path += "&FileName=" + fname;
+                path += "&FileName=" + HttpUtility.UrlEncode(fname);
             }
 
             return path;
@@ -237,7 +237,7 @@ namespace Salary.UIP
             {
                 if (cmd == null)
                 {
-                    throw new System.ApplicationException("参数不全");
+                    throw new Salary.SystemFramework.ApplicationException("参数不全");
                 }
                 this.Command();
                 helper.SetSuccess();

@@ -122,6 +122,11 @@ namespace Salary.Tests
 			state["month"] = "202401";
 			state["TaskArgumentsHolder"] = new NameValueCollection { { "workingtime", "202401" } };
 			state.Save();
+			// a newer state of the same task saved while the first save still runs is the one kept
+			SalaryState newer = new SalaryState(id, "SalaryExample", "run", "next", new FilePersistence());
+			newer["month"] = "202402";
+			newer["TaskArgumentsHolder"] = state["TaskArgumentsHolder"];
+			newer.Save();
 			string file = FilePersistence.PersistencePath + id;
 			for (int i = 0; i < 100 && !File.Exists(file); i++)
 				Thread.Sleep(50);
@@ -131,7 +136,7 @@ namespace Salary.Tests
 			Assert.Equal(id, loaded.TaskId);
 			Assert.Equal("SalaryExample", loaded.NavigationGraph);
 			Assert.Equal("run", loaded.CurrentNode);
-			Assert.Equal("202401", loaded["month"]);
+			Assert.Equal("202402", loaded["month"]);
 			Assert.Equal("202401", ((NameValueCollection)loaded["TaskArgumentsHolder"])["workingtime"]);
 			Assert.NotNull(loaded.GetExecuteInfo());
 			Assert.Null(loaded.GetRuntimeInfo(null));

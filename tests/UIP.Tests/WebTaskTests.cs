@@ -244,7 +244,7 @@ namespace Salary.Tests
 				string id = web.Start("");
 				web.Post("UIP/ExampleMonth.aspx?uip_taskid=" + id, "QueryId", Query, "Month", "199001", "Next", "运行");
 				Assert.Contains("<MyAjax result=\"failure\"><message>199001 没有数据。</message>", web.Behind(id, "&Command=Init"));
-				Assert.Contains("<MyAjax result=\"error\"><message>参数不全</message>", web.Behind(id, ""));
+				Assert.Contains("<MyAjax result=\"failure\"><message>参数不全</message>", web.Behind(id, ""));
 				Assert.Contains("<MyAjax result=\"error\"><message>未知的命令: Other</message>", web.Behind(id, "&Command=Other"));
 				Assert.Contains("<MyAjax result=\"failure\"><message>任务不存在或已结束。</message>", web.Behind(Guid.NewGuid().ToString(), "&Command=Init"));
 				Assert.Equal(1, Convert.ToInt32(Row(id, "task_state")));
