@@ -144,6 +144,20 @@ namespace Salary.Tests
 			persistence.Remove(id);
 			Assert.False(File.Exists(file));
 			Assert.ThrowsAny<IOException>(() => persistence.Load(id));
+
+			// a save that cannot write (a folder stands at its file's place) leaves later saves of the task writing
+			Guid blockedId = Guid.NewGuid();
+			string blockedFile = FilePersistence.PersistencePath + blockedId;
+			Directory.CreateDirectory(blockedFile);
+			SalaryState blocked = new SalaryState(blockedId, "SalaryExample", "run", "next", new FilePersistence());
+			blocked.Save();
+			Thread.Sleep(300);
+			Directory.Delete(blockedFile);
+			blocked.Save();
+			for (int i = 0; i < 40 && !File.Exists(blockedFile); i++)
+				Thread.Sleep(50);
+			Assert.True(File.Exists(blockedFile));
+			persistence.Remove(blockedId);
 		}
 	}
 }
