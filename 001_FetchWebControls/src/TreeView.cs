@@ -315,7 +315,7 @@ namespace Fetch.WebControls
 
         public void ChangeNodeStatus()
         {
-            object o = this.Page.Request.Form[this.ID + "_Select1"];
+            object o = this.Page.Request.Form[this.ClientID + "_Select1"];
             if (o == null) return;
 
             string key = (string)o;
@@ -477,7 +477,7 @@ namespace Fetch.WebControls
         /// <summary>编辑当前选中的节点，确认编辑状态设置成功</summary>
         public bool Edit()
         {
-            object o = this.Page.Request.Form[this.ID + "_Select1"];
+            object o = this.Page.Request.Form[this.ClientID + "_Select1"];
             if (o == null) return false;
 
             string key = (string)o;
@@ -643,7 +643,7 @@ namespace Fetch.WebControls
                 o = node[field];
             if (o == null || o is System.DBNull)
             {
-                p = this.Properties.Find(field, true);
+                return "";
             }
             return o.ToString();
         }
@@ -834,7 +834,7 @@ namespace Fetch.WebControls
             // the startup script.
             if ( s == null || s =="" || !double.TryParse(s, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out scrollTop) ) s="0";
 
-            this.Page.RegisterStartupScript("GridScroll", "<script language=javascript>" + this.ClientID + ".scrollTop=" + s + ";</script>");
+            this.Page.RegisterStartupScript(this.ClientID + "GridScroll", "<script language=javascript>" + this.ClientID + ".scrollTop=" + s + ";</script>");
         }
 		
 		/// <summary>执行数据绑定</summary>
@@ -846,7 +846,7 @@ namespace Fetch.WebControls
                 // The drag image is added before the table. Its ID ends in _DragImage, which is
                 // what the drag handlers reference through Form1.
                 Image img1 = new Image();
-                img1.ID = this.ClientID + "_DragImage";
+                img1.ID = this.ID + "_DragImage";
                 img1.Style.Add("visibility", "hidden");
                 img1.Style.Add("position", "absolute");
                 img1.Style.Add("z-index", "999");

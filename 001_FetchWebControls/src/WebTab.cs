@@ -91,6 +91,7 @@ namespace Fetch.WebControls
 
 		protected override void AddedControl(Control control, int index)
 		{
+			base.AddedControl(control, index);
             // Index is taken from the child count after insertion. It equals the item's position
             // only if no earlier children are removed.
             if (control.GetType().Name == "WebTabItem")
@@ -168,15 +169,15 @@ namespace Fetch.WebControls
 			WebPowerTools.RegistCssFile(this.Page, _cssFile);
 			if (dynamicTabPos)
 			{
-				// The client script uses the control's ID as a global element reference. On resize
-				// it moves the active tab right after the last inactive tab when the active tab
-				// ends more than 10px above the strip's bottom.
-				this.Page.RegisterStartupScript("DynamicTabPos",@"<script>var tabControl="+this.ID+@";
+				// Each tab gets its own copy of the client script, which takes the control's ClientID
+				// as a global element reference. On resize it moves the active tab right after the
+				// last inactive tab when the active tab ends more than 10px above the strip's bottom.
+				this.Page.RegisterStartupScript("DynamicTabPos"+this.ClientID,@"<script>(function(tabControl){
 			DynamicTabItemPostion();
 			window.attachEvent(""onresize"",DynamicTabItemPostion);
 			function DynamicTabItemPostion()
 			{
-				window.setTimeout(""DynamicTabItemPostion_2()"",100);
+				window.setTimeout(DynamicTabItemPostion_2,100);
 			}
 			function DynamicTabItemPostion_2()
 			{
@@ -212,7 +213,7 @@ namespace Fetch.WebControls
 				}
 				return t;
 			}
-		</script>
+		})("+this.ClientID+@");</script>
 
 ");
 			}

@@ -1,4 +1,5 @@
 using System;
+using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using Xunit;
 using Fetch.Common;
@@ -39,19 +40,24 @@ namespace Salary.Tests
 			return n;
 		}
 
-		/// <summary>The page binds the tree on every request; act runs on Load before binding.</summary>
+		/// <summary>The page binds the tree, which sits in a naming container and has no node with an
+		/// image field, on every request; act runs on Load before binding.</summary>
 		TestPage Page(Func<TreeView, object> act)
 		{
 			TestPage p = new TestPage();
 			TreeView tv = null;
 			p.Build = delegate(TestPage pg, HtmlForm f)
 			{
+				UserControl box = new UserControl();
+				box.ID = "box";
+				f.Controls.Add(box);
 				tv = new TreeView();
 				tv.ID = "tv";
 				tv.KeyField = "id";
 				tv.TextField = "name";
+				tv.ImageField = "img";
 				tv.PopMenuId = "";
-				f.Controls.Add(tv);
+				box.Controls.Add(tv);
 			};
 			p.Loaded = delegate
 			{
@@ -64,7 +70,7 @@ namespace Salary.Tests
 
 		string Post(string select1, Func<TreeView, object> act)
 		{
-			return b.Post(Page(act), "tv_Select1", select1);
+			return b.Post(Page(act), "box_tv_Select1", select1);
 		}
 
 		[Fact]
@@ -73,10 +79,11 @@ namespace Salary.Tests
 			tree = Sample();
 			string html = b.Get(Page(null));
 			Assert.Contains("src=\"/app/aspnet_client/fetch/treeview.js\"", html);
-			Assert.Contains("<input type=\"hidden\" name=\"tv_Select1\" id=\"tv_Select1\" value=\"\" />", html);
+			Assert.Contains("<input type=\"hidden\" name=\"box_tv_Select1\" id=\"box_tv_Select1\" value=\"\" />", html);
+			Assert.Contains("<img id=\"box_tv_DragImage\"", html);
 			// a closed node with children shows the opened image, a leaf the closed one
-			Assert.Matches("<span id=\"MenuItem_1\"[^>]*onmouseover=\"return Fetch_TreeView_SelectItem\\(this\\);\"", html);
-			Assert.Contains("<img onclick=\"return Fetch_TreeView_Expand(&#39;1&#39;,Form1.tv_Command,Form1.tv_Select1);\" src=\"/app/images/on.gif\" />", html);
+			Assert.Matches("<span id=\"box_MenuItem_1\"[^>]*onmouseover=\"return Fetch_TreeView_SelectItem\\(this\\);\"", html);
+			Assert.Contains("<img onclick=\"return Fetch_TreeView_Expand(&#39;1&#39;,Form1.box_tv_Command,Form1.box_tv_Select1);\" src=\"/app/images/on.gif\" />", html);
 			Assert.Matches("MenuItem_2.*?/app/images/over.gif", html);
 			Assert.Matches("MenuItem_1\"[^>]*Left:40px", html);
 			Assert.DoesNotContain("MenuItem_11", html);
@@ -141,11 +148,11 @@ namespace Salary.Tests
 			tree = Sample();
 			b.Get(Page(null));
 			// moving 12 under 2
-			b.Post(Page(tv => tv.Move()), "tv_Select1", "12", "tv_Select2", "2");
+			b.Post(Page(tv => tv.Move()), "box_tv_Select1", "12", "box_tv_Select2", "2");
 			Assert.Equal(true, result);
 			Assert.Equal("2", tree.HasChild("12").Container.Root.KEY());
 			// a node cannot go under its own child
-			b.Post(Page(tv => tv.Move()), "tv_Select1", "1", "tv_Select2", "11");
+			b.Post(Page(tv => tv.Move()), "box_tv_Select1", "1", "box_tv_Select2", "11");
 			Assert.Equal(false, result);
 
 			// Remove refuses a node with children, takes a leaf

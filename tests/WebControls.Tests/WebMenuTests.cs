@@ -1,3 +1,5 @@
+using System;
+using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Text.RegularExpressions;
 using Xunit;
@@ -70,6 +72,44 @@ namespace Salary.Tests
 			Assert.Contains("<span id=\"menu_0\" class=\"c1menus_WinXP_c1_rootmenu_item\"", html);
 			// the root's own items; the sub-menu is a menu of its own
 			Assert.DoesNotMatch("<span id=\"menu_\\d\"[^>]*on(click|mouse)", html);
+		}
+
+		[Fact]
+		public void VerticalMenuInANamingContainerBuiltOnLoad()
+		{
+			Func<bool, TestPage> page = first =>
+			{
+				TestPage p = new TestPage();
+				WebMenu m = new WebMenu();
+				p.Build = delegate(TestPage pg, HtmlForm f)
+				{
+					UserControl box = new UserControl();
+					box.ID = "box";
+					f.Controls.Add(box);
+					m.ID = "menu";
+					m.CssFile = "/css/c1menus_WinXP.css";
+					m.IsRootMenu = true;
+					m.CssVisible = true;
+					box.Controls.Add(m);
+				};
+				// the items come after the menu's Init; the first request selects one, and the post keeps it
+				p.Loaded = delegate
+				{
+					WebMenuItem file = Item("文件", ItemStyle.Root);
+					m.Controls.Add(file);
+					if (first) file.Selected = "true";
+					WebMenu sub = new WebMenu();
+					file.Controls.Add(sub);
+					sub.Controls.Add(Item("新建", ItemStyle.Sub));
+				};
+				return p;
+			};
+			Browser b = new Browser();
+			b.Get(page(true));
+			string html = b.Post(page(false));
+			Assert.Contains("<div id=\"box_menu\"", html);
+			Assert.Contains("<div id=\"" + Regex.Match(html, "c1_submenu_id=\"([^\"]+)\"").Groups[1].Value + "\"", html);
+			Assert.Contains("class=\"c1menus_WinXP_c1_rootmenu_selected_item\"", html);
 		}
 	}
 }

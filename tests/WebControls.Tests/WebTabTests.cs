@@ -1,3 +1,4 @@
+using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using Xunit;
 using Fetch.WebControls;
@@ -48,6 +49,39 @@ namespace Salary.Tests
 			html = b.Post(Page());
 			Assert.Equal(1, changed);
 			Assert.Contains("<span class=\"ActiveTabItemContent\">&nbsp;&nbsp;乙", html);
+		}
+
+		[Fact]
+		public void DynamicTabsInANamingContainerOrWithoutID()
+		{
+			TestPage p = new TestPage();
+			WebTab tab = new WebTab();
+			p.Build = delegate(TestPage pg, HtmlForm f)
+			{
+				UserControl box = new UserControl();
+				box.ID = "box";
+				f.Controls.Add(box);
+				tab.ID = "tab";
+				tab.DynamicTabPos = true;
+				box.Controls.Add(tab);
+				WebTab other = new WebTab();
+				other.DynamicTabPos = true;
+				f.Controls.Add(other);
+			};
+			// an item added after the tab's Init
+			p.Loaded = delegate
+			{
+				WebTabItem a = new WebTabItem();
+				a.Text = "甲";
+				a.ImageUrl = "/images/on.gif";
+				tab.Controls.Add(a);
+			};
+			string html = new Browser().Get(p);
+			Assert.Contains("<img src=\"/app/images/on.gif\" />", html);
+			// each tab has its own script, which finds it by its ClientID
+			Assert.Contains("<div id=\"box_tab\"", html);
+			Assert.Contains("})(box_tab);</script>", html);
+			Assert.Matches("<div id=\"(ctl\\d+)\"(?s:.*)\\}\\)\\(\\1\\);</script>", html);
 		}
 	}
 }

@@ -117,6 +117,7 @@ namespace Fetch.WebControls.WebMenu
 				/// </summary>
 				protected override void AddedControl(Control control, int index)
 				{
+					base.AddedControl(control, index);
 
 					// The check compares the type name only, so subclasses of WebMenuItem are not
 					// handled here.
@@ -214,9 +215,9 @@ namespace Fetch.WebControls.WebMenu
 					{
 						writer.AddAttribute("TopMenu", m.ClientID);
 					}
-					// Uses ID rather than ClientID, unlike RenderHorz. Sub-menu IDs are set to a
-					// ClientID-based string in WebMenuItem.OnPreRender, so for them the two agree.
-					writer.AddAttribute(HtmlTextWriterAttribute.Id, base.ID);
+					// Like RenderHorz, writes the ClientID: WebMenuItem's "c1_submenu_id" and TopMenu
+					// refer to it.
+					writer.AddAttribute(HtmlTextWriterAttribute.Id, ClientID);
 					writer.AddStyleAttribute("Z-INDEX", string.Format("{0}",_zIndex));
 					writer.AddStyleAttribute("background-color","transparent");
 					writer.AddStyleAttribute("LEFT", Left);
@@ -273,6 +274,7 @@ namespace Fetch.WebControls.WebMenu
 				}
 				protected override void OnPreRender(EventArgs e)
 				{
+					base.OnPreRender(e);
 					// Pushes layout settings down to the items just before rendering. Item IDs are
 					// the menu ClientID plus "_" and the position, e.g. "m1_0", "m1_1". Hr entries
 					// are counted in this position.

@@ -163,6 +163,7 @@ namespace Fetch.WebControls.WebMenu
 
 		protected override void AddedControl(Control control, int index)
 		{
+			base.AddedControl(control, index);
 			if (control.GetType().Name=="WebMenu")
 			{
 				// An item may own at most one sub-menu; a second one throws.
@@ -226,9 +227,9 @@ namespace Fetch.WebControls.WebMenu
       writer.AddAttribute(HtmlTextWriterAttribute.Class, ClassName);
       if (HasSubMenu)
       {
-        // The client script finds the sub-menu by this ID. It matches the ID that OnPreRender
-        // gives the sub-menu.
-        writer.AddAttribute("c1_submenu_id", base.ID+"_SUBMENU");
+        // The client script finds the sub-menu by this ID. It matches the ClientID of the
+        // sub-menu, whose ID OnPreRender builds from this item's ID.
+        writer.AddAttribute("c1_submenu_id", ClientID+"_SUBMENU");
         // Horizontal bars open sub-menus on click, while vertical menus open them on hover.
         writer.AddAttribute("c1_submenu_open", "click");
       }
@@ -257,7 +258,7 @@ namespace Fetch.WebControls.WebMenu
       writer.AddAttribute(HtmlTextWriterAttribute.Class, ClassName);
       if (HasSubMenu)
       {
-        writer.AddAttribute("c1_submenu_id", base.ID+"_SUBMENU");
+        writer.AddAttribute("c1_submenu_id", ClientID+"_SUBMENU");
         writer.AddAttribute("c1_submenu_open", "over");
       }
       RenderScript(writer);
@@ -326,10 +327,11 @@ namespace Fetch.WebControls.WebMenu
 
     protected override void OnPreRender(EventArgs e)
     {
+      base.OnPreRender(e);
       if (_subMenu!=null)
       {
         // Must match the "c1_submenu_id" attribute written by RenderHorz and RenderVert.
-        _subMenu.ID=this.ClientID+"_SUBMENU";
+        _subMenu.ID=this.ID+"_SUBMENU";
         _subMenu.IsRootMenu=false;
         _subMenu.IsHorz=false;
         // The sub-menu takes the item's z-index, which is already the parent menu's plus one.
