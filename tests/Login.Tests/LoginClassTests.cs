@@ -29,12 +29,11 @@ namespace Salary.Tests
 			Assert.True(File.Exists(ApplicationConfiguration.ApplicationFilePath + "/LoginUIDs/localuser.uid"));
 			Assert.DoesNotContain("888888", File.ReadAllText(ApplicationConfiguration.ApplicationFilePath + "/LoginUIDs/localuser.uid"));
 
-			Logon loggedOn = LoginManager.login("localuser", "888888");
+			Assert.False(LoginManager.login("localuser", "888888").Vertifyed);
+			Assert.True(LoginManager.ChangePassword(local.GetLogon("localuser"), "newpass"));
+			Logon loggedOn = LoginManager.login("localuser", "newpass");
 			Assert.True(loggedOn.Vertifyed);
 			Assert.Equal("Local", loggedOn.LoginClass.LoginClassName);
-			Assert.True(LoginManager.ChangePassword(loggedOn, "newpass"));
-			Assert.False(local.logOn("localuser", "888888").Vertifyed);
-			Assert.True(local.logOn("localuser", "newpass").Vertifyed);
 			Assert.False(LoginManager.login("localuser", "").Vertifyed);
 
 			Assert.Equal("本地用户", local.GetLogon("localuser").RealName);
@@ -58,7 +57,9 @@ namespace Salary.Tests
 			Logon viaManager = LoginManager.login("示例单位", "dept");
 			Assert.Equal("DeptLogin", viaManager.LoginClass.LoginClassName);
 			Assert.True(viaManager.Purview[2]);
+			Assert.False(dept.ManageAble);
 			Assert.True(dept.ChangePassword(logon, "dept2"));
+			Assert.NotEqual("dept2", new SystemContext(null).ExecuteScalar("select dept_password from departmentfix where dept_id=1"));
 			Assert.NotNull(dept.logOn("示例单位", "dept2"));
 			Assert.True(dept.ChangePassword(logon, "dept"));
 		}

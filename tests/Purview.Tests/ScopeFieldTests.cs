@@ -57,10 +57,14 @@ namespace Salary.Tests
 				Assert.Equal("1", read.ES.ToString());
 
 				read.Desc = "改过";
+				UnSchemedFieldCollection kept = new UnSchemedFieldCollection();
+				kept.Add(read.Variables[0]);
+				read.Variables = kept;
 				read.ES = new EtypeSelection("*0");
 				read.Save(ctx);
 				Scope again = ScopeDataAccess.SearchByID(s.ID, ctx);
 				Assert.Equal("改过", again.Desc);
+				Assert.Equal(1, again.Variables.Count);
 				Assert.Equal("*0", again.ES.ToString());
 				Assert.Contains(ScopeDataAccess.List(ctx), x => x.ID == s.ID && x.Name == "测试范围");
 

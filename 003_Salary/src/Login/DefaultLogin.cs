@@ -86,7 +86,9 @@ namespace Salary.Login
 		public bool ChangePassword(Logon logon,string newPassword)
 		{
 			Salary.Common.Context.SystemContext context=new Salary.Common.Context.SystemContext(null,false);
-			return LogonDataAccess.ChangePassword(logon,newPassword,context);
+			bool changed=LogonDataAccess.ChangePassword(logon,newPassword,context);
+			context.Close();
+			return changed;
 		}
 
 		/// <summary>
@@ -155,7 +157,9 @@ namespace Salary.Login
 		public bool RemoveLogon(Logon logon)
 		{
 			Salary.Common.Context.SystemContext context=new Salary.Common.Context.SystemContext(null,false);
-			return LogonDataAccess.Delete(logon,context);
+			bool removed=LogonDataAccess.Delete(logon,context);
+			context.Close();
+			return removed;
 		}
 
 		/// <summary>

@@ -303,7 +303,7 @@ namespace Salary.Login
 		public bool SaveLogon(Logon logon)
 		{
 			string userName=logon.LoginName;
-			string pwd="888888";
+			string pwd=Guid.NewGuid().ToString();
 			
 
 			string path = ApplicationConfiguration.ApplicationFilePath+"/LoginUIDs";

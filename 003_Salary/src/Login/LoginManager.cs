@@ -29,6 +29,7 @@ namespace Salary.Login
 		/// <summary>
 		/// 初始化
 		/// </summary>
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
 		public static void Init()
 		{
 			if (inited)
@@ -276,6 +277,7 @@ namespace Salary.Login
 			{
 				roles=Salary.Purview.RoleDataAccess.SearchByLoginClass(iLogin,false,context);
 			}
+			context.Close();
 
 			return roles;
 		}
@@ -291,6 +293,7 @@ namespace Salary.Login
 			Salary.Purview.Role[] roles;
 			SystemContext context=new SystemContext(null);
 			roles=Salary.Purview.RoleDataAccess.SearchByLoginClass(iLogin,true,context);
+			context.Close();
 
 			return roles;
 		}
@@ -318,6 +321,7 @@ namespace Salary.Login
 			}
 
 			Salary.Purview.Role[] commRoles=Salary.Purview.RoleDataAccess.SearchByLoginClass(iLogin,true,context);
+			context.Close();
 
 			for (int i=0;i<logon.Roles.Length;i++)
 			{

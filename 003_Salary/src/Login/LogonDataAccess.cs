@@ -99,11 +99,11 @@ namespace Salary.Login
 				if (!reader.IsDBNull(2))
 					ext=reader.GetString(2).Trim();
 
-				logon=new Logon(reader.GetString(0).Trim(),reader.GetString(1).Trim());
+				logon=new Logon(reader.GetString(0).Trim(),(reader.IsDBNull(1)?reader.GetString(0):reader.GetString(1)).Trim());
 				logon.SetExtPropsFromString(ext);
 				}
 				else
-					logon=new Logon(reader.GetString(0).Trim(),reader.GetString(1).Trim());
+					logon=new Logon(reader.GetString(0).Trim(),(reader.IsDBNull(1)?reader.GetString(0):reader.GetString(1)).Trim());
 
 				logons.Add(logon);
 			}
@@ -146,7 +146,7 @@ namespace Salary.Login
 			IDataReader reader = context.Reader;
 			while (reader.Read())
 			{
-				Logon logon=new Logon(reader.GetString(0).Trim(),reader.GetString(1).Trim());
+				Logon logon=new Logon(reader.GetString(0).Trim(),(reader.IsDBNull(1)?reader.GetString(0):reader.GetString(1)).Trim());
 				logons.Add(logon);
 			}
 			reader.Close();

@@ -387,6 +387,7 @@ namespace Salary.Purview
         static ScopeDataAccess()
         {}
 
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
 		private static int MAXID(Context context)
 		{
             
@@ -500,8 +501,8 @@ namespace Salary.Purview
 			sql.Append(",scope_desc=");
 			sql.Append(context.db.DBString(scope.Desc));
 			sql.Append(",");
-			// Only the first four variables are written; slots beyond the current count keep
-			// whatever values they already held in the row.
+			// Only the first four variables are written; slots beyond the current count are
+			// cleared, so a removed variable is not read back.
 			for(int i=0;i<scope.Variables.Count&&i<MaxVariableCount;i++)
 			{
 				sql.Append("login_var"+(i+1));
@@ -514,6 +515,10 @@ namespace Salary.Purview
 				sql.Append("=");
 				sql.Append(context.db.DBString(scope.Variables[i].DataType.ShortName));
 				sql.Append(",");
+			}
+			for(int i=scope.Variables.Count;i<MaxVariableCount;i++)
+			{
+				sql.Append("login_var"+(i+1)+"=null,login_disp"+(i+1)+"=null,login_datatype"+(i+1)+"=null,");
 			}
 			sql.Append("scope_condition=");
 			sql.Append(context.db.DBString(scope.Expression.Exp));
