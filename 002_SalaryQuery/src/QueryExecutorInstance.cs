@@ -152,13 +152,13 @@ namespace Salary.Query
 
 		public QueryResult ExecuteSingle( Context _Context )
 		{
-			SetEnum( _Context );
             if (queryInstance.Items.Count == 0)
             {
                 QueryInstanceDataAccess.LoadDetail(queryInstance, _Context);
                 if (queryInstance.Items.Count == 0)
                     return null;
             }
+			SetEnum( _Context );
 
             DataSet ds = new DataSet();
 
@@ -178,7 +178,6 @@ namespace Salary.Query
 		}
 		public QueryResult ExecuteSingle( Context _Context, int from, int count )
 		{
-			SetEnum( _Context );
 			if ( from == -1 )
 				return	ExecuteSingle( _Context );
 
@@ -188,6 +187,7 @@ namespace Salary.Query
                 if (queryInstance.Items.Count == 0)
                     return null;
             }
+			SetEnum( _Context );
 
             DataSet ds = new DataSet();
             IDbCommand dc = _Context.GetCommand();

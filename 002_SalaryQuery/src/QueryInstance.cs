@@ -284,7 +284,7 @@ namespace Salary.Query {
 			StringBuilder str = new StringBuilder();
 			for (int i=0;i<this._items.Count;i++) {
 				str.Append(this._items[i].Expression.Exp);
-				if(i != _items.Count)
+				if(i != _items.Count - 1)
 					str.Append(",");
 			}
 			return str.ToString();

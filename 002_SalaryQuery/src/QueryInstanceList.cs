@@ -23,17 +23,16 @@ namespace Salary.Query {
 				if(queryinst.ID == ((QueryInstance)List[i]).ID)
 					return i;
 			}
-			// When nothing matches, 0 is returned, the same value as a match at the first
-			// position. Add and Remove rely on this value.
-			return 0;
+			// When nothing matches, -1 is returned. Add and Remove rely on this value.
+			return -1;
 		}
 		public int Add(QueryInstance queryInstance) {
-			if (Find(queryInstance)==0)
+			if (Find(queryInstance)<0)
 				return List.Add(queryInstance);
 			else return 0;
 		}
 		public void Remove(QueryInstance queryInstance) {
-			if (Find(queryInstance)>0)
+			if (Find(queryInstance)>=0)
 				List.Remove(queryInstance);
 		}
 		public QueryInstance[] ToArray(){

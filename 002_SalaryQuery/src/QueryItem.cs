@@ -220,9 +220,8 @@ namespace Salary.Query {
 		/// </summary>
 		/// <returns></returns>
 		public override int GetHashCode() {
-			// The hash comes from the object reference and not from Title and Expression, so equal
-			// items can hash differently.
-			return base.GetHashCode ();
+			// The hash comes from Title and Expression, the same values Equals compares.
+			return (Title + "\n" + Expression.Exp).GetHashCode ();
 		}
 	}
 

@@ -17,8 +17,7 @@ namespace Salary.Query {
 
 		/// <summary>
 		/// A null query matches a null entry, and otherwise entries are matched by ID. When nothing
-		/// matches, 0 is returned, the same as a match at position 0; Add, Remove and Insert all
-		/// test against this value.
+		/// matches, -1 is returned; Add, Remove and Insert all test against this value.
 		/// </summary>
 		public int Find(Query query) {
 			for (int i = 0; i < List.Count; i++){
@@ -30,19 +29,19 @@ namespace Salary.Query {
 				else if(query.ID == ((Query)List[i]).ID)
 					return i;
 			}
-			return 0;
+			return -1;
 		}
 		public int Add(Query query) {
-			if (Find(query)==0)
+			if (Find(query)<0)
 				return List.Add(query);
 			else return 0;
 		}
 		public void Remove(Query query) {
-			if (Find(query)>0)
+			if (Find(query)>=0)
 				List.Remove(query);
 		}
 		public void Insert(int index,Query query) {
-			if (Find(query)==0)
+			if (Find(query)<0)
 				List.Insert(index,query);
 		}
 	

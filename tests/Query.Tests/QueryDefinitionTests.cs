@@ -79,7 +79,10 @@ namespace Salary.Tests
 				Assert.False(second.SaveAlias(new string[] { alias, "其他" + alias }, context, out error));
 				Assert.Equal("'" + alias + "'添加失败：已有相同人员类型！", error);
 				Assert.Equal(new string[] { "其他" + alias }, QueryDataAccess.SearchById(second.ID, context).QueryAlias);
-				Assert.Equal(2, QueryDataAccess.SearchQueryByAlias(alias, context).Count);
+				QueryList byAlias = QueryDataAccess.SearchQueryByAlias(alias, context);
+				Assert.Equal(2, byAlias.Count);
+				byAlias.Remove(byAlias[0]);
+				Assert.Single(byAlias);
 				Assert.False(new Query.Query().SaveAlias(new string[] { alias }, context, out error));
 				Assert.Equal("查询不存在！", error);
 			}
@@ -103,6 +106,7 @@ namespace Salary.Tests
 				Assert.Equal("dept_id , euc01", qi.Group.Exp);
 				// an aggregate is no dictionary field: it is read back without an enum and the version runs
 				QueryInstance sums = (QueryInstance)qi.Raw(context);
+				Assert.Equal("dept_id , euc01", sums.Group.Exp);
 				Assert.Null(sums.Items[2].Enum);
 				DataTable rows = new QueryExecutorInstance(sums, QueryRunTests.Info(context, "202401", null, null), "t", query.ES).ExecuteSingle(context).DataMatrix;
 				Assert.Equal(600m, rows.Select("dept_id=1 and euc01='02'")[0][2]);

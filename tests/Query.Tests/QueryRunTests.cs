@@ -88,13 +88,19 @@ namespace Salary.Tests
 			old.End_Date = new DateTime(2023, 12, 31);
 			now.Bgn_Date = new DateTime(2024, 1, 1);
 			old.Bgn_Date = new DateTime(2023, 12, 1);
+			old.ID = Guid.NewGuid();
 			versioned.QueryInstances = new QueryInstanceList();
 			versioned.QueryInstances.Add(now);
 			versioned.QueryInstances.Add(old);
+			// the list keeps one instance per id
+			versioned.QueryInstances.Add(now);
+			Assert.Equal(2, versioned.QueryInstances.Count);
 			results = new QueryExecutor(versioned, context, Info(context, "202311", "202401", null), TimeScope.TimeUnit.Month).Execute(context);
 			Assert.Equal(2, results.Count);
 			Assert.Single(results[0].Items);
 			Assert.Equal(2, results[1].Items.Length);
+			versioned.QueryInstances.Remove(now);
+			Assert.Same(old, Assert.Single(versioned.QueryInstances.ToArray()));
 		}
 
 		[Fact]

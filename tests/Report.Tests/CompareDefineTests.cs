@@ -55,6 +55,7 @@ namespace Salary.Tests
 
 			DataCompareDefineDataAccess.Delete(d.ID, context);
 			Assert.Null(DataCompareDefineDataAccess.SearcherById(d.ID, context));
+			Assert.True(context.Reader.IsClosed);
 		}
 
 		[Fact]

@@ -33,9 +33,10 @@ namespace Salary.Tests
 			r.DataProviderClass = "";
 			r.TimeStyle = TimeScope.TimeUnit.Season;
 			r.Parameters = "queryid=" + Guid.NewGuid();
-			r.Manager = "rpt_owner";
 			r.Save(owner);
 			Assert.NotEqual(Guid.Empty, r.Id);
+			r.Manager = "rpt_owner";
+			r.Save(owner);
 
 			Report read = ReportDataAccess.SearchById(r.Id, other);
 			Assert.Equal(name, read.Name);
@@ -117,6 +118,9 @@ namespace Salary.Tests
 			t.FormatFile = "f.xml";
 			t.DataProviderClass = "datacompare";
 			t.Parameters = "compareid=" + Guid.NewGuid();
+			t.Manager = "rpt_owner";
+			t.Save(other);
+			Assert.Equal(Guid.Empty, t.Id);
 			t.Save(owner);
 			Assert.NotEqual(Guid.Empty, t.Id);
 

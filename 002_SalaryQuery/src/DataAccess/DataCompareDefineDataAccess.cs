@@ -40,6 +40,7 @@ namespace Salary.Query.DataAccess
 			}
 			else
 			{
+				context.Reader.Close();
 				return null;
 			}
 		}

@@ -25,7 +25,14 @@ namespace Salary.Query.DataAccess
             // the file loads.
             reader.XmlResolver=null;
             XmlDocument myxml=new XmlDocument();
-            myxml.Load(reader);
+            try
+            {
+                myxml.Load(reader);
+            }
+            finally
+            {
+                reader.Close();
+            }
             GetQuery(query,myxml,context);
         }
         public static void GetQuery(Query query,XmlNode Xmlquerydefine,Context context)
