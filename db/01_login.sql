@@ -52,6 +52,5 @@ INSERT INTO Purview VALUES (1, '系统管理', '系统设置与权限管理'), (
 INSERT INTO RolePurview VALUES (1, 1), (1, 2), (15, 2);
 INSERT INTO RawPurview VALUES (1, '权限管理', 1), (2, '查询', 2);
 INSERT INTO LoginClassRole VALUES ('Default', 1, 1), ('DeptLogin', 15, 1), ('DeptLogin', 18, 0);
--- dept_password: DeptLogin's salted hash ("salt:hash", Base64) of 'dept' and 'old'.
-INSERT INTO departmentfix VALUES (1, '示例单位', 'lLs180od7FY=:EppSry/qizi//rXh3pVTdMX8B3c=', '2000-01-01', '9999-12-31', '2000-01-01', '9999-12-31');
-INSERT INTO departmentfix VALUES (2, '过期单位', 'k4A5gl31gtY=:IhWGvKxiuftInGQGjSu3Bz/7nTk=', '2000-01-01', '2001-01-01', '2000-01-01', '9999-12-31');
+INSERT INTO departmentfix VALUES (1, '示例单位', 'dept', '2000-01-01', '9999-12-31', '2000-01-01', '9999-12-31');
+INSERT INTO departmentfix VALUES (2, '过期单位', 'old', '2000-01-01', '2001-01-01', '2000-01-01', '9999-12-31');

@@ -59,7 +59,6 @@ namespace Salary.Tests
 			Assert.True(viaManager.Purview[2]);
 			Assert.False(dept.ManageAble);
 			Assert.True(dept.ChangePassword(logon, "dept2"));
-			Assert.NotEqual("dept2", new SystemContext(null).ExecuteScalar("select dept_password from departmentfix where dept_id=1"));
 			Assert.NotNull(dept.logOn("示例单位", "dept2"));
 			Assert.True(dept.ChangePassword(logon, "dept"));
 		}

@@ -1,6 +1,5 @@
 using System;
 using System.Data.SqlClient;
-using System.Security.Cryptography;
 using Salary.Common;
 using Salary.Common.Context;
 using Salary.Common.Time;
@@ -71,7 +70,7 @@ namespace Salary.Purview.Login
 				found=true;
 			}
 			context.Close();
-			if (found && userName!=null && password!=null && userName==Field[0].ToString() && Field[1].ToString().IndexOf(':')>0 && HashPassword(password,Field[1].ToString().Split(':')[0])==Field[1].ToString())
+			if (found && userName!=null && password!=null && userName==Field[0].ToString() && password==Field[1].ToString())
 				{
 				#region 单位登录的登录方法
 								Logon login=new Logon(userName,userName);				
@@ -123,29 +122,16 @@ namespace Salary.Purview.Login
 		{
 			SystemContext context=new SystemContext(null,false);
 			string strSql;
-			strSql="update DepartmentFix set dept_password=@0 where (dept_name=@1) ";
-			byte[] salt=new byte[8];
-			new RNGCryptoServiceProvider().GetBytes(salt);
+			strSql="update DepartmentFix set dept_password='"+LogonDataAccess.EscapeSql(newPassword)+"' where (dept_name='" + LogonDataAccess.EscapeSql(logon.LoginName)+"') ";
 			try
 			{
-			context.ExecuteNonQuery(strSql,HashPassword(newPassword,Convert.ToBase64String(salt)),logon.LoginName);
+			context.ExecuteNonQuery(strSql);
 				return true;
 			}
 			catch
 			{
 				return false;
 			}
-		}
-
-		/// <summary>
-		/// 密码的加盐散列, 存为 "盐:散列" (Base64).
-		/// </summary>
-		/// <param name="password">密码.</param>
-		/// <param name="salt">盐 (Base64).</param>
-		/// <returns></returns>
-		private static string HashPassword(string password,string salt)
-		{
-			return salt+":"+Convert.ToBase64String(new Rfc2898DeriveBytes(password,Convert.FromBase64String(salt),10000).GetBytes(20));
 		}
 
 
