@@ -54,7 +54,7 @@ INSERT INTO employeefix (emp_id, emp_name, sex, dept_id, sec_id, etype_id, bgn_d
 INSERT INTO empmoney VALUES (201, 1000, 300, '2010-01-01', '2010-05-31', @b, @e), (201, 1000, 350, '2010-06-01', '2010-12-31', @b, @e),
   (202, 900, 200, '2010-01-01', '2010-05-31', @b, @e), (203, 800, 250, '2010-06-01', '2010-12-31', @b, @e);
 INSERT INTO empdynamic VALUES (201, '01', '1', '1', '2010-01-01', '2010-12-31', @b, @e), (202, '01', '1', '1', '2010-01-01', '2010-05-31', @b, @e),
-  (203, '02', '1', '2', '2010-06-01', '2010-12-31', @b, @e);
+  (203, '02', '1', NULL, '2010-06-01', '2010-12-31', @b, @e);
 -- Monthly pay: one row per employee and month (the month is the row's period).
 CREATE TABLE empmonthpay (
   emp_id INT NOT NULL,
@@ -64,7 +64,8 @@ CREATE TABLE empmonthpay (
   implement_date DATETIME NOT NULL, disable_date DATETIME NOT NULL
 );
 INSERT INTO empmonthpay VALUES (201, '2010-05-01', 1300, '2010-05-01', '2010-05-31', @b, @e),
-  (201, '2010-06-01', 1350, '2010-06-01', '2010-06-30', @b, @e), (203, '2010-06-01', 1050, '2010-06-01', '2010-06-30', @b, @e);
+  (201, '2010-06-01', 1350, '2010-06-01', '2010-06-30', @b, @e), (203, '2010-06-01', 1050, '2010-06-01', '2010-06-30', @b, @e),
+  (201, '2010-07-01', NULL, '2010-07-01', '2010-07-31', @b, @e);
 -- Career records "Ext_ll": rewards (奖励) and mountain-area periods (山区).
 CREATE TABLE Ext_ll (
   emp_id INT NOT NULL,
@@ -79,7 +80,8 @@ CREATE TABLE Ext_ll (
 );
 INSERT INTO Ext_ll VALUES (201, 1, '奖励', '1992-05-01', NULL, 'J2', '优秀', @b, @e, @b, @e),
   (201, 3, '奖励', '1995-05-01', NULL, 'J1', '先进个人', @b, @e, @b, @e),
-  (201, 2, '山区', '1990-01-01', '1994-12-31', NULL, NULL, @b, @e, @b, @e);
+  (201, 2, '山区', '1990-01-01', '1994-12-31', NULL, NULL, @b, @e, @b, @e),
+  (101, 1, '奖励', '2000-05-01', NULL, 'J3', '嘉奖', @b, @e, @b, @e);
 INSERT INTO Ext_kh VALUES (201, 1, '2004', '1', @b, @e, @b, @e), (201, 2, '2005', '2', @b, @e, @b, @e);
 INSERT INTO fldConfig (fld_name, etype, fld_inuse, bgn_date, end_date, implement_date, disable_date, fld_desc, fld_table, enum_id, enum_field) VALUES
   ('pay_month', 0, 'y', @b, @e, @b, @e, '发放月份', 'empmonthpay', 0, NULL),
@@ -127,7 +129,8 @@ INSERT INTO rq VALUES
   ('9bb291b4-a745-4f31-ae25-be54be00a794', '离退休情况', 'base', ''),
   ('7c999329-6647-4a6b-ab4f-86a4d1fe3f3a', '历次增加离退休费一', 'gz', ''),
   ('8042ef41-9e0b-4b73-8a7a-73ef3288801b', '历次增加离退休费二', 'gz', ''),
-  ('4f6e2a10-3c5b-4d7e-9a81-6b2c0d4e8f21', '人员月工资', 'dy', '');
+  ('4f6e2a10-3c5b-4d7e-9a81-6b2c0d4e8f21', '人员月工资', 'dy', ''),
+  ('5e7a1c3b-2d4f-4a6b-8c9d-0e1f2a3b4c5d', '职务档次', 'zd', '');
 CREATE TEMPORARY TABLE ri (kind VARCHAR(4), n INT, expr VARCHAR(100), title VARCHAR(50));
 INSERT INTO ri VALUES ('base', 0, 'emp_id', '人员ID'), ('base', 1, 'emp_name', '姓名'), ('base', 2, 'sex', '性别'),
   ('base', 3, 'dept_id', '单位'),
@@ -137,11 +140,14 @@ INSERT INTO ri VALUES ('base', 0, 'emp_id', '人员ID'), ('base', 1, 'emp_name',
   ('jl', 0, 'emp_id', '人员ID'), ('jl', 1, 'ext.ll_date1', '日期'), ('jl', 2, 'ext.ll_code', '奖励代码'), ('jl', 3, 'ext.ll_rem', '备注'),
   ('sq', 0, 'emp_id', '人员ID'), ('sq', 1, 'ext.ll_date1', '开始时间'), ('sq', 2, 'ext.ll_date2', '结束时间'),
   ('gz', 0, 'emp_id', '人员ID'), ('gz', 1, 'eua00', '职务工资'), ('gz', 2, 'eua01', '级别工资'),
-  ('dy', 0, 'emp_id', '人员ID'), ('dy', 1, 'pay_month', '月份'), ('dy', 2, 'pay_total', '实发');
+  ('dy', 0, 'emp_id', '人员ID'), ('dy', 1, 'pay_month', '月份'), ('dy', 2, 'pay_total', '实发'),
+  ('zd', 0, 'emp_id', '人员ID'), ('zd', 1, 'euc01', '职务'), ('zd', 2, 'eun00', '档次'), ('zd', 3, 'pay_month', '月份'), ('zd', 4, 'pay_total', '实发');
 INSERT INTO querydefine SELECT qid, qname, 0, 1, '', @b, @e FROM rq;
 INSERT INTO QueryEtype SELECT qid, 0, '*' FROM rq;
 INSERT INTO queryinstance SELECT qid, qid, '', NULL, NULL, '', 'emp_id', 'admin', ext, @b, @e, @b, @e FROM rq;
-INSERT INTO queryitem SELECT rq.qid, ri.n, ri.expr, ri.title, 0, NULL, ri.kind = 'dy' AND ri.n = 2 FROM rq JOIN ri ON ri.kind = rq.kind;
+-- 'zd' decodes its two enum items (a length) and formats its month and pay.
+INSERT INTO queryitem SELECT rq.qid, ri.n, ri.expr, ri.title, IF(ri.kind = 'zd' AND ri.n IN (1, 2), 10, 0),
+  IF(ri.kind = 'zd' AND ri.n > 2, ELT(ri.n - 2, 'yyyyMMdd', '0'), NULL), ri.kind = 'dy' AND ri.n = 2 FROM rq JOIN ri ON ri.kind = rq.kind;
 DROP TEMPORARY TABLE rq, ri;
 
 -- One report per data provider, and a report definition file pair (Resource/ReportConfig/工资汇总表.xls/.xml).

@@ -49,7 +49,7 @@ namespace Salary.Query
 							break;
 					}
 				}
-			// If no "compareid" key was given, itemvalue is still null here and this line throws.
+			if(itemvalue==null) throw new Exception("指定文本接口定义不正确,需要指定查询ID");
 			int compareid_num=itemvalue.Length;
 			comparerdefines=new DataCompareDefine[compareid_num];
 			for(int i=0;i<compareid_num;i++)
@@ -177,11 +177,11 @@ namespace Salary.Query
 					if(colname!=""&&colname!=null)
 					if(aqrc[0].Items[j].Enum!=null &&aqrc[0].Items[j].Length!=0)
 					{
-						// Translated enum columns are appended only on the first pass; later
-						// passes write to the last column, and k is offset so only the rows just
-						// appended are filled.
+						// Translated enum columns are appended only on the first pass; every
+						// pass writes to the column of that title, and k is offset so only the
+						// rows just appended are filled.
 						if(i==0) dt.Columns.Add(colname,typeof(String));
-						int index=dt.Columns.Count-1;
+						int index=dt.Columns.IndexOf(colname);
 						dt.Columns[index].ColumnName=colname;
 						for(int k=0;k<aqrc[0].DataMatrix.Rows.Count;k++)
 							dt.Rows[k+dt.Rows.Count-aqrc[0].DataMatrix.Rows.Count][index]=aqrc[0].GetPublicTranslate(k,j,rti,_Context);

@@ -292,6 +292,7 @@ namespace Salary.Query{
                         ds.Tables.Add(singleTable);
                     }
                     // insert reports
+                    int start = singleTable.Rows.Count;
                     for (int ridx = 0; ridx < retrs.Count; ridx++){
                         // Rows are copied as value arrays, so a column count or type mismatch
                         // fails here.
@@ -321,13 +322,13 @@ namespace Salary.Query{
                             else{
                                 titlei = singleTable.Columns[titlename].Ordinal;
                             }
-                            // Only the rows appended from retrs[0] are translated. They are taken
-                            // to be the tail of the table, but that holds only if retrs[0] was the
-                            // last result appended.
-                            for (int rr = 0; rr < retrs[0].DataMatrix.Rows.Count; rr++)
-                                // replacing code to names
-                                singleTable.Rows[rr + singleTable.Rows.Count - retrs[0].DataMatrix.Rows.Count][titlei]
-                                    = retrs[0].GetPublicTranslate(rr, k, info, _Context);
+                            // The rows appended from every result are translated, counting on
+                            // from the first row appended for this query.
+                            for (int ridx = 0, r = start; ridx < retrs.Count; ridx++)
+                                for (int rr = 0; rr < retrs[ridx].DataMatrix.Rows.Count; rr++, r++)
+                                    // replacing code to names
+                                    singleTable.Rows[r][titlei]
+                                        = retrs[ridx].GetPublicTranslate(rr, k, info, _Context);
 
                             singleTable.Columns[titlei].ColumnName = titlename;
                         }
@@ -339,14 +340,14 @@ namespace Salary.Query{
                         switch (querygroupnames[n]){
                             case "职务变动":{
                                     // Only this query's result gets the combined rank column. It
-                                    // is the three rank fields joined as strings, so each must be
-                                    // a non-null string value.
+                                    // is the three rank fields joined as text, an empty field
+                                    // adding nothing.
                                     if (querygroup[qid] == "df2d08b0-9a81-4c9d-b044-7e970b6b67fc"){
                                         singleTable.Columns.Add("职务名称");
                                         singleTable.Columns.Add("职务待遇");
 
                                         foreach (DataRow dr in singleTable.Rows){
-                                            dr["职务名称"] = (string)dr["军官等级"] + (string)dr["文职干部等级"] + (string)dr["专业技术等级"];
+                                            dr["职务名称"] = dr["军官等级"].ToString() + dr["文职干部等级"].ToString() + dr["专业技术等级"].ToString();
                                             dr["职务待遇"] = dr["职务名称"];
                                         }
                                     }
@@ -477,32 +478,27 @@ namespace Salary.Query{
                                         singleTable.Columns.Add(clname + "_工改前", singleTable.Columns[clname].DataType);
                                         singleTable.Columns[clname].ColumnName = singleTable.Columns[clname].ColumnName + "_工改后";
                                     }
-                                    // 继续添加工改前字段
+                                    // 继续添加工改前字段: 同一人员的第 n 条工改前记录并入他的第 n 条工改后记录,
+                                    // 没有对应工改后记录的另成一行
                                     if (remed != null)
-                                        //查询“奖励情况-工改后”比“奖励情况”行数多
-                                        if (singleTable.Rows.Count > remed.Rows.Count){
-                                            for (int i = 0; i < remed.Rows.Count; i++){
-                                                singleTable.Rows[i]["日期_工改前"] = remed.Rows[i]["日期_工改前"];
-                                                singleTable.Rows[i]["奖励代码_工改前"] = remed.Rows[i]["奖励代码_工改前"];
-                                                singleTable.Rows[i]["备注_工改前"] = remed.Rows[i]["备注_工改前"];
+                                        for (int i = 0; i < remed.Rows.Count; i++){
+                                            string byid = "[人员ID]=" + remed.Rows[i]["人员ID"];
+                                            int no = Array.IndexOf(remed.Select(byid), remed.Rows[i]);
+                                            DataRow[] own = singleTable.Select(byid);
+                                            if (no < own.Length)
+                                            {
+                                                own[no]["日期_工改前"] = remed.Rows[i]["日期_工改前"];
+                                                own[no]["奖励代码_工改前"] = remed.Rows[i]["奖励代码_工改前"];
+                                                own[no]["备注_工改前"] = remed.Rows[i]["备注_工改前"];
                                             }
-                                        }
-                                        //查询“奖励情况-工改后”比“奖励情况”行数少或相同
-                                        else{
-                                            for (int i = 0; i < remed.Rows.Count; i++)
-                                                if (i < singleTable.Rows.Count)
-                                                {
-                                                    singleTable.Rows[i]["日期_工改前"] = remed.Rows[i]["日期_工改前"];
-                                                    singleTable.Rows[i]["奖励代码_工改前"] = remed.Rows[i]["奖励代码_工改前"];
-                                                    singleTable.Rows[i]["备注_工改前"] = remed.Rows[i]["备注_工改前"];
-                                                }
-                                                else
-                                                    singleTable.ImportRow(remed.Rows[i]);
+                                            else
+                                                singleTable.ImportRow(remed.Rows[i]);
                                         }
 
-                                    // The pre-reform table is removed and this combined table
-                                    // takes its name.
-                                    ds.Tables.Remove("奖励情况");
+                                    // The pre-reform table, when there is one, is removed and this
+                                    // combined table takes its name.
+                                    if (remed != null)
+                                        ds.Tables.Remove(remed);
                                     singleTable.TableName = "奖励情况";
                                     break;
 								}

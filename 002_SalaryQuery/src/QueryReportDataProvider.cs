@@ -55,6 +55,8 @@ namespace Salary.Query
 						continue;
 				}
 			}
+			if(ids == null)
+				throw new Exception("指定报表定义不正确");
 			int size = ids.Length;
 			querys = new Query[size];
 
@@ -243,6 +245,7 @@ namespace Salary.Query
 					ds.Tables.Add(dt);
 				}
 				//合并查询结果
+				int start = dt.Rows.Count;
 				for(int j = 0; j < results.Count; j++)
 				{
 					foreach(DataRow dr in results[j].DataMatrix.Rows)
@@ -261,16 +264,17 @@ namespace Salary.Query
 								dt.Columns.Add (title,typeof(string));
 							}
 
-							// A translated enum value is written to the last column of the table,
-							// and only for the rows just appended from the first result of this
-							// query. The x offset counts back from the end of the table.
-							int index = dt.Columns.Count-1;
+							// A translated enum value is written to the column of its title, for
+							// the rows of every result of this query; r counts on from the first
+							// row appended for this query.
+							int index = dt.Columns.IndexOf(title);
 							dt.Columns[index].ColumnName = title;
 
-							for (int x=0;x<results[0].DataMatrix.Rows.Count;x++) {
-								dt.Rows[x+dt.Rows.Count - results[0].DataMatrix.Rows.Count][index]=
-									results[0].GetPublicTranslate(x,j,info,_Context);
-							}
+							for (int k=0,r=start;k<results.Count;k++)
+								for (int x=0;x<results[k].DataMatrix.Rows.Count;x++,r++) {
+									dt.Rows[r][index]=
+										results[k].GetPublicTranslate(x,j,info,_Context);
+								}
 							
 
 							dt.Columns[index].ColumnName = title;

@@ -84,7 +84,8 @@ namespace Salary.Query
 		
 			}
 		
-			// If no queryid pair was found, tmpqueryid is still null here and this line throws.
+			if(tmpqueryid==null)
+				throw new System.Exception("指定报表定义不正确");
 			int l = tmpqueryid.Length;//查询结果个数
 			querys = new Query[l];
  
@@ -280,6 +281,7 @@ namespace Salary.Query
 					resultTable.TableName = "Result";
 					newSet.Tables.Add(resultTable);
 				}
+				int start = resultTable.Rows.Count;
 				for(int j=0;j<results.Count;j++)
 				{
 					foreach(DataRow row in results[j].DataMatrix.Rows)
@@ -291,7 +293,7 @@ namespace Salary.Query
 				{
 					string columnCaption = results[0].Items[i].Title;
                     //单位，部门，年月份，工资项-分部门汇总列
-					if(i< results[0].Items.Length-2)
+					if(k==0 && i< results[0].Items.Length-2)
 						alKeys.Add(columnCaption);
 
 					//单位，部门，年月份，工资项-分月按照部门汇总 字段列
@@ -305,17 +307,19 @@ namespace Salary.Query
 					{
 					
 						// Items with an Enum and a non-zero Length get an extra string column,
-						// added once on the first query, that holds the translated text.
+						// added once on the first query and found by its title, that holds the
+						// translated text of every appended row.
 						if(results[0].Items[i].Enum!= null && results[0].Items[i].Length!=0)
 						{
 							if(k==0)		//修改字段类型
 								resultTable.Columns.Add(columnCaption,System.Type.GetType("System.String"));
-							int count = resultTable.Columns.Count-1;
+							int count = resultTable.Columns.IndexOf(columnCaption);
 							resultTable.Columns[count].ColumnName = columnCaption;
  
 							//更改所有添加行的翻译
-							for(int j=0;j<results[0].DataMatrix.Rows.Count;j++)
-								resultTable.Rows[j+resultTable.Rows.Count-results[0].DataMatrix.Rows.Count][count] = results[0].GetPublicTranslate(j,i,info,_Context);
+							for(int m=0,r=start;m<results.Count;m++)
+								for(int j=0;j<results[m].DataMatrix.Rows.Count;j++,r++)
+									resultTable.Rows[r][count] = results[m].GetPublicTranslate(j,i,info,_Context);
 							resultTable.Columns[count].ColumnName = columnCaption;
 				
 						}

@@ -192,7 +192,8 @@ namespace Salary.Query
 			
 			runtimeParameters.Add("数据时间", sbuilder.ToString());
 			//工资日期应该是数据时间队列的最后一个时间段的结束时间,这里只传入到月就可以了
-			runtimeParameters.Add("工资日期", sbuilder.Append("1日").ToString());
+			DateTime payDate = timeScopes[timeScopes.Length - 1].ToDate;
+			runtimeParameters.Add("工资日期", payDate.Year + "年" + payDate.Month + "月1日");
 			
 			// A single unit is shown by name; several units are listed as comma-joined IDs.
 			if (info.DeptID != 0)
@@ -332,6 +333,7 @@ namespace Salary.Query
 
 
 
+					int start = finalDataTable.Rows.Count;
 					for (int i = 0; i < results.Count; i++)
 					{
 						foreach (DataRow dr in results[i].DataMatrix.Rows)
@@ -350,15 +352,16 @@ namespace Salary.Query
 						if(results[0].Items[j].Enum != null&&results[0].Items[j].Length !=0)
 						{	
 							// Translated text goes into a new string column, added only for the
-							// first query; later queries write into the last column.
+							// first query; later queries write into the column of that title.
 							if(jj==0)
 								finalDataTable.Columns.Add(title,typeof(string));
-							int colIndex = finalDataTable.Columns.Count - 1;
+							int colIndex = finalDataTable.Columns.IndexOf(title);
 
 							finalDataTable.Columns[colIndex].ColumnName = title;
-							//Translate
-							for (int i = 0; i < results[0].DataMatrix.Rows.Count; i++)							
-								finalDataTable.Rows[i+finalDataTable.Rows.Count-results[0].DataMatrix.Rows.Count][colIndex] = results[0].GetPublicTranslate(i, j, info, _Context);
+							//Translate, the rows of every result from the first row of this query on
+							for (int k = 0, r = start; k < results.Count; k++)
+								for (int i = 0; i < results[k].DataMatrix.Rows.Count; i++, r++)
+									finalDataTable.Rows[r][colIndex] = results[k].GetPublicTranslate(i, j, info, _Context);
 							finalDataTable.Columns[colIndex].ColumnName=title;
 
 						}

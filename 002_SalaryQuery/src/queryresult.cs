@@ -363,10 +363,10 @@ namespace Salary.Query
 							}
 							if (obj is short || obj is int || obj is long || obj is ushort || obj is uint || obj is ulong)
 							{
-								// Convert.ToInt32 throws OverflowException for long, uint or ulong
-								// values outside the int range.
-								int objint = Convert.ToInt32(obj);
-								newobj = objint;
+								// Converted through decimal, so long, uint or ulong values outside
+								// the int range are written whole.
+								decimal objint = Convert.ToDecimal(obj);
+								newobj = (double)objint;
 								int strlen_int = objint.ToString().Length;
 								if (strlen_int > Items[i].Length)
 									Items[i].Length = strlen_int;
@@ -508,20 +508,32 @@ namespace Salary.Query
 
 		public void AddTolExcel(System.IO.Stream stream,RuntimeInfo info,Context context)
 		{
-            // The workbook is written and closed only after every sheet is added; an exception
-            // while adding leaves it unclosed.
+            // The workbook is written only after every sheet is added; it is closed even when
+            // adding a sheet throws.
             jxl.write.WritableWorkbook workbook = jxl.Workbook.createWorkbook(stream);
-			AddToExcel(workbook,info,context);//变为相同查询结果在不同sheet。
-			workbook.write();
-			workbook.close();
+			try
+			{
+				AddToExcel(workbook,info,context);//变为相同查询结果在不同sheet。
+				workbook.write();
+			}
+			finally
+			{
+				workbook.close();
+			}
 		}
 
 		public void AddTolExcel(System.IO.FileInfo file,RuntimeInfo info,Context context)
 		{
             jxl.write.WritableWorkbook workbook = jxl.Workbook.createWorkbook(file);
-			AddToExcel(workbook,info,context);//变为相同查询结果在不同sheet。
-			workbook.write();
-			workbook.close();
+			try
+			{
+				AddToExcel(workbook,info,context);//变为相同查询结果在不同sheet。
+				workbook.write();
+			}
+			finally
+			{
+				workbook.close();
+			}
 		}
 	}
 
@@ -565,7 +577,8 @@ namespace Salary.Query
                 }
             }
 
-            // If there is no queryid parameter, queryids stays null and this line throws.
+            if (queryids == null)
+                throw new Exception("指定报表定义不正确");
             int len = queryids.Length;
             querys = new Query[len];
             for (int i = 0; i < len; i++)
@@ -673,8 +686,13 @@ namespace Salary.Query
                     // queries are added by position into the same columns.
                     result = queryResults[0].DataMatrix.Clone();
                     result.TableName = "Result";
+                    // A date column shown as yyyyMMdd holds that text.
+                    for (int col = 0; col < queryResults[0].Items.Length; col++)
+                        if (result.Columns[col].DataType == Type.GetType("System.DateTime") & (queryResults[0].Items[col].Format == "yyyyMMdd"))
+                            result.Columns[col].DataType = typeof(string);
                     ds.Tables.Add(result);
                 }
+                int start = result.Rows.Count;
                 for (int m = 0; m < queryResults.Count; m++)
                 {
                     foreach (DataRow row in queryResults[m].DataMatrix.Rows)
@@ -688,38 +706,39 @@ namespace Salary.Query
                     {
                         // The non-short-circuit & evaluates both sides; only a DateTime column
                         // with the yyyyMMdd format is rewritten.
-                        if (result.Columns[col].DataType == Type.GetType("System.DateTime")
+                        if (queryResults[0].DataMatrix.Columns[col].DataType == Type.GetType("System.DateTime")
                             & (queryResults[0].Items[col].Format == "yyyyMMdd"))
                         {
-                            for (int j = 0; j < queryResults[0].DataMatrix.Rows.Count; j++)
-                            {
-                                // The offset result.Rows.Count minus the row count of the first
-                                // result addresses the rows of this query's first result, which
-                                // were added last only when there is one result per query.
-                                result.Rows[j + result.Rows.Count - queryResults[0].DataMatrix.Rows.Count][col] = Fetch.Common.DateFormat.Format(result.Rows[j + result.Rows.Count - queryResults[0].DataMatrix.Rows.Count][col].ToString(), queryResults[0].Items[col].Format);
-                            }
+                            // r counts on from the first row added for this query, through the
+                            // rows of every result; an empty date stays empty.
+                            for (int m = 0, r = start; m < queryResults.Count; m++)
+                                for (int j = 0; j < queryResults[m].DataMatrix.Rows.Count; j++, r++)
+                                    if (!(queryResults[m].DataMatrix.Rows[j][col] is DBNull))
+                                        result.Rows[r][col] = Fetch.Common.DateFormat.Format((DateTime)queryResults[m].DataMatrix.Rows[j][col], queryResults[0].Items[col].Format);
                         }
                         if (result.Columns[col].DataType == Type.GetType("System.Decimal")
                             & (queryResults[0].Items[col].Format != ""))
                         {
-                            for (int j = 0; j < queryResults[0].DataMatrix.Rows.Count; j++)
+                            for (int r = start; r < result.Rows.Count; r++)
                             {
                                 // A decimal is rounded through its format string and parsed back,
-                                // so the stored value keeps only the shown precision.
-                                result.Rows[j + result.Rows.Count - queryResults[0].DataMatrix.Rows.Count][col] = decimal.Parse(((decimal)result.Rows[j + result.Rows.Count - queryResults[0].DataMatrix.Rows.Count][col]).ToString(queryResults[0].Items[col].Format));
+                                // so the stored value keeps only the shown precision; an empty
+                                // value stays empty.
+                                if (!(result.Rows[r][col] is DBNull))
+                                    result.Rows[r][col] = decimal.Parse(((decimal)result.Rows[r][col]).ToString(queryResults[0].Items[col].Format));
                             }
                         }
                         if (queryResults[0].Items[col].Enum != null && queryResults[0].Items[col].Length != 0)
                         {
                             // The decoded-name column is added only for the first query; later
-                            // queries reuse the last column, so this holds only when a single
-                            // column is decoded.
+                            // queries find it by its title.
                             if (index == 0)
                                 result.Columns.Add(columnName, typeof(string));
-                            int addcol = result.Columns.Count - 1;
+                            int addcol = result.Columns.IndexOf(columnName);
                             result.Columns[addcol].ColumnName = columnName;
-                            for (int j = 0; j < queryResults[0].DataMatrix.Rows.Count; j++)
-                                result.Rows[j + result.Rows.Count - queryResults[0].DataMatrix.Rows.Count][addcol] = queryResults[0].GetPublicTranslate(j, col, runtime, _Context);
+                            for (int m = 0, r = start; m < queryResults.Count; m++)
+                                for (int j = 0; j < queryResults[m].DataMatrix.Rows.Count; j++, r++)
+                                    result.Rows[r][addcol] = queryResults[m].GetPublicTranslate(j, col, runtime, _Context);
                             result.Columns[addcol].ColumnName = columnName;
                         }
                         else

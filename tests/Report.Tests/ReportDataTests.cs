@@ -21,6 +21,7 @@ namespace Salary.Tests
 		public static readonly Guid UnitReport = new Guid("a1f0c3d2-5b4e-4f60-8a71-0c2d3e4f5a62");
 		public static readonly Guid ZzspbReport = new Guid("a1f0c3d2-5b4e-4f60-8a71-0c2d3e4f5a63");
 		public static readonly Guid GrxxcjbReport = new Guid("a1f0c3d2-5b4e-4f60-8a71-0c2d3e4f5a64");
+		private const string DutyQuery = "5e7a1c3b-2d4f-4a6b-8c9d-0e1f2a3b4c5d";
 
 		private static readonly Context context = new LogonContext(LoginManager.login("admin", "admin"), false);
 
@@ -146,6 +147,37 @@ namespace Salary.Tests
 
 			// 一个月时结果原样返回
 			Assert.Equal(2, Provider(UnitReport).GetData(Info("201006", "201006", null)).Tables["Result"].Columns.Count - 1);
+
+			// 两个查询: 行键只算一次
+			Report r = ReportDataAccess.SearchById(UnitReport, context);
+			r.Parameters = "queryid=4f6e2a10-3c5b-4d7e-9a81-6b2c0d4e8f21,4f6e2a10-3c5b-4d7e-9a81-6b2c0d4e8f21";
+			rows = ReportProviderManager.GetProvider(r, context).GetData(Info("201005", "201006", null)).Tables["Result"].Select("", "人员ID");
+			Assert.Equal(new object[] { 203, 0m, 1050m }, rows[1].ItemArray);
+		}
+
+		[Fact]
+		public void EveryResultOfEveryQueryIsDecodedAndFormattedInItsOwnRows()
+		{
+			// 两个查询, 各有六月、七月两个结果和两个翻译项 (职务, 按职务代理的档次)
+			Report r = ReportDataAccess.SearchById(DefaultReport, context);
+			r.Parameters = "queryid=" + DutyQuery + "," + DutyQuery;
+			TextOutput text = TextOutputDataAccess.SearchById(CompareTests.QueryText, context);
+			text.Parameters = r.Parameters;
+			DataTable report = ReportProviderManager.GetProvider(r, context).GetData(Info("201006", "201007", null)).Tables["Result"];
+			DataTable texts = TextProviderManager.GetProvider(text, context).GetData(Args("201006", "201007", null)).Tables["Result"];
+			foreach (DataTable t in new[] { report, texts })
+			{
+				Assert.Equal(6, t.Rows.Count);
+				foreach (DataRow row in t.Rows)
+				{
+					Assert.Equal((string)row["euc01"] == "01" ? "科员" : "科长", row["职务"]);
+					Assert.Equal(row["职务"] + "一档", row["档次"]);
+				}
+			}
+			// 文本里的月份为 yyyyMMdd, 实发按格式 "0" 取整, 七月没有实发
+			Assert.Equal("20100701", texts.Rows[5]["月份"]);
+			Assert.Equal("1350", texts.Rows[0]["实发"].ToString());
+			Assert.Equal(DBNull.Value, texts.Rows[5]["实发"]);
 		}
 
 		[Fact]
@@ -184,6 +216,19 @@ namespace Salary.Tests
 			DataTable sq = ds.Tables["山区工资情况"];
 			Assert.Equal(new DateTime(1990, 1, 1) + "至" + new DateTime(1994, 12, 31), sq.Rows[0]["时间段"]);
 			Assert.NotNull(ds.Tables["离退休其他情况"]);
+		}
+
+		[Fact]
+		public void GrxxcjbJoinsAwardsByPersonAndEmptyRanks()
+		{
+			// 101 只有工改后的奖励, 201 两种都有; 203 没有专业技术等级
+			DataSet ds = Provider(GrxxcjbReport).GetData(Info("201001", "201012", null));
+			DataTable jl = ds.Tables["奖励情况"];
+			Assert.Equal(DBNull.Value, jl.Select("人员ID=101")[0]["奖励代码_工改前"]);
+			Assert.Equal("J2", jl.Select("人员ID=201")[0]["奖励代码_工改前"]);
+			Assert.Equal("021", ds.Tables["职务变动"].Select("人员ID=203")[0]["职务名称"]);
+			jl = Provider(GrxxcjbReport).GetData(Info("201001", "201012", "employee=101")).Tables["奖励情况"];
+			Assert.Equal("J3", jl.Rows[0]["奖励代码_工改后"]);
 		}
 	}
 }
