@@ -28,6 +28,14 @@ namespace Salary.Tests
 			base.OnLoad(e);
 			if (Loaded != null) Loaded(this);
 		}
+		/// <summary>A naming container "box" in the form, for the controls put inside it.</summary>
+		public static UserControl Box(HtmlForm f)
+		{
+			UserControl box = new UserControl();
+			box.ID = "box";
+			f.Controls.Add(box);
+			return box;
+		}
 	}
 
 	/// <summary>Runs pages in-process through Page.ProcessRequest, as the server does, and posts

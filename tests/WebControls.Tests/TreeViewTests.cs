@@ -48,9 +48,7 @@ namespace Salary.Tests
 			TreeView tv = null;
 			p.Build = delegate(TestPage pg, HtmlForm f)
 			{
-				UserControl box = new UserControl();
-				box.ID = "box";
-				f.Controls.Add(box);
+				UserControl box = TestPage.Box(f);
 				tv = new TreeView();
 				tv.ID = "tv";
 				tv.KeyField = "id";

@@ -83,9 +83,7 @@ namespace Salary.Tests
 				WebMenu m = new WebMenu();
 				p.Build = delegate(TestPage pg, HtmlForm f)
 				{
-					UserControl box = new UserControl();
-					box.ID = "box";
-					f.Controls.Add(box);
+					UserControl box = TestPage.Box(f);
 					m.ID = "menu";
 					m.CssFile = "/css/c1menus_WinXP.css";
 					m.IsRootMenu = true;

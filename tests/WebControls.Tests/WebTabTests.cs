@@ -58,9 +58,7 @@ namespace Salary.Tests
 			WebTab tab = new WebTab();
 			p.Build = delegate(TestPage pg, HtmlForm f)
 			{
-				UserControl box = new UserControl();
-				box.ID = "box";
-				f.Controls.Add(box);
+				UserControl box = TestPage.Box(f);
 				tab.ID = "tab";
 				tab.DynamicTabPos = true;
 				box.Controls.Add(tab);
