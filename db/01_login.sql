@@ -1,4 +1,4 @@
--- Logins, roles and purviews (003_Salary/src/Login, Purview), with the administrator seed.
+-- Logins, roles and purviews (Salary/Login, Salary/Purview), with the administrator seed.
 CREATE TABLE Login (
   login_name VARCHAR(50) NOT NULL PRIMARY KEY,
   login_real_name VARCHAR(50) NOT NULL,

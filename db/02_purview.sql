@@ -1,4 +1,4 @@
--- Scopes, field and object permissions (003_Salary/src/Purview), employee types and their selections.
+-- Scopes, field and object permissions (Salary/Purview), employee types and their selections.
 CREATE TABLE Scope (
   scope_id INT NOT NULL PRIMARY KEY,
   scope_name VARCHAR(50) NULL,

@@ -1,4 +1,4 @@
--- Queries (002_SalaryQuery: QueryDataAccess, QueryInstanceDataAccess), enums, the data dictionary columns
+-- Queries (Salary.Query: QueryDataAccess, QueryInstanceDataAccess), enums, the data dictionary columns
 -- the query code reads, and the versioned salary data tables, with a small seed.
 -- Every data row is valid from bgn_date to end_date and recorded from implement_date to disable_date.
 CREATE TABLE querydefine (

@@ -1,4 +1,4 @@
--- Reports, text outputs, data compare definitions (002_SalaryQuery: ReportDataAccess,
+-- Reports, text outputs, data compare definitions (Salary.Query: ReportDataAccess,
 -- TextOutputDataAccess, DataCompareDefineDataAccess, ReportProviderManager), with a small seed.
 CREATE TABLE Report (
   report_id VARCHAR(36) NOT NULL PRIMARY KEY,

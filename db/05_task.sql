@@ -1,4 +1,4 @@
--- UIP tasks (004_SalaryUIP SalaryTask). task_id must be column 0 (ClearTask reads GetString(0)).
+-- UIP tasks (Salary.UIP SalaryTask). task_id must be column 0 (ClearTask reads GetString(0)).
 -- task_state: 0 Cached, 1 Active, 2 Stoped, 3 Suspended, 4 Faild, 5 Deleted; the INSERT leaves it out, so a new task is Active.
 DROP TABLE IF EXISTS Task;
 CREATE TABLE Task (

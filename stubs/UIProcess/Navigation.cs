@@ -1,5 +1,5 @@
 // Stand-in for the UIP application block (Microsoft.ApplicationBlocks.UIProcess), not the real library:
-// tasks, navigation, controllers and views, written from the callers in 004_SalaryUIP.
+// tasks, navigation, controllers and views, written from the callers in Salary.UIP.
 using System;
 using System.Collections;
 using System.Web;

@@ -1,5 +1,5 @@
 // Stand-in for the UIP application block (Microsoft.ApplicationBlocks.UIProcess), not the real library:
-// task state, its cache and persistence, written from the callers in 004_SalaryUIP.
+// task state, its cache and persistence, written from the callers in Salary.UIP.
 using System;
 using System.Collections;
 using System.Collections.Specialized;

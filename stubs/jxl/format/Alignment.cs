@@ -1,5 +1,5 @@
 // Stand-in for the JExcelApi port "jxl" (outside code nobody serves): only the members that
-// 002_SalaryQuery/src/queryresult.cs calls; the values map to NPOI's horizontal alignment.
+// Salary.Query/queryresult.cs calls; the values map to NPOI's horizontal alignment.
 using NPOI.SS.UserModel;
 
 namespace jxl.format

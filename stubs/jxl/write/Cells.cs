@@ -1,5 +1,5 @@
 // Stand-in for the JExcelApi port "jxl" (outside code nobody serves): only the cell types that
-// 002_SalaryQuery/src/queryresult.cs creates; WritableSheet.addCell puts them into NPOI cells.
+// Salary.Query/queryresult.cs creates; WritableSheet.addCell puts them into NPOI cells.
 using NPOI.SS.UserModel;
 
 namespace jxl.write

@@ -1,5 +1,5 @@
 // Stand-in for the JExcelApi port "jxl" (outside code nobody serves): only the format members that
-// 002_SalaryQuery/src/queryresult.cs calls; a WritableCellFormat becomes one NPOI cell style per workbook.
+// Salary.Query/queryresult.cs calls; a WritableCellFormat becomes one NPOI cell style per workbook.
 using System.Text;
 using NPOI.SS.UserModel;
 

@@ -1,5 +1,5 @@
 // Stand-in for the JExcelApi port "jxl" (outside code nobody serves): only the members that
-// 002_SalaryQuery/src/queryresult.cs calls, written from that caller; NPOI writes the .xls file.
+// Salary.Query/queryresult.cs calls, written from that caller; NPOI writes the .xls file.
 using System;
 using System.IO;
 using NPOI.HSSF.UserModel;
