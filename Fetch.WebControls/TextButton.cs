@@ -92,7 +92,7 @@ namespace Fetch.WebControls
 		/// </summary>
 		protected override void Render(HtmlTextWriter output) 
 		{ 
-			WebControl _s=new WebControl(HtmlTextWriterTag.Span);
+			WebControl span=new WebControl(HtmlTextWriterTag.Span);
 			string style=base.Attributes["style"];//获取样式属性内容
 			if(style!=null)
 			{
@@ -105,24 +105,24 @@ namespace Fetch.WebControls
 					// Only "name:value" pairs are kept; empty entries or values containing a
 					// second ":" are dropped.
 					if(arr.Length==2)
-						_s.Style[arr[0].Trim()]=arr[1].Trim();
+						span.Style[arr[0].Trim()]=arr[1].Trim();
 				}
 			}
-			if(!Width.IsEmpty) _s.Style["width"]=Width.ToString() ;
-			if(!Height.IsEmpty) _s.Style["Height"] = Height.ToString() ;
-			if (ToolTip!="") _s.Attributes.Add("title",ToolTip);
+			if(!Width.IsEmpty) span.Style["width"]=Width.ToString() ;
+			if(!Height.IsEmpty) span.Style["Height"] = Height.ToString() ;
+			if (ToolTip!="") span.Attributes.Add("title",ToolTip);
 			// When disabled, no onclick is written, so clicking neither runs ClientScript nor
 			// posts back. ClientScript runs first, then the postback.
 			if(Enabled)
-				_s.Attributes.Add("onclick","javascript:"+ClientScript+";"+base.Page.GetPostBackEventReference(this) + ";" ) ;
+				span.Attributes.Add("onclick","javascript:"+ClientScript+";"+base.Page.GetPostBackEventReference(this) + ";" ) ;
 			
-			_s.Attributes["class"] = CssClass;
+			span.Attributes["class"] = CssClass;
 			
 			//获取<a></a>间的html
 
 			LiteralControl lc=new LiteralControl(base.Text);
-			_s.Controls.Add(lc);
-			_s.RenderControl(output); 
+			span.Controls.Add(lc);
+			span.RenderControl(output); 
 		} 
 	} 	
 }
