@@ -655,18 +655,18 @@ namespace Fetch.WebControls
 
             string menuname = this.GetNodeFieldString(node, textField);
 
-            TableRow r = new TableRow();
-            TableCell c = new TableCell();
-            r.Cells.Add(c);
-            this.table.Rows.Add(r);
+            TableRow row = new TableRow();
+            TableCell cell = new TableCell();
+            row.Cells.Add(cell);
+            this.table.Rows.Add(row);
 
             WebControl item = new WebControl(HtmlTextWriterTag.Span);
             item.ID = "MenuItem_" + menuId.ToString();
 
             // 设置树标
-            WebControl r1 = new WebControl(HtmlTextWriterTag.Span);
-            r1.Style.Add("position", "relative");
-            r1.Style.Add("float", "left");
+            WebControl iconSpan = new WebControl(HtmlTextWriterTag.Span);
+            iconSpan.Style.Add("position", "relative");
+            iconSpan.Style.Add("float", "left");
 
             Image img = new Image();
             string imageurl = "";
@@ -693,26 +693,26 @@ namespace Fetch.WebControls
             }
             // Image paths are taken as relative to the application root.
             img.ImageUrl = this.Page.Request.ApplicationPath + imageurl;
-            r1.Controls.Add( img);
-            item.Controls.Add(r1);
+            iconSpan.Controls.Add( img);
+            item.Controls.Add(iconSpan);
 
             // 显示项目
-            WebControl r2 = new WebControl(HtmlTextWriterTag.Span);
-            r2.CssClass = "TextStyle";
+            WebControl textSpan = new WebControl(HtmlTextWriterTag.Span);
+            textSpan.CssClass = "TextStyle";
             if (this.Drawer == null)
             {
                 Literal t = new Literal();
                 t.Text = HttpUtility.HtmlEncode(menuId + ":" + menuname);
-                r2.Controls.Add(t );
+                textSpan.Controls.Add(t );
             }
             else
-                this.Drawer.Draw(r2, node);
+                this.Drawer.Draw(textSpan, node);
 
             // A drawer can disable its span. That disables the whole item, so none of the client
             // handlers below are attached.
-            if (!r2.Enabled)
+            if (!textSpan.Enabled)
                 item.Enabled = false;
-            item.Controls.Add( r2 );
+            item.Controls.Add( textSpan );
             item.Attributes.Add("menuId", menuId.ToString());
             item.Style.Add("cursor", "default");
             item.Style.Add("font-size", "x-small");
@@ -734,7 +734,7 @@ namespace Fetch.WebControls
                 // to the text.
                 if (PopMenuId != "")
                 {
-                    r2.Attributes.Add("onclick",
+                    textSpan.Attributes.Add("onclick",
                         "return Fetch_TreeView_ShowPopMenu(this.parentNode,Form1."
                         + this.ClientID + "_Select1,"
                         + PopMenuId
@@ -745,7 +745,7 @@ namespace Fetch.WebControls
                     // "Command=" in the page's script is rewritten to assign this tree's hidden
                     // command field. The selected key is set first, so the command sees it.
                     string txt = this.ClientOnClick.Replace("Command=", "Form1." + this.ClientID + "_Command.value=");
-                    r2.Attributes.Add("onclick",
+                    textSpan.Attributes.Add("onclick",
                         "Form1." + this.ClientID + "_Select1.value='" + EscapeScriptString(menuId.ToString()) + "';"
                         + txt);
                 }
@@ -753,7 +753,7 @@ namespace Fetch.WebControls
                 item.Attributes.Add("onmouseover", "return Fetch_TreeView_SelectItem(this);");
                 item.Attributes.Add("onmouseout", "return Fetch_TreeView_UnSelectItem(this);");
 
-                if (r2.Enabled && this.dragAble)
+                if (textSpan.Enabled && this.dragAble)
                 {
                     item.Attributes.Add("ondragstart", string.Format("Form1.{0}_DragImage.src=event.srcElement.src;"
                         + "Fetch_TreeView_node_ondragstart(this,Form1.{0}_DragImage);return true;"
@@ -784,7 +784,7 @@ namespace Fetch.WebControls
                                     , this.ClientID));
                 }
             }
-            c.Controls.Add(item);
+            cell.Controls.Add(item);
 
             // Children are rendered only when the node is open. Collapsed subtrees produce no
             // controls.
