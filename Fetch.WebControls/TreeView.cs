@@ -519,7 +519,7 @@ namespace Fetch.WebControls
             if (t.Branch == null)
                 this.ViewState["AddSort"] = 0;
             else
-                this.ViewState["AddSort"] = ((ArrayList)t.Branch).Count ;
+                this.ViewState["AddSort"] = t.Branch.Count ;
             return true;
         }
 
@@ -661,7 +661,7 @@ namespace Fetch.WebControls
             this.table.Rows.Add(row);
 
             WebControl item = new WebControl(HtmlTextWriterTag.Span);
-            item.ID = "MenuItem_" + menuId.ToString();
+            item.ID = "MenuItem_" + menuId;
 
             // 设置树标
             WebControl iconSpan = new WebControl(HtmlTextWriterTag.Span);
@@ -673,7 +673,7 @@ namespace Fetch.WebControls
             // Uses openedImageField / OpenedImage for a node that has children and is collapsed,
             // and the Closed ones otherwise. A per-node field takes precedence over ImageField,
             // which takes precedence over the control default.
-            if (node.Branch != null && !IsOpenedNode(menuId.ToString()))
+            if (node.Branch != null && !IsOpenedNode(menuId))
             {// 下级不为空
                 if (this.GetNodeFieldString(node, openedImageField) != "")
                     imageurl = this.GetNodeFieldString(node, openedImageField);
@@ -713,7 +713,7 @@ namespace Fetch.WebControls
             if (!textSpan.Enabled)
                 item.Enabled = false;
             item.Controls.Add( textSpan );
-            item.Attributes.Add("menuId", menuId.ToString());
+            item.Attributes.Add("menuId", menuId);
             item.Style.Add("cursor", "default");
             item.Style.Add("font-size", "x-small");
             item.Style.Add("padding", "3px");
@@ -727,7 +727,7 @@ namespace Fetch.WebControls
             {
                 img.Attributes.Add("onclick",
                     "return Fetch_TreeView_Expand('"
-                    + EscapeScriptString(menuId.ToString()) + "',Form1."
+                    + EscapeScriptString(menuId) + "',Form1."
                     + this.ClientID + "_Command,Form1."
                     + this.ClientID + "_Select1);");
                 // The popup menu takes precedence over ClientOnClick. Only one onclick is attached
@@ -746,7 +746,7 @@ namespace Fetch.WebControls
                     // command field. The selected key is set first, so the command sees it.
                     string txt = this.ClientOnClick.Replace("Command=", "Form1." + this.ClientID + "_Command.value=");
                     textSpan.Attributes.Add("onclick",
-                        "Form1." + this.ClientID + "_Select1.value='" + EscapeScriptString(menuId.ToString()) + "';"
+                        "Form1." + this.ClientID + "_Select1.value='" + EscapeScriptString(menuId) + "';"
                         + txt);
                 }
 
@@ -788,7 +788,7 @@ namespace Fetch.WebControls
 
             // Children are rendered only when the node is open. Collapsed subtrees produce no
             // controls.
-            if (node.Branch != null && IsOpenedNode(menuId.ToString()))
+            if (node.Branch != null && IsOpenedNode(menuId))
             {
                 for (int i = 0; i < node.Branch.Count; i++)
                 {
