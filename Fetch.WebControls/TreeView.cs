@@ -845,12 +845,12 @@ namespace Fetch.WebControls
             {
                 // The drag image is added before the table. Its ID ends in _DragImage, which is
                 // what the drag handlers reference through Form1.
-                Image img1 = new Image();
-                img1.ID = this.ID + "_DragImage";
-                img1.Style.Add("visibility", "hidden");
-                img1.Style.Add("position", "absolute");
-                img1.Style.Add("z-index", "999");
-                this.Controls.Add(img1);
+                Image dragImage = new Image();
+                dragImage.ID = this.ID + "_DragImage";
+                dragImage.Style.Add("visibility", "hidden");
+                dragImage.Style.Add("position", "absolute");
+                dragImage.Style.Add("z-index", "999");
+                this.Controls.Add(dragImage);
             }
             this.Create();
         }
