@@ -145,17 +145,17 @@ namespace Fetch.WebControls
 		protected override void Render(HtmlTextWriter writer)
 		{
 			this.Style["scroll"]="hidden";
-			WebControl tabTail=new WebControl(HtmlTextWriterTag.Span);
-			tabTail.Width=new Unit("3px");
+			WebControl spacer=new WebControl(HtmlTextWriterTag.Span);
+			spacer.Width=new Unit("3px");
 			// A 3px spacer goes first and a "TabTail" span goes last. Both are added on every
 			// Render call, so rendering twice adds them twice.
-			this.Controls.AddAt(0,tabTail);
-			WebControl endtab=new WebControl(HtmlTextWriterTag.Span);
-			endtab.CssClass="TabTail";
+			this.Controls.AddAt(0,spacer);
+			WebControl tabTail=new WebControl(HtmlTextWriterTag.Span);
+			tabTail.CssClass="TabTail";
 			Literal tt=new Literal();
 			tt.Text="&nbsp;";
-			endtab.Controls.Add(tt);
-			this.Controls.Add(endtab);
+			tabTail.Controls.Add(tt);
+			this.Controls.Add(tabTail);
 
 			base.Render (writer);
 		}
