@@ -22,8 +22,7 @@ namespace Fetch.WebControls
 			// A missing column yields "" rather than an exception.
 			if(!HasColumn(colName) )
 				return "" ;
-			string a=dataItem[colName].ToString();
-			return a;
+			return dataItem[colName].ToString();
 		}
 		public bool HasColumn(string colName) 
 		{

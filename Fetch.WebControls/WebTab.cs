@@ -377,8 +377,7 @@ namespace Fetch.WebControls
 		{
 			WebTabItem wt=(WebTabItem)this.Component;
 			// Design-time preview only, using the fixed inactive class names.
-			string result=@"<span class=InActiveTabItem><span class=InActiveTabItemContent style='z-index:3000;'>&nbsp;&nbsp;"+wt.Text+@"&nbsp;&nbsp;</span></span>";
-			return result;
+			return @"<span class=InActiveTabItem><span class=InActiveTabItemContent style='z-index:3000;'>&nbsp;&nbsp;"+wt.Text+@"&nbsp;&nbsp;</span></span>";
 		}
 	}
 }
