@@ -129,7 +129,7 @@ namespace Fetch.WebControls.WebMenu
 							//状态一：未设置hr
 							if (preHr==null)
 							{
-								if (_items.Count >0) preHr=(WebMenuItem)control;
+								if (_items.Count >0) preHr=newControl;
 								Controls.Remove(control);//隔离hr，是为了不产生控件（菜单项）；
 								return;
 							}
@@ -137,7 +137,7 @@ namespace Fetch.WebControls.WebMenu
 							if (preHr!=newControl)
 							{
 								//有新项目
-								preHr=(WebMenuItem)control;
+								preHr=newControl;
 								Controls.Remove(control);//隔离hr，是为了不产生控件（菜单项）；
 								return;
 							}

@@ -172,7 +172,7 @@ namespace Fetch.WebControls.WebMenu
 				_subMenu.IsRootMenu=false;
 				_subMenu.IsHorz=false;
 				_subMenu.ClassName="c1_submenu";
-				((WebMenu)control).BaseMenuItem=this;
+				_subMenu.BaseMenuItem=this;
 				HasSubMenu=true;
 
 			}
