@@ -63,8 +63,7 @@ namespace Fetch.WebControls
 			sb.Append("var ret=window.showModelessDialog(\"");
 			// A fresh random number is appended to each URL so the browser fetches the dialog page
 			// again instead of reusing a cached copy.
-			Random r = new Random();
-			int rndId = r.Next();
+			int rndId = new Random().Next();
 			string url;
 			// With a query string already present, extra parameters join with "&"; otherwise "?"
 			// starts one. Url is assumed to begin with "/" since it is appended to
