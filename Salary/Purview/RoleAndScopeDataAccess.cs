@@ -23,12 +23,12 @@ namespace Salary.Purview
 		private static int MAXID(Context context)
 		{
 			int id;
-			object obj=context.ExecuteScalar("select max(role_id) from Role");
-			if(obj is System.DBNull) 
+			object maxID=context.ExecuteScalar("select max(role_id) from Role");
+			if(maxID is System.DBNull) 
 			{
 				return 1;
 			}
-			id=(int)obj;
+			id=(int)maxID;
 			return id+1;
 		}
 		public static void LoadDetail(Role role,Context context)
@@ -282,39 +282,39 @@ namespace Salary.Purview
 			// matching logon attribute, then ANDed with the employee-type condition.
 			for(int i=1;i<=Variables.Count;i++)
 			{
-				object var=context.Logon[Variables[i-1].Name];
+				object logonValue=context.Logon[Variables[i-1].Name];
                 
 				// A logon lacking any referenced attribute yields a condition that matches no
 				// rows, so a scope never widens to all records.
-				if(var==null) return "1=2";
-				string str=var.ToString();
+				if(logonValue==null) return "1=2";
+				string text=logonValue.ToString();
 
-				object obj=  Variables[i-1].DataType.FromString(str);
+				object value=  Variables[i-1].DataType.FromString(text);
                 
 				// The parsed value reads "0" both for a real zero and, apparently, for text that
 				// failed to parse as a number; when the raw text is not numeric the raw string is
 				// quoted instead of the zero.
-				if(obj.ToString()=="0")
+				if(value.ToString()=="0")
 				{
 					if(Variables[i-1].DataType==SupportedType.Decimal||Variables[i-1].DataType==SupportedType.Int)
 					{
-						if(!Fetch.Common.PowerTools.IsDecimal(str))
+						if(!Fetch.Common.PowerTools.IsDecimal(text))
 						{
-							obj=null;
+							value=null;
 						}
 					}
 				}
 				
-				if(obj!=null)
+				if(value!=null)
 				{
 					// Placeholders are numbered from $1 in variable order; all matches are
 					// replaced, so with ten or more variables "$1" would also hit "$10", but
 					// MaxVariableCount keeps the count at four.
-					clause=clause.Replace("$"+i.ToString(),context.db.DBString(obj));
+					clause=clause.Replace("$"+i.ToString(),context.db.DBString(value));
 				}
 				else
 				{
-					clause=clause.Replace("$"+i.ToString(),context.db.DBString(str));
+					clause=clause.Replace("$"+i.ToString(),context.db.DBString(text));
 				}
 			}
 			wb.AddAnd(clause);
@@ -404,15 +404,15 @@ namespace Salary.Purview
 			}
 			else
 			{
-				object obj=context.ExecuteScalar("select max(scope_id) from Scope");
-				if(obj is System.DBNull) 
+				object maxID=context.ExecuteScalar("select max(scope_id) from Scope");
+				if(maxID is System.DBNull) 
 				{
 					// An empty table starts ids at 1 and seeds the cache so the next call returns
 					// 2.
 					_htScope[context.db.DbConnectString+"Masx_Id"]=(int)1;
 					return 1;
 				}
-				id=(int)obj;
+				id=(int)maxID;
                 
 				_htScope[context.db.DbConnectString+"Masx_Id"]=++id;
 				return id;
@@ -429,15 +429,15 @@ namespace Salary.Purview
 				// Variables occupy column triples starting at 3 (name, display text, data type);
 				// the first null name ends the list, so later slots are ignored even if filled.
 				if(idr.IsDBNull(3+i+i+i))break;
-				string str1=idr.GetString(3+i+i+i);
+				string varName=idr.GetString(3+i+i+i);
                 
-				string str2="";
-				string str3="";
-				if(!idr.IsDBNull(4+i+i+i))str2=idr.GetString(4+i+i+i);
-				if(!idr.IsDBNull(5+i+i+i))str3=idr.GetString(5+i+i+i);
+				string varDisp="";
+				string varDataType="";
+				if(!idr.IsDBNull(4+i+i+i))varDisp=idr.GetString(4+i+i+i);
+				if(!idr.IsDBNull(5+i+i+i))varDataType=idr.GetString(5+i+i+i);
                 
-				SupportedType st=new SupportedType(str3);
-				UnSchemedField usf=new UnSchemedField(str1,st,"",str2);
+				SupportedType st=new SupportedType(varDataType);
+				UnSchemedField usf=new UnSchemedField(varName,st,"",varDisp);
 				scope.Variables.Add(usf);
 			}
 			// Column 15 is scope_condition, right after the four variable triples; the select
