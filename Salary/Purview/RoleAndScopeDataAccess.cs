@@ -409,7 +409,7 @@ namespace Salary.Purview
 				{
 					// An empty table starts ids at 1 and seeds the cache so the next call returns
 					// 2.
-					_htScope[context.db.DbConnectString+"Masx_Id"]=(int)1;
+					_htScope[context.db.DbConnectString+"Masx_Id"]=1;
 					return 1;
 				}
 				id=(int)maxID;
