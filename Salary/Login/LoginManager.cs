@@ -129,23 +129,23 @@ namespace Salary.Login
 
 			Logon logon=null;
 
-			IDictionary ss=(IDictionary)System.Configuration.ConfigurationSettings.GetConfig("Login/Default");
+			IDictionary loginConfig=(IDictionary)System.Configuration.ConfigurationSettings.GetConfig("Login/Default");
 
-			string s;
-			if (ss!=null && ss["dataSource"]!=null)
+			string dataSource;
+			if (loginConfig!=null && loginConfig["dataSource"]!=null)
 			{
-				s=(string)ss["dataSource"];
-				if (s=="")
-					s="Default";
+				dataSource=(string)loginConfig["dataSource"];
+				if (dataSource=="")
+					dataSource="Default";
 			}
 			else
-				s="Default";
+				dataSource="Default";
 
 			ArrayList loginClass=new ArrayList();
-			foreach (string ss2 in s.Split(','))
+			foreach (string className in dataSource.Split(','))
 			{
-				if (ss2!="")
-					loginClass.Add(ss2);
+				if (className!="")
+					loginClass.Add(className);
 			}
 
 			#region 原来的登录验证方式
@@ -229,13 +229,13 @@ namespace Salary.Login
 		/// <param name="context">数据库操作上下文.</param>
 		public static void GeneratePurview(Logon logon,Context context)
 		{
-			Purview.Purview[] purviewS=PurviewDataAccess.SearchByRole(logon.Roles,context);
+			Purview.Purview[] purviews=PurviewDataAccess.SearchByRole(logon.Roles,context);
 			BitArray newPurview=new BitArray(logon.Purview.Length,false);
-			for (int j=0;j<purviewS.Length;j++)
+			for (int j=0;j<purviews.Length;j++)
 			{
 
-				if (purviewS[j].ID<newPurview.Length)
-					newPurview[purviewS[j].ID]=true;
+				if (purviews[j].ID<newPurview.Length)
+					newPurview[purviews[j].ID]=true;
 			}
 			logon.Purview=newPurview;
 		}
