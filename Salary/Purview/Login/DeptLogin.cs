@@ -62,15 +62,15 @@ namespace Salary.Purview.Login
       DateTime date=TimeController.CurrentDate(context);
 			string strSql="select dept_name as userName,dept_password as password ,dept_id as DeptID from departmentfix where dept_name='"+LogonDataAccess.EscapeSql(userName)+"' and bgn_date <= '"+date+"' and end_date> '"+ date +"' and implement_date <= '"+ date +" 'and disable_date > '"+date+"'";
 			context.ExecuteReader(strSql);
-			object[] Field = new object[3] {"","",""};
+			object[] row = new object[3] {"","",""};
 			bool found=false;
 			while(context.Reader.Read())
 			{
-				context.Reader.GetValues(Field);
+				context.Reader.GetValues(row);
 				found=true;
 			}
 			context.Close();
-			if (found && userName!=null && password!=null && userName==Field[0].ToString() && password==Field[1].ToString())
+			if (found && userName!=null && password!=null && userName==row[0].ToString() && password==row[1].ToString())
 				{
 				#region 单位登录的登录方法
 								Logon login=new Logon(userName,userName);				
@@ -84,8 +84,8 @@ namespace Salary.Purview.Login
 								login.AddRoles(deptRoles);
 								#endregion
 								#region 登录人记录其管辖的部门id、名称
-								login.ExtProps["LimitedDeptID"]=Field[2];
-								login.ExtProps["LimitedDeptName"]=Field[0];
+								login.ExtProps["LimitedDeptID"]=row[2];
+								login.ExtProps["LimitedDeptName"]=row[0];
 								login.Vertifyed=true;
 								#endregion
     
