@@ -44,10 +44,10 @@ namespace Salary.Purview
 		/// </summary>
 		public Purview GetPurviewByName(string name)
 		{
-			object obj = _Purviews[name];
-			if(obj != null)
+			object value = _Purviews[name];
+			if(value != null)
 			{
-				return (Purview)obj;
+				return (Purview)value;
 			}
 			return null;
 		}

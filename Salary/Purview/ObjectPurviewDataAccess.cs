@@ -22,10 +22,10 @@ namespace Salary.Purview
 			for(int i=0;i<op.IPO.PurviewAttribute.Count;i++)
 			{
 				Purview p = new Purview();
-				object o = idr[op.IPO.PurviewAttribute[i].Value];
-				if(o!=null && !(o is DBNull))
+				object value = idr[op.IPO.PurviewAttribute[i].Value];
+				if(value!=null && !(value is DBNull))
 				{
-					p.ID = (int)o; 
+					p.ID = (int)value; 
 				    op.SetPurviewByName(op.IPO.PurviewAttribute[i].Value,p);
 				}
 
@@ -215,8 +215,8 @@ namespace Salary.Purview
 			context.ExecuteReader(SqlCmd.ToString());
 			while(context.Reader.Read())
 			{
-				IPurviewObject o = ipo.CreatePurviewObject(context.Reader.GetInt32(0));
-				ObjectPurview op = o.CreateObjectPurview();
+				IPurviewObject purviewObject = ipo.CreatePurviewObject(context.Reader.GetInt32(0));
+				ObjectPurview op = purviewObject.CreateObjectPurview();
 				LoadFromReader(op,context.Reader);
 				al.Add(op);
 			}
@@ -251,8 +251,8 @@ namespace Salary.Purview
 			context.ExecuteReader(SqlCmd.ToString());
 			while(context.Reader.Read())
 			{
-				IPurviewObject o = ipo.CreatePurviewObject(context.Reader.GetInt32(0));
-				ObjectPurview op = o.CreateObjectPurview();
+				IPurviewObject purviewObject = ipo.CreatePurviewObject(context.Reader.GetInt32(0));
+				ObjectPurview op = purviewObject.CreateObjectPurview();
 				LoadFromReader(op,context.Reader);
 				al.Add(op);
 			}
@@ -270,21 +270,21 @@ namespace Salary.Purview
 		/// </summary>
 		public static ObjectPurview[] ObjectPurviewSettingsOfScope(IPurviewObject ipo,Scope scope,Context context)
 		{
-			IPurviewObject[] pov1 = ipo.AllObject(context);
-			ObjectPurview[] op1 = SearchByScope( ipo, scope,context);
+			IPurviewObject[] allObjects = ipo.AllObject(context);
+			ObjectPurview[] scopePurviews = SearchByScope( ipo, scope,context);
 
-			ObjectPurview[] ops = new ObjectPurview[pov1.Length];
-			for(int i=0;i<pov1.Length;i++)
+			ObjectPurview[] ops = new ObjectPurview[allObjects.Length];
+			for(int i=0;i<allObjects.Length;i++)
 			{
-				ObjectPurview op = pov1[i].CreateObjectPurview();
+				ObjectPurview op = allObjects[i].CreateObjectPurview();
 				 
-				for(int j=0;j<op1.Length;j++)
+				for(int j=0;j<scopePurviews.Length;j++)
 				{
-					if(op.IPO.PurviewObjectID.Equals(op1[j].IPO.PurviewObjectID))
+					if(op.IPO.PurviewObjectID.Equals(scopePurviews[j].IPO.PurviewObjectID))
 					{
 						for(int k=0;k<ipo.PurviewAttribute.Count;k++)
 						{
-							op.SetPurviewByName(op.IPO.PurviewAttribute[k].Value,op1[j].GetPurviewByName(op1[j].IPO.PurviewAttribute[k].Value));
+							op.SetPurviewByName(op.IPO.PurviewAttribute[k].Value,scopePurviews[j].GetPurviewByName(scopePurviews[j].IPO.PurviewAttribute[k].Value));
 						}
 					}
 				}
