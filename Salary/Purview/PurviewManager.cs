@@ -52,19 +52,19 @@ namespace Salary.Purview
 			ObjectPurview[] ops = ObjectPurviewDataAccess .SearchByObjectScope(ipo,scope ,context);
 			if(ops.Length ==0)return null;
 			
-			string a = attribute;
+			string purviewName = attribute;
 			for(int i=0;i<ipo.PurviewAttribute.Count;i++)
 			{
-				if(string.Compare(ipo.PurviewAttribute[i].Text,a)==0)
+				if(string.Compare(ipo.PurviewAttribute[i].Text,purviewName)==0)
 				{
-					a = ipo.PurviewAttribute[i].Value;
+					purviewName = ipo.PurviewAttribute[i].Value;
 					break;
 				}
 			}
 
 			for(int i=0;i<ops.Length;i++)
 			{
-			    Purview p = ops[i].GetPurviewByName(a);
+			    Purview p = ops[i].GetPurviewByName(purviewName);
 				if(p!=null)
 				{
 					if(!context.Logon.Purview[p.ID])
@@ -169,17 +169,17 @@ namespace Salary.Purview
 				}
 				if(j<fps1.Length)
 				{
-					int j1 = 0;
-					if(readwrite=='r')j1 = fps1[j].ReadID;
-					else j1 = fps1[j].WriteID;
-					if(j1 == 0)
+					int purviewID = 0;
+					if(readwrite=='r')purviewID = fps1[j].ReadID;
+					else purviewID = fps1[j].WriteID;
+					if(purviewID == 0)
 					{
 						fps2.Add(fps1[j]);
 						continue ;
 					}
 					else
 					{
-						if(!context.Logon.Purview[j1])
+						if(!context.Logon.Purview[purviewID])
 						{
 							fps2.Add(fps1[j]);
 							continue ;
