@@ -226,9 +226,9 @@ namespace Salary.Purview
 			context.ExecuteReader(sb.ToString());
 			while(context.Reader.Read())
 			{
-				FieldPurview fps = new FieldPurview();
-				LoadFromReader(fps,context.Reader);
-				ali.Add(fps);
+				FieldPurview fp = new FieldPurview();
+				LoadFromReader(fp,context.Reader);
+				ali.Add(fp);
 			}
 			context.Reader.Close();
 			return (FieldPurview[])ali.ToArray(typeof(Salary.Purview.FieldPurview));
