@@ -95,23 +95,23 @@ namespace Salary.Purview
 			return (RawPurview[])al.ToArray(Type.GetType("Salary.Purview.RawPurview"));
 		}
 
-		public static bool Update(RawPurview purview,Context context)
+		public static bool Update(RawPurview rawPurview,Context context)
 		{
             RawPurview[] raws  = RawPurviews(context);
 
 			for(int i=0;i<raws.Length;i++)
 			{
-				if(raws[i].ID == purview.ID)
+				if(raws[i].ID == rawPurview.ID)
 				{
-					if(raws[i].PurviewID == purview.PurviewID )return true;
-					raws[i].PurviewID = purview.PurviewID ;
-					if(purview.ID == 0)
+					if(raws[i].PurviewID == rawPurview.PurviewID )return true;
+					raws[i].PurviewID = rawPurview.PurviewID ;
+					if(rawPurview.ID == 0)
 					    return false;
 					else
 					{
 						StringBuilder sqlCmd = new StringBuilder("update RawPurview set purview_id='");
-						sqlCmd.Append(purview.PurviewID +"'");
-                        sqlCmd.Append(" where raw_purview_id="+purview.ID.ToString());
+						sqlCmd.Append(rawPurview.PurviewID +"'");
+                        sqlCmd.Append(" where raw_purview_id="+rawPurview.ID.ToString());
 						context.ExecuteNonQuery(sqlCmd.ToString());
 
 						_htRaws[context.db.DbConnectString] = raws;
