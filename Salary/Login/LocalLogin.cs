@@ -59,8 +59,7 @@ namespace Salary.Login
 		public Logon logOn(string userName, string password)
 		{
 
-			Logon logon=LoadLogonFromFile(userName,password);
-			return logon;
+			return LoadLogonFromFile(userName,password);
 		
 		}
 
