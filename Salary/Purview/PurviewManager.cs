@@ -76,9 +76,7 @@ namespace Salary.Purview
 				}
 				else
 				{
-					Purview p1 = new Purview();
-					if(p1!=null)
-						al.Add(p1);
+					al.Add(new Purview());
 				}
 			}
 			return (Purview[])al.ToArray(Type.GetType("Salary.Purview.Purview"));
