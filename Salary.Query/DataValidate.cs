@@ -126,7 +126,6 @@ namespace Salary.Query
 		{
 			// A blank name is refused before the path is built; a null name throws here.
 			if(name.Trim()=="") return false;
-			DataValidateDataSet newds=new DataValidateDataSet();
 
 			string path=GetSchemePath(name);
 			if(path==null) return false;
@@ -149,7 +148,6 @@ namespace Salary.Query
 		public bool Delete()
 		{
 			if(name.Trim()=="") return false;
-			DataValidateDataSet newds=new DataValidateDataSet();
 
 			string path=GetSchemePath(name);
 			// Returns false when the file is missing or the name is invalid; a delete that fails

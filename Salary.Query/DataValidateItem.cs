@@ -199,28 +199,28 @@ namespace Salary.Query
         /// </summary>
         public void SetExtTable(string extName, string linkType, string _where, string _having)
         {
-            bool flag = true;
-            ValidateExtTable temp = null;
+            bool isNew = true;
+            ValidateExtTable ext = null;
             DataValidateDataSet.ExtTableRow[] rows = body.GetExtTableRows();
             for (int i = 0; i < rows.Length; i++)
             {
                 if (rows[i].Name == extName)
                 {
-                    flag = false;
-                    temp = new ValidateExtTable(rows[i]);
+                    isNew = false;
+                    ext = new ValidateExtTable(rows[i]);
                     break;
                 }
             }
-            if (flag)
+            if (isNew)
             {
-                temp = new ValidateExtTable(ds.ExtTable.NewExtTableRow());
-                temp.row.ValidatorRow = body;
+                ext = new ValidateExtTable(ds.ExtTable.NewExtTableRow());
+                ext.row.ValidatorRow = body;
             }
-            temp.where=new Expression(_where);
-            temp.having = new Expression(_having);
-            temp.type = linkType;
-            temp.name = extName;
-            if (flag) ds.ExtTable.AddExtTableRow(temp.row);
+            ext.where=new Expression(_where);
+            ext.having = new Expression(_having);
+            ext.type = linkType;
+            ext.name = extName;
+            if (isNew) ds.ExtTable.AddExtTableRow(ext.row);
         }
         /// <summary>
         /// Counters are keyed by exact expression text within this rule. A new row is added only
@@ -228,26 +228,26 @@ namespace Salary.Query
         /// </summary>
         public void SetCounter(string exp, string main)
         {
-            bool flag = true;
-            ValidateCounter temp = null;
+            bool isNew = true;
+            ValidateCounter counter = null;
             DataValidateDataSet.CounterRow[] rows = body.GetCounterRows();
             for (int i = 0; i < rows.Length; i++)
             {
                 if (rows[i].Expression == exp)
                 {
-                    flag = false;
-                    temp = new ValidateCounter(rows[i]);
+                    isNew = false;
+                    counter = new ValidateCounter(rows[i]);
                     break;
                 }
             }
-            if (flag)
+            if (isNew)
             {
-                temp = new ValidateCounter(ds.Counter.NewCounterRow());
-                temp.row.ValidatorRow = body;
+                counter = new ValidateCounter(ds.Counter.NewCounterRow());
+                counter.row.ValidatorRow = body;
             }
-            temp.expression = new Expression(exp) ;
-            temp.main = main;
-            if (flag) ds.Counter.AddCounterRow(temp.row);
+            counter.expression = new Expression(exp) ;
+            counter.main = main;
+            if (isNew) ds.Counter.AddCounterRow(counter.row);
         }
         public void DelExtTable(int index)
         {
