@@ -142,7 +142,6 @@ namespace Salary.Query
 			for(int i=0;i<comparerdefines.Length;i++)
 			{
 
-				string tmpFrom = (string) nvc.Get("fromdate");
 				DateTime _compareTime1 = DateFormat.Format(nvc.Get("fromdate"), "yyyyMM");
 				// The second compare time is one month before fromdate, e.g. 202403 compares
 				// against 202402.

@@ -271,7 +271,6 @@ namespace Salary.Query{
                 {
                     // SearchById throws FormatException if the GUID text is malformed.
                     Query q = Salary.Query.DataAccess.QueryDataAccess.SearchById(new Guid(querygroup[qid]), _Context);
-                    QueryInstance qi = new QueryInstance();
                     qe = new QueryExecutor(q, _Context, info, reportDefine.TimeStyle);
                     retrs = qe.Execute(_Context);
                     if (retrs.Count == 0){

@@ -112,7 +112,7 @@ namespace Salary.Query
 				DataField df = new DataField( qi[i].Expression.Exp, "" );
 				Field field = FieldDictionary.GetField( df, new EtypeData(0), new TimeScope(context), context );
 
-				if ( (DataField)field!=null )
+				if ( field!=null )
 				{
 					qi[i].EnumID = field.EnumID;
 					qi[i].EnumField = field.EnumField;

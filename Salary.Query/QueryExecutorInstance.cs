@@ -92,8 +92,8 @@ namespace Salary.Query
 				for( int i=0; i<fp.Length; i++ )
 				{
 					Field f = FieldDictionary.GetField( fp[i].Field, fp[i].Etype, ts, _Context );
-					if ( (DataField)f!=null )
-						fp[i].Field.FieldDesc = ((DataField)f).FieldDesc;
+					if ( f!=null )
+						fp[i].Field.FieldDesc = f.FieldDesc;
 				}
 				PurviewLack = PurviewManager.FieldPurviewString( fp, 'r' );
 				return null;
@@ -303,7 +303,7 @@ namespace Salary.Query
 				{
 					Context _context = context.Clone();
 					Field field = FieldDictionary.GetField( df, qes.AllEtypes[0], new TimeScope(_context), _context );
-					if ( (DataField)field!=null )
+					if ( field!=null )
 					{
 						qi.EnumID = field.EnumID;
 						qi.EnumField = field.EnumField;

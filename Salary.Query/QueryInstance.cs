@@ -263,7 +263,7 @@ namespace Salary.Query {
 			if(ExtTable != "" && ExtTable != null) {
 				Salary.DataConfig.Field.ExtTable extTable = new Salary.DataConfig.Field.ExtTable(ExtTable, context);
 				for(int i = 0; i < extTable.Fields.Count; i++) {
-					extFileds = extFileds + "|ext." + ((Salary.Common.Field.UnSchemedField)extTable.Fields[i]).Name;
+					extFileds = extFileds + "|ext." + extTable.Fields[i].Name;
 				}
 			}
 			//完成包含子字符串分组

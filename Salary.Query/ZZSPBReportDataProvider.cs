@@ -197,7 +197,7 @@ namespace Salary.Query
 			
 			// A single unit is shown by name; several units are listed as comma-joined IDs.
 			if (info.DeptID != 0)
-				runtimeParameters.Add("单位",((DepartmentEnum)new DepartmentEnum(info.Time,this._Context)).GetByKey(info.DeptID.ToString()));
+				runtimeParameters.Add("单位",new DepartmentEnum(info.Time,this._Context).GetByKey(info.DeptID.ToString()));
 			else if(info.DeptIDs.Length>0)
 			{
 				string ss="";
@@ -308,7 +308,6 @@ namespace Salary.Query
 				{
 					// An ID that is not a valid GUID makes this throw FormatException.
 					Query query=Salary.Query.DataAccess.QueryDataAccess.SearchById(new Guid(sss[jj]),this._Context);
-					QueryInstance instance = new QueryInstance();
 
 					qr=new QueryExecutor(query,this._Context,info,this.reportDefine.TimeStyle);
 					results = qr.Execute(this._Context);

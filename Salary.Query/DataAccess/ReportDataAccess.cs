@@ -69,7 +69,7 @@ namespace Salary.Query.DataAccess
                 "local_define,report_manager,report_parameter,report_stoped,report_scheduler from Report " + 
                 "where report_id="+context.db.DBString(id.ToString()) );
 
-            IDataReader odr = context.Reader as IDataReader;
+            IDataReader odr = context.Reader;
             Report report=null;
             if (odr.Read())
             {

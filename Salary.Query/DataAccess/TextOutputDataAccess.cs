@@ -93,7 +93,7 @@ namespace Salary.Query.DataAccess
                 "data_provider,local_define,textoutput_stoped from TextOutput "+
                 "where textoutput_id="+context.db.DBString(id.ToString()) );
 
-            IDataReader odr = context.Reader as IDataReader;
+            IDataReader odr = context.Reader;
             TextOutput textoutput=null;
             if (odr.Read())
             {
