@@ -77,8 +77,8 @@ namespace Salary.Query
 				querygroupnames[i]=queryids[i].Split(':')[0];
 				// A group with no ':' makes index 1 out of range; querygroups[i] holds the GUID
 				// strings for the group named in querygroupnames[i].
-				string[] a=queryids[i].Split(':')[1].Split(',');
-				querygroups.Add(a);
+				string[] groupQueryIds=queryids[i].Split(':')[1].Split(',');
+				querygroups.Add(groupQueryIds);
 			}
 		}
 
@@ -114,14 +114,14 @@ namespace Salary.Query
                     endyear = timeScopes[timeScopes.Length - 1].ToDate.Year;
 
                     // Quarter from month: (month-1)/3+1, so April gives 1+1 = 2.
-                    int i = (timeScopes[0].FromDate.Month - 1) / 3 + 1;
-                    int j = (timeScopes[timeScopes.Length - 1].FromDate.Month - 1) / 3 + 1;
+                    int startQuarter = (timeScopes[0].FromDate.Month - 1) / 3 + 1;
+                    int endQuarter = (timeScopes[timeScopes.Length - 1].FromDate.Month - 1) / 3 + 1;
 
                     sbuilder.Append(startyear);
                     sbuilder.Append("年");
-                    sbuilder.Append(i);
+                    sbuilder.Append(startQuarter);
                     sbuilder.Append("季度");
-                    if (startyear != endyear || i != j)
+                    if (startyear != endyear || startQuarter != endQuarter)
                     {
                         sbuilder.Append('-');
                         if (startyear != endyear)
@@ -129,7 +129,7 @@ namespace Salary.Query
                             sbuilder.Append(endyear);
                             sbuilder.Append("年");
                         }
-                        sbuilder.Append(j);
+                        sbuilder.Append(endQuarter);
                         sbuilder.Append("季度");
                     }
                     break;
@@ -200,14 +200,14 @@ namespace Salary.Query
 				runtimeParameters.Add("单位",new DepartmentEnum(info.Time,this._Context).GetByKey(info.DeptID.ToString()));
 			else if(info.DeptIDs.Length>0)
 			{
-				string ss="";
+				string depts="";
 				for(int i=0;i<info.DeptIDs.Length;i++)
 				{
-					if(i>0)ss+=",";
-					ss+=info.DeptIDs[i];
+					if(i>0)depts+=",";
+					depts+=info.DeptIDs[i];
 				}
 				// This key starts with a space, so it does not match the "单位" key added above.
-				runtimeParameters.Add(" 单位",ss);
+				runtimeParameters.Add(" 单位",depts);
 			}
 
 			
@@ -226,7 +226,7 @@ namespace Salary.Query
 			GetRuntimeParameters(info);
 			
 			
-			QueryExecutor qr;
+			QueryExecutor executor;
 			QueryResultCollection results; 
 	
 			//准备返回的DataSet对象
@@ -236,15 +236,15 @@ namespace Salary.Query
 			DataTable finalDataTable = null;
 			// Each runtime parameter becomes a key/value row in the first table, so
 			// GetRuntimeParameters must run first.
-			DataTable dataTable1 = ReportProviderManager.ApplicationVariable(this._Context);
+			DataTable variableTable = ReportProviderManager.ApplicationVariable(this._Context);
 			for(int i=0;i<this.runtimeParameters.Count;i++)
 			{
-				object[] a=new object[2];
-				a[0]=this.runtimeParameters.GetKey(i);
-				a[1]=this.runtimeParameters.Get(i);
-				dataTable1.Rows.Add(a);
+				object[] row=new object[2];
+				row[0]=this.runtimeParameters.GetKey(i);
+				row[1]=this.runtimeParameters.Get(i);
+				variableTable.Rows.Add(row);
 			}
-			result.Tables.Add(dataTable1);
+			result.Tables.Add(variableTable);
 
 
 			//添加工资变动的相关视图数据
@@ -299,24 +299,24 @@ namespace Salary.Query
 			for(int ii=0;ii<querygroupnames.Length;ii++)
 			{	
 				//是否有无法查出来
-				bool boolTemp=false;
+				bool noResult=false;
 				//从每个Query中取数
-				string[] sss = (string[])this.querygroups[ii];
+				string[] groupQueryIds = (string[])this.querygroups[ii];
 				string groupName=querygroupnames[ii];
 
-				for(int jj=0;jj<sss.Length;jj++)
+				for(int jj=0;jj<groupQueryIds.Length;jj++)
 				{
 					// An ID that is not a valid GUID makes this throw FormatException.
-					Query query=Salary.Query.DataAccess.QueryDataAccess.SearchById(new Guid(sss[jj]),this._Context);
+					Query query=Salary.Query.DataAccess.QueryDataAccess.SearchById(new Guid(groupQueryIds[jj]),this._Context);
 
-					qr=new QueryExecutor(query,this._Context,info,this.reportDefine.TimeStyle);
-					results = qr.Execute(this._Context);
+					executor=new QueryExecutor(query,this._Context,info,this.reportDefine.TimeStyle);
+					results = executor.Execute(this._Context);
                
-					// An empty result stops this group, and boolTemp is set, but the break leaves
-					// the loop first, so boolTemp is never read as true.
+					// An empty result stops this group, and noResult is set, but the break leaves
+					// the loop first, so noResult is never read as true.
 					if(results.Count==0)
 					{
-						boolTemp=true;
+						noResult=true;
 						break;
 					}
 					
@@ -368,7 +368,7 @@ namespace Salary.Query
 					}
 
 				
-					if(boolTemp)continue;
+					if(noResult)continue;
 				
 					
 					//特殊处理 考核数据
@@ -378,32 +378,32 @@ namespace Salary.Query
 
 							// The appraisal years are fixed; each person gets a blank row for
 							// every year missing from the data.
-							string[] aaaa={"2001","2002","2003","2004","2005"};
+							string[] years={"2001","2002","2003","2004","2005"};
 
 							finalDataTable.Columns.Add("一年优升",typeof(string));
 							
 
 							DataTable dt=finalDataTable.Clone();
-							int tempid=0;
+							int lastEmpId=0;
                            
 							DataView dv=finalDataTable.DefaultView;
 							dv.Sort="[人员ID]";
 
 							foreach(DataRowView drv in dv)
 							{
-								int a1 = ((int)drv["人员ID"]);
+								int empId = ((int)drv["人员ID"]);
 								// Each row is copied; the fill step runs once per person, and that
 								// relies on the rows being sorted by 人员ID.
 								dt.ImportRow(drv.Row);
-								if(a1==tempid)
+								if(empId==lastEmpId)
 									continue;
 
-								tempid=a1;
-								foreach(string aaa in aaaa)
+								lastEmpId=empId;
+								foreach(string year in years)
 								{
 									//如果人员的某个考核年度没有记录,则自动添加一条,避免后面数据方面考出现的麻烦
-									if(finalDataTable.Select("[人员ID]="+a1+" and [年度]='"+aaa+"'").Length==0)
-										dt.Rows.Add(new object[] {a1,aaa,"",""});
+									if(finalDataTable.Select("[人员ID]="+empId+" and [年度]='"+year+"'").Length==0)
+										dt.Rows.Add(new object[] {empId,year,"",""});
 								}
 							}      
                          
@@ -419,7 +419,7 @@ namespace Salary.Query
 						
 					}
 
-				}//for(int jj=0;jj<sss.Length;jj++)
+				}//for(int jj=0;jj<groupQueryIds.Length;jj++)
 
 			}//for(int ii=0;ii<querygroupnames.Length;ii++)
 			
