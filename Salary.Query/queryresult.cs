@@ -83,9 +83,8 @@ namespace Salary.Query
 			//元素解码
 			if (Items[col].Expression.Exp == DataField.SuperDepartment.FieldName)//主管单位列
 			{
-				object obj_col = DataMatrix.Rows[row][col];
-				string temp = obj_col.ToString().Trim();
-				if (temp == "0")
+				string idText = DataMatrix.Rows[row][col].ToString().Trim();
+				if (idText == "0")
 					return " ";
 
 				// Cache keys are prefixed with the query name so one department lookup set is
@@ -100,14 +99,13 @@ namespace Salary.Query
 					dic["query:" + QueryName+"DFS"] = dfs;
 				}
 
-				if (PowerTools.IsInteger(temp))
-					value = dfs.GetNameByID(int.Parse(temp));
+				if (PowerTools.IsInteger(idText))
+					value = dfs.GetNameByID(int.Parse(idText));
 			}
 			if (Items[col].Expression.Exp == DataField.SuperSection.FieldName)//部主管部门列
 			{
-				object obj_col = DataMatrix.Rows[row][col];
-				string temp = obj_col.ToString().Trim();
-				if (temp == "0")
+				string idText = DataMatrix.Rows[row][col].ToString().Trim();
+				if (idText == "0")
 					return " ";
 
 				//获得部门索引
@@ -142,8 +140,8 @@ namespace Salary.Query
 						dic["query:" + QueryName+"SFS" + deptid] = sfs;
 					}
 				}
-				if (sfs != null && PowerTools.IsInteger(temp))
-					value = sfs.GetNameByID(int.Parse(temp));
+				if (sfs != null && PowerTools.IsInteger(idText))
+					value = sfs.GetNameByID(int.Parse(idText));
 			}
 			//EnumID
 			if (Items[col].EnumID > 0 && Items[col].Enum == null)
@@ -178,11 +176,11 @@ namespace Salary.Query
 						}
 				}
 
-				if (etypeCol >= 0)//此时index为etype_id的值
+				if (etypeCol >= 0)//此时etypeId为etype_id的值
 				{
 					//将此列与EtypeReplatedFields相关
-					int index = (int)DataMatrix.Rows[row][etypeCol];
-					ItemEnumBag bag = (ItemEnumBag)Items[col].EtypeReplatedFields[index];
+					int etypeId = (int)DataMatrix.Rows[row][etypeCol];
+					ItemEnumBag bag = (ItemEnumBag)Items[col].EtypeReplatedFields[etypeId];
 					if (bag.Enum == null)
 					{
 						// The first time a bag is used, its enum is loaded and the index of its
@@ -215,9 +213,8 @@ namespace Salary.Query
 			if (Items[col].Enum != null)
 			{
 				Salary.Common.Enum.Enum enu = null;
-				object obj_col = DataMatrix.Rows[row][col];
-				string key = obj_col.ToString().Trim();//取出关键字
-				string tmp = "";
+				string key = DataMatrix.Rows[row][col].ToString().Trim();//取出关键字
+				string decoded = "";
 
 				//只用于以下代理类枚举他们必须保证关键字唯一
 				if (Items[col].Enum is ProxyEnum)
@@ -235,11 +232,11 @@ namespace Salary.Query
 					enu = Items[col].Enum;
 
 				if (enu != null)
-					tmp = Items[col].Enum.GetByKey(key);
+					decoded = Items[col].Enum.GetByKey(key);
 				// An empty or null lookup result leaves any department or section name found above
 				// unchanged.
-				if (tmp != "" && tmp != null)
-					value = tmp;
+				if (decoded != "" && decoded != null)
+					value = decoded;
 			}
 			return value;
 		}
@@ -299,14 +296,14 @@ namespace Salary.Query
 				{
 					// Rows are written from sheet row 3 (k+2 with k starting at 1); rows 0-2 hold
 					// the title and header, matching the three-row freeze below.
-					object obj = DataMatrix.Rows[k-1][i];
+					object cellValue = DataMatrix.Rows[k-1][i];
 					string publicTranslateString = GetPublicTranslate(k-1,i,info,context);
 					// The decoded text replaces the raw value only when it is non-empty and
 					// differs, so undecoded columns keep their number or date type.
-					if (publicTranslateString != obj.ToString() && publicTranslateString != null && publicTranslateString != "")
-						obj = publicTranslateString;
+					if (publicTranslateString != cellValue.ToString() && publicTranslateString != null && publicTranslateString != "")
+						cellValue = publicTranslateString;
 
-					if (obj == null || obj is DBNull || obj.ToString().Trim() == "")
+					if (cellValue == null || cellValue is DBNull || cellValue.ToString().Trim() == "")
 					{
                         jxl.write.WritableCell cell = new jxl.write.Blank(j,k+2);
 						sheet.addCell(cell);
@@ -317,7 +314,7 @@ namespace Salary.Query
 						// The text "null" is treated the same as no format.
 						if (Items[i].Format == "null" || Items[i].Format == null)
 							Items[i].Format = "";
-						if (obj is decimal || obj is double || obj is float || obj is short || obj is int || obj is long || obj is ushort || obj is uint || obj is ulong)
+						if (cellValue is decimal || cellValue is double || cellValue is float || cellValue is short || cellValue is int || cellValue is long || cellValue is ushort || cellValue is uint || cellValue is ulong)
 						{
 							if (cellFormat == null)
 							{
@@ -326,7 +323,7 @@ namespace Salary.Query
 								if (Items[i].Format != string.Empty && Items[i].Format != null)
                                     nf = new jxl.write.NumberFormat(Items[i].Format);
 								else
-									if (obj is short || obj is int || obj is long || obj is ushort || obj is uint || obj is ulong)
+									if (cellValue is short || cellValue is int || cellValue is long || cellValue is ushort || cellValue is uint || cellValue is ulong)
                                     nf = new jxl.write.NumberFormat("#");
 								else
                                     nf = new jxl.write.NumberFormat("#,##0.00");
@@ -334,48 +331,48 @@ namespace Salary.Query
                                 cellFormat = new jxl.write.WritableCellFormat(nf);
                                 cellFormat.setAlignment(jxl.format.Alignment.RIGHT);
 							}
-							double newobj = 0;
-							if (obj is double)
+							double number = 0;
+							if (cellValue is double)
 							{
-								newobj = (double)obj;
+								number = (double)cellValue;
 								// Six extra characters are added to the width of fractional
 								// numbers to leave room for the thousands separators and decimals
 								// of the default format.
-								int strlen_double = newobj.ToString().Length + 6;//6为设置使数字堆上或置左的上下限
+								int strlen_double = number.ToString().Length + 6;//6为设置使数字堆上或置左的上下限
 								if (strlen_double > Items[i].Length)
 									Items[i].Length = strlen_double;
 							}
-							if (obj is float)
+							if (cellValue is float)
 							{
-								float objfloat = (float)obj;
+								float objfloat = (float)cellValue;
 								int strlen_float = objfloat.ToString().Length + 6;
 								if (strlen_float > Items[i].Length)
 									Items[i].Length = strlen_float;
-								newobj = (double)objfloat;
+								number = (double)objfloat;
 							}
-							if (obj is decimal)
+							if (cellValue is decimal)
 							{
-								decimal objdecimal = (decimal)obj;
-								newobj = (double)objdecimal;
+								decimal objdecimal = (decimal)cellValue;
+								number = (double)objdecimal;
 								int strlen_dec = objdecimal.ToString().Length + 6;
 								if (strlen_dec > Items[i].Length)
 									Items[i].Length = strlen_dec;
 							}
-							if (obj is short || obj is int || obj is long || obj is ushort || obj is uint || obj is ulong)
+							if (cellValue is short || cellValue is int || cellValue is long || cellValue is ushort || cellValue is uint || cellValue is ulong)
 							{
 								// Converted through decimal, so long, uint or ulong values outside
 								// the int range are written whole.
-								decimal objint = Convert.ToDecimal(obj);
-								newobj = (double)objint;
+								decimal objint = Convert.ToDecimal(cellValue);
+								number = (double)objint;
 								int strlen_int = objint.ToString().Length;
 								if (strlen_int > Items[i].Length)
 									Items[i].Length = strlen_int;
 							}
 							//加入表中
-                            jxl.write.WritableCell cell = new jxl.write.Number(j,k+2,newobj,cellFormat);
+                            jxl.write.WritableCell cell = new jxl.write.Number(j,k+2,number,cellFormat);
 							sheet.addCell(cell);
 						}
-						else if(obj is DateTime)
+						else if(cellValue is DateTime)
 						{
 							int strlen_date = 10;
 							if (cellFormat == null)
@@ -391,22 +388,22 @@ namespace Salary.Query
                                 // pattern gives RealLen plus 2.
                                 strlen_date = PowerTools.RealLen(myFormat) + 2;
 							}
-							DateTime dateTimeCell = (DateTime)obj;
+							DateTime dateTimeCell = (DateTime)cellValue;
                             jxl.write.WritableCell cell = new jxl.write.DateTime(j,k+2,dateTimeCell,cellFormat);
 							sheet.addCell(cell);
 							if (strlen_date > Items[i].Length)
 								Items[i].Length = strlen_date;
 						}
-						else if (obj is String)
+						else if (cellValue is String)
 						{
 							if (cellFormat == null)
 							{
 								cellFormat = new jxl.write.WritableCellFormat();
 								cellFormat.setAlignment(jxl.format.Alignment.LEFT);
 							}
-                            jxl.write.WritableCell cell = new jxl.write.Label(j,k+2,(string)obj,cellFormat);
+                            jxl.write.WritableCell cell = new jxl.write.Label(j,k+2,(string)cellValue,cellFormat);
 							sheet.addCell(cell);
-							int strlen_str = PowerTools.RealLen((string)obj,2);
+							int strlen_str = PowerTools.RealLen((string)cellValue,2);
 							if (strlen_str > Items[i].Length)
 								Items[i].Length = strlen_str;
 						}
@@ -556,23 +553,23 @@ namespace Salary.Query
 
             // Parameters have the form key=value joined by "&"; only queryid is read, as a
             // comma-separated list of query GUIDs.
-            string[] p = text.Parameters.Split("&".ToCharArray());
+            string[] pairs = text.Parameters.Split("&".ToCharArray());
             string[] queryids = null;
-            for (int index = 0; index < p.Length; index++)
+            for (int index = 0; index < pairs.Length; index++)
             {
-                if (p[index].Trim() == "")
+                if (pairs[index].Trim() == "")
                     continue;
-                string[] pp = p[index].Split("=".ToCharArray());
-                if (pp.Length != 2)
-                    continue;
-
-                if (pp[0] == "" || pp[1] == "")
+                string[] keyValue = pairs[index].Split("=".ToCharArray());
+                if (keyValue.Length != 2)
                     continue;
 
-                switch (pp[0].ToLower())
+                if (keyValue[0] == "" || keyValue[1] == "")
+                    continue;
+
+                switch (keyValue[0].ToLower())
                 {
                     case "queryid":
-                        queryids = pp[1].Split(',');
+                        queryids = keyValue[1].Split(',');
                         break;
                 }
             }
