@@ -34,22 +34,22 @@ namespace Salary.Query
 			reportDefine = report;
 			if(reportDefine.Parameters == "" || reportDefine.Parameters == null)
 				throw new Exception("指定报表定义不正确");
-			string[] temp;
-			temp = reportDefine.Parameters.Split("&".ToCharArray());
+			string[] pairs;
+			pairs = reportDefine.Parameters.Split("&".ToCharArray());
 			string[] ids = null;
-			for(int i=0;i<temp.Length;i++)
+			for(int i=0;i<pairs.Length;i++)
 			{
-				if(temp[i].Trim() == "")
+				if(pairs[i].Trim() == "")
 					continue;
-				string[] o = temp[i].Split("=".ToCharArray());
-				if(o.Length != 2)
+				string[] keyValue = pairs[i].Split("=".ToCharArray());
+				if(keyValue.Length != 2)
 					continue;
-				if(o[0] == "" || o[1] == "")
+				if(keyValue[0] == "" || keyValue[1] == "")
 					continue;
-				switch(o[0].ToLower())
+				switch(keyValue[0].ToLower())
 				{
 					case "queryid":
-						ids = o[1].Split(",".ToCharArray());
+						ids = keyValue[1].Split(",".ToCharArray());
 						break;
 					default:
 						continue;

@@ -56,26 +56,26 @@ namespace Salary.Query
 			if(reportDefine.Parameters=="" || reportDefine.Parameters==null)
 				throw new System.Exception("指定报表定义不正确");//找不到报表定义
 
-			string[] tmparray = reportDefine.Parameters.Split("&".ToCharArray());
-			string[] tmpqueryid = null;
+			string[] pairs = reportDefine.Parameters.Split("&".ToCharArray());
+			string[] queryIds = null;
 			
 			// Pieces that are blank, lack exactly one '=', or have an empty key or value are
 			// skipped without error.
-			for(int i=0;i<tmparray.Length;i++)
+			for(int i=0;i<pairs.Length;i++)
 			{
-				if(tmparray[i].Trim()=="")
+				if(pairs[i].Trim()=="")
 					continue;
-				string[] tmpkey = tmparray[i].Split("=".ToCharArray());
-				if(tmpkey.Length!=2 )
+				string[] keyValue = pairs[i].Split("=".ToCharArray());
+				if(keyValue.Length!=2 )
 					continue;
-				if(tmpkey[0]=="" || tmpkey[1]=="")
+				if(keyValue[0]=="" || keyValue[1]=="")
 					continue;
-				switch (tmpkey[0].ToLower())
+				switch (keyValue[0].ToLower())
 				{
 					// The value is a comma-separated list of query ids; a later queryid pair
 					// replaces an earlier one.
 					case "queryid":
-						tmpqueryid = tmpkey[1].Split(",".ToCharArray());													
+						queryIds = keyValue[1].Split(",".ToCharArray());													
 						break;
 
 					default:
@@ -84,15 +84,15 @@ namespace Salary.Query
 		
 			}
 		
-			if(tmpqueryid==null)
+			if(queryIds==null)
 				throw new System.Exception("指定报表定义不正确");
-			int l = tmpqueryid.Length;//查询结果个数
-			querys = new Query[l];
+			int queryCount = queryIds.Length;//查询结果个数
+			querys = new Query[queryCount];
  
-			for(int k =0;k<l;k++)
+			for(int k =0;k<queryCount;k++)
 			{
 				// Each id must parse as a Guid, or the Guid constructor throws a FormatException.
-				Guid queryid = new Guid(tmpqueryid[k]);
+				Guid queryid = new Guid(queryIds[k]);
 				if(queryid==System.Guid.Empty)
 					throw new System.Exception("指定报表定义不正确,需要指定查询ID");
 				//初始化查询结果
@@ -313,14 +313,14 @@ namespace Salary.Query
 						{
 							if(k==0)		//修改字段类型
 								resultTable.Columns.Add(columnCaption,System.Type.GetType("System.String"));
-							int count = resultTable.Columns.IndexOf(columnCaption);
-							resultTable.Columns[count].ColumnName = columnCaption;
+							int index = resultTable.Columns.IndexOf(columnCaption);
+							resultTable.Columns[index].ColumnName = columnCaption;
  
 							//更改所有添加行的翻译
 							for(int m=0,r=start;m<results.Count;m++)
 								for(int j=0;j<results[m].DataMatrix.Rows.Count;j++,r++)
-									resultTable.Rows[r][count] = results[m].GetPublicTranslate(j,i,info,_Context);
-							resultTable.Columns[count].ColumnName = columnCaption;
+									resultTable.Rows[r][index] = results[m].GetPublicTranslate(j,i,info,_Context);
+							resultTable.Columns[index].ColumnName = columnCaption;
 				
 						}
 						else
