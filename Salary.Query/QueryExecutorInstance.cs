@@ -228,45 +228,45 @@ namespace Salary.Query
 			else
 			{
 				//最后一项的加减符号。
-				string mark1="max";
-				string mark2="<";
-				string mark3=">=";
+				string aggregate="max";
+				string stepCompare="<";
+				string rowCompare=">=";
 
 				if ( queryInstance.ExtTableDirector == "last" )
 				{
-					mark1 = "max";
-					mark2 = "<";
-					mark3 = "=";
+					aggregate = "max";
+					stepCompare = "<";
+					rowCompare = "=";
 				}
 				if ( queryInstance.ExtTableDirector == "first" )
 				{
-					mark1 = "min";
-					mark2 = ">";
-					mark3 = "=";
+					aggregate = "min";
+					stepCompare = ">";
+					rowCompare = "=";
 				}
 				if ( queryInstance.ExtTableDirector == "top" )
 				{
-					mark1 = "max";
-					mark2 = "<";
-					mark3 = ">=";
+					aggregate = "max";
+					stepCompare = "<";
+					rowCompare = ">=";
 				}
 				if ( queryInstance.ExtTableDirector == "bottom" )
 				{
-					mark1 = "min";
-					mark2 = ">";
-					mark3 = "<=";
+					aggregate = "min";
+					stepCompare = ">";
+					rowCompare = "<=";
 				}
 
 
-				string select = "( select a.emp_id , "+mark1+"(a.sort_index) as sort_index from Ext_"+
+				string select = "( select a.emp_id , "+aggregate+"(a.sort_index) as sort_index from Ext_"+
 					queryInstance.ExtTable
 					+" a where "+timeWhere+" group by a.emp_id ) as p";
 
 				for ( int i=1; i<queryInstance.ExtTableRowCount; i++ )
-					select = "( select a.emp_id , "+mark1+"(a.sort_index) as sort_index from Ext_"+
+					select = "( select a.emp_id , "+aggregate+"(a.sort_index) as sort_index from Ext_"+
 						queryInstance.ExtTable
 						+" a ,"+select
-						+" where "+timeWhere+" and a.emp_id = p.emp_id and a.sort_index "+mark2+" p.sort_index group by a.emp_id) as p";
+						+" where "+timeWhere+" and a.emp_id = p.emp_id and a.sort_index "+stepCompare+" p.sort_index group by a.emp_id) as p";
 
 				string cond = queryInstance.ExtTableCondition.ToSql( context );
 				if ( cond!="" )
@@ -275,7 +275,7 @@ namespace Salary.Query
 				extString = " ( select a.* from "+
 					"Ext_"+queryInstance.ExtTable
 					+" as a,"+select
-					+" where "+timeWhere+" and a.emp_id = p.emp_id and a.sort_index "+mark3+" p.sort_index "+cond+" ) as ext";
+					+" where "+timeWhere+" and a.emp_id = p.emp_id and a.sort_index "+rowCompare+" p.sort_index "+cond+" ) as ext";
 
 				return extString;
 			}
