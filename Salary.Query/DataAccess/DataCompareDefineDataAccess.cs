@@ -73,19 +73,19 @@ namespace Salary.Query.DataAccess
 
 		private static DataCompareDefine GetDataCompareDefine_all(IDataRecord idr)
 		{
-			DataCompareDefine obj=new DataCompareDefine();
-			obj.ID=new Guid(idr.GetString(0));
-			if(!idr.IsDBNull(1))obj.Name=idr.GetString(1);else obj.Name="";
+			DataCompareDefine dcd=new DataCompareDefine();
+			dcd.ID=new Guid(idr.GetString(0));
+			if(!idr.IsDBNull(1))dcd.Name=idr.GetString(1);else dcd.Name="";
 			string strDF = null;
 			if(!idr.IsDBNull(2))strDF=idr.GetString(2);else strDF="";
-			obj.Projects=LoadDataFields(strDF);
+			dcd.Projects=LoadDataFields(strDF);
 			// Target, expression and compare flags keep their defaults when the column is null.
-			if(!idr.IsDBNull(3))obj.comapreTarget=(DataTableCategoryEnum)idr.GetInt32(3);
-			if(!idr.IsDBNull(4))obj.Exp=new Expression(idr.GetString(4));
-			if(!idr.IsDBNull(5))obj.CompareDiff=idr.GetBoolean(5);
-			if(!idr.IsDBNull(6))obj.CompareNew=idr.GetBoolean(6);
-			if(!idr.IsDBNull(7))obj.CompareDel=idr.GetBoolean(7);
-			return obj;
+			if(!idr.IsDBNull(3))dcd.comapreTarget=(DataTableCategoryEnum)idr.GetInt32(3);
+			if(!idr.IsDBNull(4))dcd.Exp=new Expression(idr.GetString(4));
+			if(!idr.IsDBNull(5))dcd.CompareDiff=idr.GetBoolean(5);
+			if(!idr.IsDBNull(6))dcd.CompareNew=idr.GetBoolean(6);
+			if(!idr.IsDBNull(7))dcd.CompareDel=idr.GetBoolean(7);
+			return dcd;
 		}
 
 		/// <summary>
@@ -94,14 +94,14 @@ namespace Salary.Query.DataAccess
 		/// </summary>
 		private static DataCompareDefine GetDataCompareDefine(IDataRecord idr)
 		{
-			DataCompareDefine obj=new DataCompareDefine();
-			obj.ID=new Guid(idr.GetString(0));
+			DataCompareDefine dcd=new DataCompareDefine();
+			dcd.ID=new Guid(idr.GetString(0));
 			// Unlike the full reader, a null name stays null rather than "".
-			if(!idr.IsDBNull(1))obj.Name=idr.GetString(1);else obj.Name=null;
-			obj.CompareDiff=idr.GetBoolean(2);
-			obj.CompareNew=idr.GetBoolean(3);
-			obj.CompareDel=idr.GetBoolean(4);
-			return obj;
+			if(!idr.IsDBNull(1))dcd.Name=idr.GetString(1);else dcd.Name=null;
+			dcd.CompareDiff=idr.GetBoolean(2);
+			dcd.CompareNew=idr.GetBoolean(3);
+			dcd.CompareDel=idr.GetBoolean(4);
+			return dcd;
 		}
 
 		private static DataFieldCollection LoadDataFields(string str)
@@ -112,8 +112,8 @@ namespace Salary.Query.DataAccess
 			// The Project column holds comma-joined field names, e.g. "A,B,C" gives three fields
 			// with empty second arguments. An empty or null column yields a null collection, not
 			// an empty one.
-			string[] tmp=str.Split(",".ToCharArray());
-			foreach(string palias in tmp)
+			string[] aliases=str.Split(",".ToCharArray());
+			foreach(string palias in aliases)
 			{
 				DataField df=new DataField(palias,"");
 				dfc.Add(df);
@@ -121,19 +121,19 @@ namespace Salary.Query.DataAccess
 			return dfc;
 		}
 
-		private static void LoadDetail(DataCompareDefine obj,Context context)
+		private static void LoadDetail(DataCompareDefine dcd,Context context)
 		{
-			if(obj.Projects==null)
+			if(dcd.Projects==null)
 				return;
-			for(int i=0;i<obj.Projects.Count;i++)
+			for(int i=0;i<dcd.Projects.Count;i++)
 			{
 				// Each placeholder field built from a stored alias is replaced by the full field
 				// definition, looked up against the first etype of the selection; if no field is
 				// found, the placeholder stays.
-				Salary.DataConfig.Field.Field f=Salary.DataConfig.Field.FieldDictionary.GetField(obj.Projects[i],obj.ES.AllEtypes[0],new TimeScope(context),context);
+				Salary.DataConfig.Field.Field f=Salary.DataConfig.Field.FieldDictionary.GetField(dcd.Projects[i],dcd.ES.AllEtypes[0],new TimeScope(context),context);
 				if(f!=null)
 				{
-					obj.Projects[i]=f;
+					dcd.Projects[i]=f;
 				}
 			}
 		}
