@@ -24,14 +24,14 @@ namespace Salary.Query.DataAccess
         public static string TextConfigDir;
     
         //文本输出模块数量少,读取一次,常驻内存,如果需要重新加载请清空
-        static Hashtable hashtable_report; 
+        static Hashtable hashtable_textoutput; 
 
         static TextOutputDataAccess()
         {
             // The folder is fixed when the class is first used; changing it later requires
             // assigning this field.
             TextConfigDir = ApplicationConfiguration.GetResourceFileName("基本配置\\");
-            hashtable_report = new Hashtable();
+            hashtable_textoutput = new Hashtable();
         }
 
         
@@ -111,7 +111,7 @@ namespace Salary.Query.DataAccess
         private static void ReloadTextOutputs( Context context )
         {
             // This clears the cached text outputs for every connection, not only the current one.
-            hashtable_report.Clear();
+            hashtable_textoutput.Clear();
             TextOutputList( context );
         }
 
@@ -124,8 +124,8 @@ namespace Salary.Query.DataAccess
         {
             // Cached per connection string, in the same way as ReportDataAccess, but in a separate
             // table.
-            if (hashtable_report.Contains(context.db.DbConnectString))
-                return (TextOutput[])hashtable_report[context.db.DbConnectString];
+            if (hashtable_textoutput.Contains(context.db.DbConnectString))
+                return (TextOutput[])hashtable_textoutput[context.db.DbConnectString];
             else
             {
                 //从数据库加载TextOutput
@@ -143,7 +143,7 @@ namespace Salary.Query.DataAccess
                 context.Reader.Close();
 
                 TextOutput[] textoutputs = (TextOutput[])_list_textoutput.ToArray(Type.GetType("Salary.Query.TextOutput"));
-                hashtable_report[context.db.DbConnectString ] = textoutputs;
+                hashtable_textoutput[context.db.DbConnectString ] = textoutputs;
                 return textoutputs;
             }
         }
