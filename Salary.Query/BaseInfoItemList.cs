@@ -32,11 +32,11 @@ namespace Salary.Query
 
 					list.Clear();
 					bool hasOtherDept = false;
-					string temp;
+					string line;
 
-					while ((temp = sr.ReadLine())!=null) {
+					while ((line = sr.ReadLine())!=null) {
 
-						string[] items = temp.Split(',');
+						string[] items = line.Split(',');
 
 						if (items.Length>=3) {
                             QueryItem item = new QueryItem();

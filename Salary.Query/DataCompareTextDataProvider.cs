@@ -133,11 +133,11 @@ namespace Salary.Query
 			DataTable dt=null;
 			// Table 0 holds the application variables plus the runtime-parameter header text in
 			// its first row, so that row must exist.
-			DataTable tmp=ReportProviderManager.ApplicationVariable(_Context);
-			tmp.Columns.Add("运行时参数",System.Type.GetType("System.String"));
-			tmp.Rows[0]["运行时参数"] = runtimeParameters;
+			DataTable variableTable=ReportProviderManager.ApplicationVariable(_Context);
+			variableTable.Columns.Add("运行时参数",System.Type.GetType("System.String"));
+			variableTable.Rows[0]["运行时参数"] = runtimeParameters;
 			   
-			ds.Tables.Add(tmp);
+			ds.Tables.Add(variableTable);
 			
 			for(int i=0;i<comparerdefines.Length;i++)
 			{

@@ -223,16 +223,16 @@ namespace Salary.Query{
             else 
                 if (info.DeptIDs.Length > 0)
                 {
-                    string tmp = "";
+                    string depts = "";
                     for (int i = 0; i < info.DeptIDs.Length; i++)
                     {
                         if (i > 0)
-                            tmp += ",";
-                        tmp += info.DeptIDs[i];
+                            depts += ",";
+                        depts += info.DeptIDs[i];
                     }
                     // The key has a leading space, so it differs from the "单位" key used for a
                     // single unit. Unit IDs are joined with commas and not translated to names.
-                    runtimeParameters.Add(" 单位", tmp);
+                    runtimeParameters.Add(" 单位", depts);
                 }
             // The section only counts when a single unit is chosen.
             if (info.DeptID != 0 && info.SecID != 0)
@@ -253,10 +253,10 @@ namespace Salary.Query{
             // table, which becomes the first table of the result.
             DataTable dt = ReportProviderManager.ApplicationVariable(_Context);
             for (int i = 0; i < runtimeParameters.Count; i++){
-                object[] o = new object[2];
-                o[0] = runtimeParameters.GetKey(i);
-                o[1] = runtimeParameters.Get(i);
-                dt.Rows.Add(o);
+                object[] row = new object[2];
+                row[0] = runtimeParameters.GetKey(i);
+                row[1] = runtimeParameters.Get(i);
+                dt.Rows.Add(row);
             }
             ds.Tables.Add(dt);
 

@@ -63,11 +63,11 @@ namespace Salary.Query
 			 
 			string siteName;
 			// Falls back to a default site name when the parameter row is missing.
-			object obj = context.ExecuteScalar("select parameter_value from ApplicationParameter where parameter_name='站点名称'");
-			if(obj==null)
+			object siteNameValue = context.ExecuteScalar("select parameter_value from ApplicationParameter where parameter_name='站点名称'");
+			if(siteNameValue==null)
 				siteName = "示例单位";
 			else
-				siteName = (string) obj;
+				siteName = (string) siteNameValue;
     
 
 			DataTable table = null;
