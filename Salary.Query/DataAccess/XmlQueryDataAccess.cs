@@ -41,7 +41,7 @@ namespace Salary.Query.DataAccess
             XmlNodeReader reader=new XmlNodeReader(Xmlquerydefine);
             mydefine.ReadXml(reader);
             // Only the first Query row is read; extra rows are ignored.
-            QueryXmlDefine.QueryRow myrow=(QueryXmlDefine.QueryRow)mydefine.Query[0];
+            QueryXmlDefine.QueryRow myrow=mydefine.Query[0];
             QueryXmlDefine.QueryInstanceRow[] myins=myrow.GetQueryInstanceRows();
             QueryXmlDefine.QueryEtypeRow[] myetyperow=myrow.GetQueryEtypeRows();
 
