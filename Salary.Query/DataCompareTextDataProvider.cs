@@ -125,7 +125,7 @@ namespace Salary.Query
 			
 			GetRuntimeParameters(nvc);
 			
-			DataComparer qrc;
+			DataComparer comparer;
 			QueryResultCollection aqrc;
 			
 			
@@ -147,11 +147,11 @@ namespace Salary.Query
 				// against 202402.
 				DateTime _compareTime2 = PowerTools.DateAdd("m", -1, _compareTime1);
 				
-				qrc=new DataComparer(comparerdefines[i], _compareTime1,_compareTime2,  Salary.Common.Time.TimeController.CurrentDate(_Context), rti);
+				comparer=new DataComparer(comparerdefines[i], _compareTime1,_compareTime2,  Salary.Common.Time.TimeController.CurrentDate(_Context), rti);
 				
-				qrc.Compare(_Context);
+				comparer.Compare(_Context);
 				aqrc=new QueryResultCollection();
-				aqrc.AddItem(qrc.CompareResults[0]);
+				aqrc.AddItem(comparer.CompareResults[0]);
 				// Any definition that returns no result makes the whole call return null, dropping
 				// tables already built.
 				if(aqrc.Count==0) return null;

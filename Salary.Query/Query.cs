@@ -219,7 +219,7 @@ namespace Salary.Query{
 		/// </summary>
 		/// <param name="alias">查询的人员类型数组</param>
 		public bool SaveAlias(string[] alias, Context context, out string ErrorMsg){
-			bool r=true;
+			bool allSaved=true;
 			ErrorMsg="";
 			if(id==System.Guid.Empty){
 				ErrorMsg="查询不存在！";
@@ -231,7 +231,7 @@ namespace Salary.Query{
 				return true;
 			for(int i=0; i<alias.Length; i++){
 				if(!CheckAliasInDB(alias[i].Trim(), context)){
-					r=false;
+					allSaved=false;
 					if(ErrorMsg!="")
 						ErrorMsg+=";";
 					ErrorMsg+="'"+alias[i].Trim()+"'添加失败：已有相同人员类型！";
@@ -240,7 +240,7 @@ namespace Salary.Query{
 				this.setQueryAlias(alias[i].Trim());
 			}
 			QueryDataAccess.SaveQueryAliasToDB(this, context);
-			return r;
+			return allSaved;
 		}
 
 		/// <summary>

@@ -128,12 +128,12 @@ namespace Salary.Query
 			//将Enum合并到表中，便于其他调用。
 			for( int i=0; i<queryResult.Items.Length; i++ )
 			{
-				string tmp = queryResult.Items[i].Title;
+				string title = queryResult.Items[i].Title;
 				if ( queryResult.Items[i].Enum!=null )
 				{
-					table.Columns[tmp].ColumnName += "_o";
-					table.Columns.Add( tmp );
-					int index = table.Columns[tmp].Ordinal;
+					table.Columns[title].ColumnName += "_o";
+					table.Columns.Add( title );
+					int index = table.Columns[title].Ordinal;
 					for ( int j=0; j<table.Rows.Count; j++ )
 						table.Rows[j][index] = queryResult.GetPublicTranslate( j, i, new RuntimeInfo(context), context );
 				}

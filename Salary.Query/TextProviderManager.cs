@@ -58,11 +58,11 @@ namespace Salary.Query
 			table.Columns.Add("操作员", Type.GetType("System.String"));
 			table.Columns.Add("系统日期", Type.GetType("System.DateTime"));
 
-			DataRow rc = table.NewRow();
-			rc["工作日期"] = TimeController.CurrentDate(context);
-			rc["系统日期"] = DateTime.Now;
-			rc["操作员"] = context.Logon.RealName;
-			table.Rows.Add(rc);
+			DataRow row = table.NewRow();
+			row["工作日期"] = TimeController.CurrentDate(context);
+			row["系统日期"] = DateTime.Now;
+			row["操作员"] = context.Logon.RealName;
+			table.Rows.Add(row);
 			return table;
 
 		}
