@@ -23,11 +23,11 @@ namespace Salary.Query.DataAccess
             string ExcelFile = name + ".xls";
             string FormatFile = name + ".xml";
 
-            System.IO.FileInfo f1 = new FileInfo( ReportConfigDir + ExcelFile  );
-            System.IO.FileInfo f2 = new FileInfo( ReportConfigDir + FormatFile );
+            System.IO.FileInfo excelInfo = new FileInfo( ReportConfigDir + ExcelFile  );
+            System.IO.FileInfo formatInfo = new FileInfo( ReportConfigDir + FormatFile );
 
             // Both files must exist, otherwise null is returned.
-            if (f1.Exists && f2.Exists)
+            if (excelInfo.Exists && formatInfo.Exists)
             {
                 report=new Report();
                 report.Name=name;
