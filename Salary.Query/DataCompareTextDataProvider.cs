@@ -125,7 +125,7 @@ namespace Salary.Query
 			
 			GetRuntimeParameters(nvc);
 			
-			DataComparer qrc;
+			DataComparer comparer;
 			QueryResultCollection aqrc;
 			
 			
@@ -133,26 +133,25 @@ namespace Salary.Query
 			DataTable dt=null;
 			// Table 0 holds the application variables plus the runtime-parameter header text in
 			// its first row, so that row must exist.
-			DataTable tmp=ReportProviderManager.ApplicationVariable(_Context);
-			tmp.Columns.Add("运行时参数",System.Type.GetType("System.String"));
-			tmp.Rows[0]["运行时参数"] = runtimeParameters;
+			DataTable variableTable=ReportProviderManager.ApplicationVariable(_Context);
+			variableTable.Columns.Add("运行时参数",System.Type.GetType("System.String"));
+			variableTable.Rows[0]["运行时参数"] = runtimeParameters;
 			   
-			ds.Tables.Add(tmp);
+			ds.Tables.Add(variableTable);
 			
 			for(int i=0;i<comparerdefines.Length;i++)
 			{
 
-				string tmpFrom = (string) nvc.Get("fromdate");
 				DateTime _compareTime1 = DateFormat.Format(nvc.Get("fromdate"), "yyyyMM");
 				// The second compare time is one month before fromdate, e.g. 202403 compares
 				// against 202402.
 				DateTime _compareTime2 = PowerTools.DateAdd("m", -1, _compareTime1);
 				
-				qrc=new DataComparer(comparerdefines[i], _compareTime1,_compareTime2,  Salary.Common.Time.TimeController.CurrentDate(_Context), rti);
+				comparer=new DataComparer(comparerdefines[i], _compareTime1,_compareTime2,  Salary.Common.Time.TimeController.CurrentDate(_Context), rti);
 				
-				qrc.Compare(_Context);
+				comparer.Compare(_Context);
 				aqrc=new QueryResultCollection();
-				aqrc.AddItem(qrc.CompareResults[0]);
+				aqrc.AddItem(comparer.CompareResults[0]);
 				// Any definition that returns no result makes the whole call return null, dropping
 				// tables already built.
 				if(aqrc.Count==0) return null;
