@@ -29,7 +29,7 @@ namespace Salary.UIP
         /// <summary>
         /// Shared across all instances; holds each task id's latest save thread while it runs.
         /// </summary>
-        private static Hashtable ListKey = new Hashtable();
+        private static Hashtable SaveThreads = new Hashtable();
         private State state;
         public FilePersistence() { }
 
@@ -57,9 +57,9 @@ namespace Salary.UIP
             // The thread reads this field, so a second Save on the same instance before the thread
             // runs changes which state it writes.
             this.state = state;
-            lock (ListKey)
+            lock (SaveThreads)
             {
-                Thread running = (Thread)ListKey[state.TaskId];
+                Thread running = (Thread)SaveThreads[state.TaskId];
                 Thread t = new Thread(delegate()
                 {
                     if (running != null)
@@ -67,13 +67,13 @@ namespace Salary.UIP
                     // A failed write is logged; it must not end the process from this thread.
                     try { _Save(); }
                     catch (Exception ex) { ApplicationLog.WriteError(ApplicationLog.FormatException(ex, "FilePersistence.Save")); }
-                    lock (ListKey)
+                    lock (SaveThreads)
                     {
-                        if (ListKey[state.TaskId] == Thread.CurrentThread)
-                            ListKey.Remove(state.TaskId);
+                        if (SaveThreads[state.TaskId] == Thread.CurrentThread)
+                            SaveThreads.Remove(state.TaskId);
                     }
                 });
-                ListKey[state.TaskId] = t;
+                SaveThreads[state.TaskId] = t;
                 t.Start();
             }
         }
@@ -101,7 +101,7 @@ namespace Salary.UIP
             finally
             {
                 if (fs != null)
-                    ((IDisposable)fs).Dispose();
+                    fs.Dispose();
             }
         }
 
@@ -150,9 +150,7 @@ namespace Salary.UIP
             formatter.Serialize(memoryStream, state);
             // GetBuffer returns the whole internal buffer, which can be longer than the written
             // data; the file may hold trailing bytes past the serialized object.
-            byte[] buffer = memoryStream.GetBuffer();
-
-            return buffer;
+            return memoryStream.GetBuffer();
         }
 
         protected virtual State FromByteArray(byte[] serializedObj)
@@ -160,9 +158,7 @@ namespace Salary.UIP
             MemoryStream memoryStream = new MemoryStream(serializedObj);
             BinaryFormatter formatter = new BinaryFormatter();
 
-            State result = (State)formatter.Deserialize(memoryStream);
-
-            return result;
+            return (State)formatter.Deserialize(memoryStream);
         }
     }
 }
