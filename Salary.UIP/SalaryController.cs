@@ -22,10 +22,10 @@ namespace Salary.UIP
         {
             SessionMoniker s = SessionMoniker.GetFromSession(Navigator.CurrentState.TaskId);
             s.RemoveFromSession();
-            SalaryTask _Task = new SalaryTask("", _Context,null);
-            if (_Task.Get(Navigator.CurrentState.TaskId))
+            SalaryTask task = new SalaryTask("", _Context,null);
+            if (task.Get(Navigator.CurrentState.TaskId))
             {
-                _Task.Fail();
+                task.Fail();
             }
             base.CompleteTask();
         }
@@ -53,7 +53,7 @@ namespace Salary.UIP
             // throws.
             s.RemoveFromSession();
 
-            SalaryTask _Task = new SalaryTask("", _Context,null);
+            SalaryTask task = new SalaryTask("", _Context,null);
             NavigationGraphSettings settings = UIPConfiguration.Config[Navigator.Name].GetNavigationGraphSettings(Navigator.Name);
             if (settings != null && settings.EndView != null && settings.EndView != "")
             {
@@ -64,11 +64,11 @@ namespace Salary.UIP
                     redirect = vs.Type;
                 }
             }
-            // Get loads the row into _Task; Suspend is skipped when no row exists for this task
+            // Get loads the row into task; Suspend is skipped when no row exists for this task
             // id.
-            if (_Task.Get(Navigator.CurrentState.TaskId))
+            if (task.Get(Navigator.CurrentState.TaskId))
             {
-                _Task.Suspend();
+                task.Suspend();
             }
             base.SuspendTask();
             return redirect;
@@ -94,7 +94,7 @@ namespace Salary.UIP
             SessionMoniker s = SessionMoniker.GetFromSession(this.Navigator.CurrentState.TaskId);
             s.RemoveFromSession();
 
-            SalaryTask _Task = new SalaryTask("", _Context,null);
+            SalaryTask task = new SalaryTask("", _Context,null);
 
             NavigationGraphSettings settings = UIPConfiguration.Config[Navigator.Name].GetNavigationGraphSettings(Navigator.Name);
             if (settings != null && settings.EndView != null && settings.EndView != "")
@@ -103,9 +103,9 @@ namespace Salary.UIP
                 ViewSettings vs = UIPConfiguration.Config[Navigator.Name].GetViewSettingsFromName(settings.EndView);
                 if (vs != null) { redirect = vs.Type; }
             }
-            if (_Task.Get(Navigator.CurrentState.TaskId))
+            if (task.Get(Navigator.CurrentState.TaskId))
             {
-                _Task.Stop();
+                task.Stop();
             }
             base.CompleteTask();
             return redirect;
