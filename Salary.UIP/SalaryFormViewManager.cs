@@ -37,7 +37,7 @@ namespace Salary.UIP
             {
                 // Example: "a.aspx?x=1" becomes "a.aspx?x=1&uip_taskid=..."; "a.aspx" becomes
                 // "a.aspx?uip_taskid=...".
-                string view = view = viewSettings.Type;
+                string view = viewSettings.Type;
                 // preserve the originally defined query string
                 if (view.IndexOf("aspx?") > 0)
                 {
@@ -121,8 +121,7 @@ namespace Salary.UIP
             string requestView = current.Request.AppRelativeCurrentExecutionFilePath.Substring(2);
             ViewSettings vs = Microsoft.ApplicationBlocks.UIProcess.UIPConfiguration.Config[currentNode.Navigator.Name].GetViewSettingsFromType(requestView);
             // Throws if the requested page matches no configured view.
-            string result = vs.Name;
-            return result;
+            return vs.Name;
         }
 
         public System.Guid[] GetCurrentTasks()
@@ -172,7 +171,7 @@ namespace Salary.UIP
 
             if (viewSettings == null)
                 throw new Exception("View节点" + nodeSettings.View + "不存在");
-                string view = view = viewSettings.Type;
+                string view = viewSettings.Type;
                 // preserve the originally defined query string
                 if (view.IndexOf("aspx?") > 0)
                 {
