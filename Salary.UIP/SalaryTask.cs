@@ -52,7 +52,7 @@ namespace Salary.UIP
         //创建一个新的任务
         public void Run()
         {
-            UIPManager.StartNavigationTask(_TaskName, (ITask)this);
+            UIPManager.StartNavigationTask(_TaskName, this);
         }
         public String Description
         {
@@ -227,16 +227,16 @@ namespace Salary.UIP
         public static SalaryTask[] ListByLogon(LogonBase logon)
         {
             System.Collections.ArrayList result = new System.Collections.ArrayList();
-            Context _c = new LogonContext(logon, true);
-            _c.ExecuteReader(String.Format("Select * from Task where logon={0}  order by task_bgn desc", _c.db.DBString(logon.LoginName)));
-            while (_c.Reader.Read())
+            Context context = new LogonContext(logon, true);
+            context.ExecuteReader(String.Format("Select * from Task where logon={0}  order by task_bgn desc", context.db.DBString(logon.LoginName)));
+            while (context.Reader.Read())
             {
-                SalaryTask task = new SalaryTask("", _c,null);
-                LoadFromReader(task, _c.Reader);
+                SalaryTask task = new SalaryTask("", context,null);
+                LoadFromReader(task, context.Reader);
                 result.Add(task);
             }
-            _c.Reader.Close();
-            _c.Close();
+            context.Reader.Close();
+            context.Close();
             return (SalaryTask[])result.ToArray(System.Type.GetType("Salary.UIP.SalaryTask"));
         }
         /// <summary>
@@ -245,17 +245,17 @@ namespace Salary.UIP
         public static SalaryTask[] ListNotFinishedByLogon(LogonBase logon)
         {
             System.Collections.ArrayList result = new System.Collections.ArrayList();
-            Context _c = new LogonContext(logon, true);
-            _c.ExecuteReader(String.Format("Select * from Task where task_state in (1,3) and logon={0}  order by task_bgn desc", 
-                _c.db.DBString(logon.LoginName)));
-            while (_c.Reader.Read())
+            Context context = new LogonContext(logon, true);
+            context.ExecuteReader(String.Format("Select * from Task where task_state in (1,3) and logon={0}  order by task_bgn desc", 
+                context.db.DBString(logon.LoginName)));
+            while (context.Reader.Read())
             {
-                SalaryTask task = new SalaryTask("", _c,null);
-                LoadFromReader(task, _c.Reader);
+                SalaryTask task = new SalaryTask("", context,null);
+                LoadFromReader(task, context.Reader);
                 result.Add(task);
             }
-            _c.Reader.Close();
-            _c.Close();
+            context.Reader.Close();
+            context.Close();
             return (SalaryTask[])result.ToArray(System.Type.GetType("Salary.UIP.SalaryTask"));
         }
 
@@ -263,17 +263,17 @@ namespace Salary.UIP
         public static SalaryTask[] ListByLogon(LogonBase logon, TaskState state)
         {
             System.Collections.ArrayList result = new System.Collections.ArrayList();
-            Context _c = new LogonContext(logon, true);
-            _c.ExecuteReader(String.Format("Select * from Task where logon={0} and task_state={1} order by task_bgn desc",
-                _c.db.DBString(logon.LoginName), (int)state));
-            while (_c.Reader.Read())
+            Context context = new LogonContext(logon, true);
+            context.ExecuteReader(String.Format("Select * from Task where logon={0} and task_state={1} order by task_bgn desc",
+                context.db.DBString(logon.LoginName), (int)state));
+            while (context.Reader.Read())
             {
-                SalaryTask task = new SalaryTask("", _c,null);
-                LoadFromReader(task, _c.Reader);
+                SalaryTask task = new SalaryTask("", context,null);
+                LoadFromReader(task, context.Reader);
                 result.Add(task);
             }
-            _c.Reader.Close();
-            _c.Close();
+            context.Reader.Close();
+            context.Close();
             return (SalaryTask[])result.ToArray(System.Type.GetType("Salary.UIP.SalaryTask"));
         }
         /// <summary>
