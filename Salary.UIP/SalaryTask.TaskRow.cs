@@ -26,14 +26,14 @@ namespace Salary.UIP
         {
             task._TaskId = new Guid(reader.GetString(reader.GetOrdinal("task_id")));
             task._TaskName = reader.GetString(reader.GetOrdinal("task_name"));
-            int i = reader.GetOrdinal("task_argument");
-            task._ArgumentDesc = reader.IsDBNull(i) ? "" : reader.GetString(i);
+            int ordinal = reader.GetOrdinal("task_argument");
+            task._ArgumentDesc = reader.IsDBNull(ordinal) ? "" : reader.GetString(ordinal);
             task._BgnDate = reader.GetDateTime(reader.GetOrdinal("task_bgn"));
             task._State = Convert.ToInt32(reader.GetValue(reader.GetOrdinal("task_state")));
-            i = reader.GetOrdinal("task_end");
-            task._EndDate = reader.IsDBNull(i) ? TimeController.MaxDate() : reader.GetDateTime(i);
-            i = reader.GetOrdinal("task_suspend");
-            task._SuspendDate = reader.IsDBNull(i) ? TimeController.MaxDate() : reader.GetDateTime(i);
+            ordinal = reader.GetOrdinal("task_end");
+            task._EndDate = reader.IsDBNull(ordinal) ? TimeController.MaxDate() : reader.GetDateTime(ordinal);
+            ordinal = reader.GetOrdinal("task_suspend");
+            task._SuspendDate = reader.IsDBNull(ordinal) ? TimeController.MaxDate() : reader.GetDateTime(ordinal);
         }
     }
 }
