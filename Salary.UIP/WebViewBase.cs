@@ -114,7 +114,7 @@ namespace Salary.UIP
 					{
 						return null;
 					}
-					if(task._State!=1)
+					if(task._State!=(int)SalaryTask.TaskState.Active)
 					{
 						return null;
 					}
@@ -135,7 +135,7 @@ namespace Salary.UIP
 						{
 							return null;							
 						}
-						if(task._State==1 || task._State == 3)
+						if(task._State==(int)SalaryTask.TaskState.Active || task._State == (int)SalaryTask.TaskState.Suspended)
 						{
 							Response.Redirect(Request.ApplicationPath.TrimEnd('/') + "/UIP/Task.aspx?taskid="+ taskid ,true);
 						}
