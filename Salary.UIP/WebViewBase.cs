@@ -1,7 +1,8 @@
 namespace Salary.UIP
 {
 	using System;
-	using System.Collections.Specialized; using NameValueCollection = System.Collections.Specialized.NameValueCollection;
+	using System.Collections.Specialized;
+	using NameValueCollection = System.Collections.Specialized.NameValueCollection;
 	using System.Web;
 	using System.Web.UI;
 	using System.Web.UI.WebControls;
@@ -76,8 +77,7 @@ namespace Salary.UIP
 					return null;
 				}
 				
-				System.String uri = _sessionMoniker.CurrentNodeName;
-				return Navigator.GetViewFromNode(uri);
+				return Navigator.GetViewFromNode(_sessionMoniker.CurrentNodeName);
 			}
 		}
 
@@ -122,8 +122,7 @@ namespace Salary.UIP
 					Group group = new Group("任务控制", "TaskController");
 					group.Items.Add("暂停", "TaskController.suspend");
 					group.Items.Add("停止", "TaskController.stop");
-					Group[] groups = {group};
-					return groups;
+					return new Group[] {group};
 				}
 				if(!IsPostBack)
 				{
@@ -181,7 +180,7 @@ namespace Salary.UIP
 				return null;
 			}
 
-			SessionMoniker sessionMoniker = SessionMoniker.GetFromSession(new Guid(taskid.ToString()));
+			SessionMoniker sessionMoniker = SessionMoniker.GetFromSession(new Guid(taskid));
 			if (sessionMoniker == null)
 			{
 				WebContext context = new WebContext(this.Page);
@@ -202,11 +201,7 @@ namespace Salary.UIP
 		private Navigator GetNavigator(string navigationGraphName
 			,System.Guid taskId)
 		{
-			Navigator myNavigator = null;
-			{
-				myNavigator = new GraphNavigator(navigationGraphName,taskId);	
-			}
-			return myNavigator;
+			return new GraphNavigator(navigationGraphName,taskId);
 		}				
 		
 		/// <summary>
