@@ -229,19 +229,19 @@ namespace Salary.UIP
 
 		protected NameValueCollection GetArguments()
 		{
-			NameValueCollection obj = null;
+			NameValueCollection arguments = null;
 			if(Controller != null && Controller.State != null)
 			{
-				obj = (NameValueCollection)Controller.State["TaskArgumentsHolder"];
+				arguments = (NameValueCollection)Controller.State["TaskArgumentsHolder"];
 			}
-			if(obj == null)
-				obj = new NameValueCollection();
+			if(arguments == null)
+				arguments = new NameValueCollection();
 
 			foreach(string key in Request.QueryString.Keys)
 			{
-				obj[key] = Request.QueryString[key];
+				arguments[key] = Request.QueryString[key];
 			}
-			return obj;
+			return arguments;
 		}
 		
 		public string GetArgument(string key)
@@ -265,10 +265,10 @@ namespace Salary.UIP
 		{
 			if(Controller != null && key != null && key != string.Empty)
 			{
-				NameValueCollection obj = (NameValueCollection)Controller.State["TaskArgumentsHolder"];
-				if(obj != null && obj[key] != null && obj[key] != string.Empty)
+				NameValueCollection arguments = (NameValueCollection)Controller.State["TaskArgumentsHolder"];
+				if(arguments != null && arguments[key] != null && arguments[key] != string.Empty)
 				{
-					string value = obj[key];
+					string value = arguments[key];
 					string translate = TranslateArguments(key,value);
 					if(translate != string.Empty)
 					{
@@ -288,12 +288,12 @@ namespace Salary.UIP
 							SalaryTask task = new SalaryTask("",context,null);
 							if(task.Get(Controller.State.TaskId))
 							{
-								System.Text.StringBuilder target = new System.Text.StringBuilder();
-								foreach(object index in dictionary.Keys)
+								System.Text.StringBuilder description = new System.Text.StringBuilder();
+								foreach(object argumentKey in dictionary.Keys)
 								{
-									target.Append((string)dictionary[index]);
+									description.Append((string)dictionary[argumentKey]);
 								}
-								task.ArgumentDesc = target.ToString();
+								task.ArgumentDesc = description.ToString();
 								task.Save();
 							}
 							context.Close();
