@@ -92,8 +92,7 @@ namespace Salary.UIP
                 return null;
             }
 
-            SessionMoniker sessionMoniker = SessionMoniker.GetFromSession(new Guid(taskid.ToString()));
-            return sessionMoniker;
+            return SessionMoniker.GetFromSession(new Guid(taskid));
         }
 
         /// <summary>
