@@ -1,7 +1,8 @@
 namespace Salary.UIP
 {
 	using System;
-	using System.Collections.Specialized; using NameValueCollection = System.Collections.Specialized.NameValueCollection;
+	using System.Collections.Specialized;
+	using NameValueCollection = System.Collections.Specialized.NameValueCollection;
 	using System.Web;
 	using System.Web.UI;
 	using System.Web.UI.WebControls;
@@ -76,8 +77,7 @@ namespace Salary.UIP
 					return null;
 				}
 				
-				System.String uri = _sessionMoniker.CurrentNodeName;
-				return Navigator.GetViewFromNode(uri);
+				return Navigator.GetViewFromNode(_sessionMoniker.CurrentNodeName);
 			}
 		}
 
@@ -114,7 +114,7 @@ namespace Salary.UIP
 					{
 						return null;
 					}
-					if(task._State!=1)
+					if(task._State!=(int)SalaryTask.TaskState.Active)
 					{
 						return null;
 					}
@@ -122,8 +122,7 @@ namespace Salary.UIP
 					Group group = new Group("任务控制", "TaskController");
 					group.Items.Add("暂停", "TaskController.suspend");
 					group.Items.Add("停止", "TaskController.stop");
-					Group[] groups = {group};
-					return groups;
+					return new Group[] {group};
 				}
 				if(!IsPostBack)
 				{
@@ -135,7 +134,7 @@ namespace Salary.UIP
 						{
 							return null;							
 						}
-						if(task._State==1 || task._State == 3)
+						if(task._State==(int)SalaryTask.TaskState.Active || task._State == (int)SalaryTask.TaskState.Suspended)
 						{
 							Response.Redirect(Request.ApplicationPath.TrimEnd('/') + "/UIP/Task.aspx?taskid="+ taskid ,true);
 						}
@@ -181,7 +180,7 @@ namespace Salary.UIP
 				return null;
 			}
 
-			SessionMoniker sessionMoniker = SessionMoniker.GetFromSession(new Guid(taskid.ToString()));
+			SessionMoniker sessionMoniker = SessionMoniker.GetFromSession(new Guid(taskid));
 			if (sessionMoniker == null)
 			{
 				WebContext context = new WebContext(this.Page);
@@ -202,11 +201,7 @@ namespace Salary.UIP
 		private Navigator GetNavigator(string navigationGraphName
 			,System.Guid taskId)
 		{
-			Navigator myNavigator = null;
-			{
-				myNavigator = new GraphNavigator(navigationGraphName,taskId);	
-			}
-			return myNavigator;
+			return new GraphNavigator(navigationGraphName,taskId);
 		}				
 		
 		/// <summary>
@@ -234,19 +229,19 @@ namespace Salary.UIP
 
 		protected NameValueCollection GetArguments()
 		{
-			NameValueCollection obj = null;
+			NameValueCollection arguments = null;
 			if(Controller != null && Controller.State != null)
 			{
-				obj = (NameValueCollection)Controller.State["TaskArgumentsHolder"];
+				arguments = (NameValueCollection)Controller.State["TaskArgumentsHolder"];
 			}
-			if(obj == null)
-				obj = new NameValueCollection();
+			if(arguments == null)
+				arguments = new NameValueCollection();
 
 			foreach(string key in Request.QueryString.Keys)
 			{
-				obj[key] = Request.QueryString[key];
+				arguments[key] = Request.QueryString[key];
 			}
-			return obj;
+			return arguments;
 		}
 		
 		public string GetArgument(string key)
@@ -270,10 +265,10 @@ namespace Salary.UIP
 		{
 			if(Controller != null && key != null && key != string.Empty)
 			{
-				NameValueCollection obj = (NameValueCollection)Controller.State["TaskArgumentsHolder"];
-				if(obj != null && obj[key] != null && obj[key] != string.Empty)
+				NameValueCollection arguments = (NameValueCollection)Controller.State["TaskArgumentsHolder"];
+				if(arguments != null && arguments[key] != null && arguments[key] != string.Empty)
 				{
-					string value = obj[key];
+					string value = arguments[key];
 					string translate = TranslateArguments(key,value);
 					if(translate != string.Empty)
 					{
@@ -293,12 +288,12 @@ namespace Salary.UIP
 							SalaryTask task = new SalaryTask("",context,null);
 							if(task.Get(Controller.State.TaskId))
 							{
-								System.Text.StringBuilder target = new System.Text.StringBuilder();
-								foreach(object index in dictionary.Keys)
+								System.Text.StringBuilder description = new System.Text.StringBuilder();
+								foreach(object argumentKey in dictionary.Keys)
 								{
-									target.Append((string)dictionary[index]);
+									description.Append((string)dictionary[argumentKey]);
 								}
-								task.ArgumentDesc = target.ToString();
+								task.ArgumentDesc = description.ToString();
 								task.Save();
 							}
 							context.Close();
